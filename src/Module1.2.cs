@@ -1,0 +1,1110 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+    internal static unsafe void APMediaCaptureSetCurrentPosition(_APMediaCapture* self, double position, [MarshalAs(UnmanagedType.U1)] bool shouldSave)
+    {
+        if (*(double*)((nint)self + 72) != position)
+        {
+            *(double*)((nint)self + 72) = position;
+            if (*(int*)((nint)self + 88) != 0)
+            {
+                _SQString* filePath = APMediaCaptureGetMediaFilePath(self);
+                if (filePath != null)
+                {
+                    APMediaPlaylistSetPositionForFile(*(int*)((nint)self + 88), filePath, *(double*)((nint)self + 72), shouldSave);
+                }
+            }
+        }
+    }
+
+    internal static unsafe APHLSFileType APMediaCaptureGetMediaType(_APMediaCapture* self)
+    {
+        return (APHLSFileType)(*(int*)((nint)self + 52));
+    }
+
+    internal static unsafe _SQString* APMediaCaptureGetMediaMimeType(_APMediaCapture* self)
+    {
+        return (_SQString*)(*(int*)((nint)self + 48));
+    }
+
+    internal static unsafe _SQData* APMediaCaptureGetPhotoData(_APMediaCapture* self)
+    {
+        return APHLSServerGetPhotoDataForFile(*(int*)((nint)self + 24), (uint)(*(int*)((nint)self + 28)));
+    }
+
+    internal static unsafe void MediaPlaylistRemoveFileCallback(_APMediaPlaylist* self, uint fileTag, void* context)
+    {
+        if (fileTag == uint.MaxValue)
+        {
+            APHLSServerRemoveAllMediaFiles(*(int*)((nint)context + 24));
+        }
+        else
+        {
+            APHLSServerRemoveMediaFile(*(int*)((nint)context + 24), fileTag);
+        }
+    }
+
+    internal static unsafe void HLSServerPreviewListCallback(_APHLSServer* server, uint fileTag, _SQString* mediaURL, void* context)
+    {
+        if (*(int*)((nint)context + 88) != 0)
+        {
+            APMediaPlaylistSetPreviewListForFile(*(int*)((nint)context + 88), mediaURL, APHLSServerGetPreviewListForFile(server, (uint)(*(int*)((nint)context + 28))));
+        }
+    }
+
+    internal static unsafe void HLSServerPreviewCallback(_APHLSServer* server, uint fileTag, _SQString* mediaURL, _APMediaPreview* preview, void* context)
+    {
+        uint playlist = (uint)(*(int*)((nint)context + 88));
+        if (playlist != 0u)
+        {
+            APMediaPlaylistSetPreviewForFile(playlist, mediaURL, preview);
+        }
+    }
+
+    internal static unsafe void* @new(uint size, void* _Where, k.__clr_placement_new_t tag)
+    {
+        return _Where;
+    }
+
+    internal static unsafe void ContainerOrphanAll(std._Container_base0* self)
+    {
+    }
+
+    internal static unsafe void DisplayPtrDestroy(std.ll* self)
+    {
+        uint controlBlock = (uint)(*(int*)((nint)self + 4));
+        if (controlBlock != 0u)
+        {
+            csr(controlBlock);
+        }
+    }
+
+    internal static unsafe std.ll* DisplayVectorEnd(std.lm* self)
+    {
+        return (std.ll*)(*(int*)((nint)self + 4));
+    }
+
+    internal static unsafe std.ll* DisplayVectorBegin(std.lm* self)
+    {
+        return (std.ll*)(*(int*)self);
+    }
+
+    internal static unsafe void DisplayVectorDestroy(std.lm* self)
+    {
+        ctm(self);
+    }
+
+    internal static unsafe void ApplicationPtrDestroy(std.ln* self)
+    {
+        uint controlBlock = (uint)(*(int*)((nint)self + 4));
+        if (controlBlock != 0u)
+        {
+            csr(controlBlock);
+        }
+    }
+
+    internal static unsafe std.ln* ApplicationVectorEnd(std.lo* self)
+    {
+        return (std.ln*)(*(int*)((nint)self + 4));
+    }
+
+    internal static unsafe std.ln* ApplicationVectorEndConst(std.lo* self)
+    {
+        return (std.ln*)(*(int*)((nint)self + 4));
+    }
+
+    internal static unsafe std.ln* ApplicationVectorBegin(std.lo* self)
+    {
+        return (std.ln*)(*(int*)self);
+    }
+
+    internal static unsafe std.ln* ApplicationVectorBeginConst(std.lo* self)
+    {
+        return (std.ln*)(*(int*)self);
+    }
+
+    internal static unsafe void ApplicationVectorDestroy(std.lo* self)
+    {
+        cto(self);
+    }
+
+    internal static unsafe sbyte* CharBufferRelease(msclr.interop.details.lp* self)
+    {
+        int buffer = *(int*)self;
+        *(int*)self = 0;
+        return (sbyte*)buffer;
+    }
+
+    internal static unsafe sbyte* CharBufferGet(msclr.interop.details.lp* self)
+    {
+        return (sbyte*)(*(int*)self);
+    }
+
+    internal static unsafe void CharBufferDestroy(msclr.interop.details.lp* self)
+    {
+        dfn((void*)(*(int*)self));
+    }
+
+    internal static unsafe msclr.interop.details.lp* CharBufferCreate(msclr.interop.details.lp* self, uint _size)
+    {
+        *(int*)self = (int)dfo(_size);
+        return self;
+    }
+
+    internal static unsafe std.lr* DisplaySharedPtrInit(std.lr* self)
+    {
+        *(int*)self = 0;
+        *(int*)((nint)self + 4) = 0;
+        return self;
+    }
+
+    internal static unsafe std.ls* ApplicationSharedPtrInit(std.ls* self)
+    {
+        *(int*)self = 0;
+        *(int*)((nint)self + 4) = 0;
+        return self;
+    }
+
+    internal static unsafe void DisplaySharedPtrDestroy(std.lr* self)
+    {
+        uint controlBlock = (uint)(*(int*)((nint)self + 4));
+        if (controlBlock != 0u)
+        {
+            csr(controlBlock);
+        }
+    }
+
+    internal static unsafe void ApplicationSharedPtrDestroy(std.ls* self)
+    {
+        uint controlBlock = (uint)(*(int*)((nint)self + 4));
+        if (controlBlock != 0u)
+        {
+            csr(controlBlock);
+        }
+    }
+
+    internal static unsafe std.lt* DisplayVectorGetAllocator(std.lm* self)
+    {
+        return (std.lt*)self;
+    }
+
+    internal static unsafe void DisplayVectorDestroyRange(std.lm* self, std.ll* _First, std.ll* _Last)
+    {
+        if ((nint)_First != (nint)_Last)
+        {
+            std.ll* controlBlockSlot = (std.ll*)((nint)_First + 4);
+            do
+            {
+                uint controlBlock = (uint)(*(int*)controlBlockSlot);
+                if (controlBlock != 0u)
+                {
+                    csr(controlBlock);
+                }
+                controlBlockSlot = (std.ll*)((nint)controlBlockSlot + 8);
+            }
+            while ((nint)controlBlockSlot - 4 != (nint)_Last);
+        }
+    }
+
+    internal static unsafe std.lu* ApplicationVectorGetAllocator(std.lo* self)
+    {
+        return (std.lu*)self;
+    }
+
+    internal static unsafe void ApplicationVectorDestroyRange(std.lo* self, std.ln* _First, std.ln* _Last)
+    {
+        if ((nint)_First != (nint)_Last)
+        {
+            std.ln* controlBlockSlot = (std.ln*)((nint)_First + 4);
+            do
+            {
+                uint controlBlock = (uint)(*(int*)controlBlockSlot);
+                if (controlBlock != 0u)
+                {
+                    csr(controlBlock);
+                }
+                controlBlockSlot = (std.ln*)((nint)controlBlockSlot + 8);
+            }
+            while ((nint)controlBlockSlot - 4 != (nint)_Last);
+        }
+    }
+
+    internal static unsafe std.lt* DisplayVectorValueGetAllocator(std.lv* self)
+    {
+        return (std.lt*)self;
+    }
+
+    internal static unsafe std.lu* ApplicationVectorValueGetAllocator(std.lw* self)
+    {
+        return (std.lu*)self;
+    }
+
+    internal static unsafe Zaltefen.Native.APApplication* ApplicationPtrGet(std.ln* self)
+    {
+        return (Zaltefen.Native.APApplication*)(*(int*)self);
+    }
+
+    internal static unsafe Zaltefen.Native.APDisplay* DisplayPtrGet(std.ll* self)
+    {
+        return (Zaltefen.Native.APDisplay*)(*(int*)self);
+    }
+
+    internal static unsafe void DestroyDisplayRange(std.ll* _First, std.ll* _Last, std.lt* _Al)
+    {
+        if ((nint)_First != (nint)_Last)
+        {
+            std.ll* controlBlockSlot = (std.ll*)((nint)_First + 4);
+            do
+            {
+                uint controlBlock = (uint)(*(int*)controlBlockSlot);
+                if (controlBlock != 0u)
+                {
+                    csr(controlBlock);
+                }
+                controlBlockSlot = (std.ll*)((nint)controlBlockSlot + 8);
+            }
+            while ((nint)controlBlockSlot - 4 != (nint)_Last);
+        }
+    }
+
+    internal static unsafe void DestroyApplicationRange(std.ln* _First, std.ln* _Last, std.lu* _Al)
+    {
+        if ((nint)_First != (nint)_Last)
+        {
+            std.ln* controlBlockSlot = (std.ln*)((nint)_First + 4);
+            do
+            {
+                uint controlBlock = (uint)(*(int*)controlBlockSlot);
+                if (controlBlock != 0u)
+                {
+                    csr(controlBlock);
+                }
+                controlBlockSlot = (std.ln*)((nint)controlBlockSlot + 8);
+            }
+            while ((nint)controlBlockSlot - 4 != (nint)_Last);
+        }
+    }
+
+    internal static unsafe Zaltefen.Native.APDisplay* DisplaySharedPtrGet(std.lr* self)
+    {
+        return (Zaltefen.Native.APDisplay*)(*(int*)self);
+    }
+
+    internal static unsafe Zaltefen.Native.APApplication* ApplicationSharedPtrGet(std.ls* self)
+    {
+        return (Zaltefen.Native.APApplication*)(*(int*)self);
+    }
+
+    internal static unsafe std.ll* DisplayPtrAddress(std.ll* _Ptr)
+    {
+        return _Ptr;
+    }
+
+    internal static unsafe void DisplayAllocatorDestroy(std.lt* allocator, std.ll* _Ptr)
+    {
+        uint controlBlock = (uint)(*(int*)((nint)_Ptr + 4));
+        if (controlBlock != 0u)
+        {
+            csr(controlBlock);
+        }
+    }
+
+    internal static unsafe std.ln* ApplicationPtrAddress(std.ln* _Ptr)
+    {
+        return _Ptr;
+    }
+
+    internal static unsafe void ApplicationAllocatorDestroy(std.lu* allocator, std.ln* _Ptr)
+    {
+        uint controlBlock = (uint)(*(int*)((nint)_Ptr + 4));
+        if (controlBlock != 0u)
+        {
+            csr(controlBlock);
+        }
+    }
+
+    internal static unsafe void* DisplayPtrDeletingDestructor(std.ll* self, uint flags)
+    {
+        uint controlBlock = (uint)(*(int*)((nint)self + 4));
+        if (controlBlock != 0u)
+        {
+            csr(controlBlock);
+        }
+        if ((flags & 1u) != 0u)
+        {
+            delete((void*)self, 8u);
+        }
+        return (void*)self;
+    }
+
+    internal static unsafe void* ApplicationPtrDeletingDestructor(std.ln* self, uint flags)
+    {
+        uint controlBlock = (uint)(*(int*)((nint)self + 4));
+        if (controlBlock != 0u)
+        {
+            csr(controlBlock);
+        }
+        if ((flags & 1u) != 0u)
+        {
+            delete((void*)self, 8u);
+        }
+        return (void*)self;
+    }
+
+    internal static unsafe void APWindowsInputCaptureDestroy(_APWindowsInputCapture* self)
+    {
+        if (self != null)
+        {
+            free((void*)self);
+        }
+    }
+
+    internal static unsafe _APInputCapture* APWindowsInputCaptureGetCapture(_APWindowsInputCapture* self)
+    {
+        return (_APInputCapture*)(*(int*)self);
+    }
+
+    internal static unsafe void* @new(uint size, void* _Where, w.__clr_placement_new_t tag)
+    {
+        return _Where;
+    }
+
+    internal static unsafe void SQJPEGEncoderSetImageCompression(_SQJPEGEncoder* self, float imageCompression)
+    {
+        *(float*)self = imageCompression;
+    }
+
+    internal static unsafe void* @new(uint size, void* _Where, ai.__clr_placement_new_t tag)
+    {
+        return _Where;
+    }
+
+    internal static unsafe void* @new(uint _Size, void* _Where)
+    {
+        return _Where;
+    }
+
+    internal static int AllocatorMaxSize()
+    {
+        return int.MaxValue;
+    }
+
+    internal static unsafe void* AllocateBytes(uint _Bytes)
+    {
+        return @new(_Bytes);
+    }
+
+    internal static uint ByteCount(uint _Len)
+    {
+        return _Len;
+    }
+
+    internal static unsafe void ContainerSwap(std._Container_base0* self, std._Container_base0* other)
+    {
+    }
+
+    internal static unsafe void ContainerAllocateProxy(std._Container_base0* self, std._Fake_allocator* allocator)
+    {
+    }
+
+    internal static unsafe std._Fake_proxy_ptr_impl* FakeProxyCreate(std._Fake_proxy_ptr_impl* self, std._Fake_allocator* allocator, std._Container_base0* container)
+    {
+        return self;
+    }
+
+    internal static unsafe void FakeProxyRelease(std._Fake_proxy_ptr_impl* self)
+    {
+    }
+
+    [SpecialName]
+    internal static unsafe std.ou* CopyAssign(std.ou* self, std.ou* other)
+    {
+        return self;
+    }
+
+    internal static unsafe void ArenaStringSet(google.protobuf.@internal.ArenaStringPtr* self, std.fo* default_value, std.fo* value)
+    {
+        uint current = (uint)(*(int*)self);
+        if ((nint)current == (nint)default_value)
+        {
+            cvz(self, value);
+        }
+        else
+        {
+            StringCopyAssign((std.fo*)current, value);
+        }
+    }
+
+    internal static unsafe std.fo* ArenaStringGet(google.protobuf.@internal.ArenaStringPtr* self)
+    {
+        return (std.fo*)(*(int*)self);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool ArenaStringIsDefault(google.protobuf.@internal.ArenaStringPtr* self, std.fo* default_value)
+    {
+        return *(int*)self == (nint)default_value;
+    }
+
+    internal static unsafe extensions.core_api.cast_channel.CastMessage* CastMessageCopyFrom(extensions.core_api.cast_channel.CastMessage* self, extensions.core_api.cast_channel.CastMessage* from)
+    {
+        if ((nint)self != (nint)from)
+        {
+            dgj(self, from);
+        }
+        return self;
+    }
+
+    internal static unsafe google.protobuf.Arena* CastMessageGetArena(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        return null;
+    }
+
+    internal static unsafe void CastMessageSetHasProtocolVersion(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 32;
+    }
+
+    internal static unsafe void CastMessageSetProtocolVersion(extensions.core_api.cast_channel.CastMessage* self, extensions.core_api.cast_channel.CastMessage_ProtocolVersion value)
+    {
+        *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 32;
+        *(int*)((nint)self + 36) = (int)value;
+    }
+
+    internal static unsafe void CastMessageSetHasSourceId(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 1;
+    }
+
+    internal static unsafe std.fo* CastMessageGetSourceId(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        return (std.fo*)(*(int*)((nint)self + 16));
+    }
+
+    internal static unsafe void CastMessageSetHasDestinationId(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 2;
+    }
+
+    internal static unsafe std.fo* CastMessageGetDestinationId(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        return (std.fo*)(*(int*)((nint)self + 20));
+    }
+
+    internal static unsafe void CastMessageSetHasNamespace(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 4;
+    }
+
+    internal static unsafe std.fo* CastMessageGetNamespace(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        return (std.fo*)(*(int*)((nint)self + 24));
+    }
+
+    internal static unsafe void CastMessageSetHasPayloadType(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 64;
+    }
+
+    internal static unsafe extensions.core_api.cast_channel.CastMessage_PayloadType CastMessageGetPayloadType(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        return (extensions.core_api.cast_channel.CastMessage_PayloadType)(*(int*)((nint)self + 40));
+    }
+
+    internal static unsafe void CastMessageSetPayloadType(extensions.core_api.cast_channel.CastMessage* self, extensions.core_api.cast_channel.CastMessage_PayloadType value)
+    {
+        *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 64;
+        *(int*)((nint)self + 40) = (int)value;
+    }
+
+    internal static unsafe void CastMessageSetHasPayloadUtf8(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 8;
+    }
+
+    internal static unsafe std.fo* CastMessageGetPayloadUtf8(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        return (std.fo*)(*(int*)((nint)self + 28));
+    }
+
+    internal static unsafe void CastMessageSetHasPayloadBinary(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 16;
+    }
+
+    internal static unsafe std.fo* CastMessageGetPayloadBinary(extensions.core_api.cast_channel.CastMessage* self)
+    {
+        return (std.fo*)(*(int*)((nint)self + 32));
+    }
+
+    internal static unsafe CastChannelContext* CastChannelContextRetain(CastChannelContext* castChannelContext)
+    {
+        if (castChannelContext == null)
+        {
+            return null;
+        }
+        _SQValue* lockValue = (_SQValue*)SQObjectRetain(*(int*)((nint)castChannelContext + 65828));
+        bool locked = CastChannelContextAcquireLockReal(castChannelContext, lockValue);
+        if (!locked)
+        {
+            uint weakLock = (uint)(*(int*)((nint)castChannelContext + 65788));
+            if (weakLock != 0u && SQValueGetPointer(weakLock) == null)
+            {
+                *(int*)((nint)castChannelContext + 65788) = (int)SQValueWithValueAndDestroyCallback(*(int*)((nint)castChannelContext + 65784), 0);
+                int oldLock = *(int*)((nint)castChannelContext + 65784);
+                if (oldLock != 0)
+                {
+                    *(int*)((nint)castChannelContext + 65784) = 0;
+                    CastChannelContextLockRelease(oldLock);
+                }
+                *(int*)((nint)castChannelContext + 65784) = (int)SQValueGetPointer(*(int*)((nint)castChannelContext + 65788));
+                locked = CastChannelContextAcquireLockReal(castChannelContext, lockValue);
+            }
+            if (!locked)
+            {
+                if (lockValue != null)
+                {
+                    SQObjectRelease((void*)lockValue);
+                }
+                return null;
+            }
+        }
+        int retainCount = *(int*)((nint)castChannelContext + 65824);
+        if (retainCount > 0)
+        {
+            *(int*)((nint)castChannelContext + 65824) = retainCount + 1;
+        }
+        if (!CastChannelContextReleaseLockReal(castChannelContext, lockValue))
+        {
+            if (lockValue != null)
+            {
+                SQObjectRelease((void*)lockValue);
+            }
+            return null;
+        }
+        if (lockValue != null)
+        {
+            SQObjectRelease((void*)lockValue);
+        }
+        return castChannelContext;
+    }
+
+    internal static unsafe void _CastChannelContextCloseSocketSetTimer(_SQTimer* timer, void* context)
+    {
+        if (context != null)
+        {
+            SocketSetClose((_SQSocketSet*)context);
+        }
+        SQTimerDestroy(timer);
+    }
+
+    internal static unsafe void CastProcessMessage(CastChannelContext* castChannelContext, _SQData* message)
+    {
+        CastSocketReceiveCallback(0, -1, SQDataGetBytes(message), SQDataGetLength(message), (void*)castChannelContext);
+    }
+
+    internal static unsafe void _CastSocketSendCallback(_SQSocketSet* socketSet, int tag, int sendTag, uint bytesSent, void* context)
+    {
+    }
+
+    internal static unsafe void _CastChannelContextTimerDestructionCallback(_SQTimer* timer, void* context)
+    {
+        if (context != null)
+        {
+            SQObjectRelease(context);
+        }
+    }
+
+    internal static unsafe CastMessageHandlerCallbackRegistration* CastHasNamespace(CastChannelContext* castChannelContext, _SQString* ns)
+    {
+        if (castChannelContext == null)
+        {
+            return null;
+        }
+        CastMessageHandlerCallbackRegistration* registration = (CastMessageHandlerCallbackRegistration*)(*(int*)((nint)castChannelContext + 65588));
+        while (registration != null)
+        {
+            CastMessageHandlerCallbackRegistration* next = (CastMessageHandlerCallbackRegistration*)(*(int*)((nint)registration + 12));
+            std.fo* registeredNamespace = (std.fo*)(*(int*)registration);
+            sbyte* namespaceChars = (sbyte*)registeredNamespace;
+            if (16u <= (uint)(*(int*)((nint)registeredNamespace + 20)))
+            {
+                namespaceChars = (sbyte*)(*(int*)registeredNamespace);
+            }
+            if (CStringEqualToCString(namespaceChars, SQStringCString(ns)) != 0)
+            {
+                return registration;
+            }
+            registration = next;
+        }
+        return null;
+    }
+
+    internal static unsafe CastChannelStatus CastChannelGetStatus(CastChannelContext* castChannelContext)
+    {
+        if (castChannelContext == null)
+        {
+            return (CastChannelStatus)0;
+        }
+        return (CastChannelStatus)(*(int*)((nint)castChannelContext + 65816));
+    }
+
+    internal static int CastGetVersionNumber()
+    {
+        return 3004000;
+    }
+
+    internal static unsafe uint* HasBitsWord(google.protobuf.@internal.pt* self, int index)
+    {
+        return (uint*)(index * 4 + (nint)self);
+    }
+
+    internal static unsafe std.fo* ExplicitlyConstructedGet(google.protobuf.@internal.pu* self)
+    {
+        return (std.fo*)self;
+    }
+
+    internal static unsafe int StringCompare(std.fo* self, sbyte* _Ptr)
+    {
+        sbyte* end = _Ptr;
+        while (*end != 0)
+        {
+            end += 1;
+        }
+        int length = (int)((nint)end - (nint)_Ptr);
+        sbyte* chars = (sbyte*)self;
+        if (16u <= (uint)(*(int*)((nint)self + 20)))
+        {
+            chars = (sbyte*)(*(int*)self);
+        }
+        return cyr(chars, (uint)(*(int*)((nint)self + 16)), _Ptr, (uint)length);
+    }
+
+    internal static unsafe int StringCompare(std.fo* self, std.fo* _Right)
+    {
+        sbyte* rightChars = (sbyte*)_Right;
+        if (16u <= (uint)(*(int*)((nint)_Right + 20)))
+        {
+            rightChars = (sbyte*)(*(int*)_Right);
+        }
+        sbyte* chars = (sbyte*)self;
+        if (16u <= (uint)(*(int*)((nint)self + 20)))
+        {
+            chars = (sbyte*)(*(int*)self);
+        }
+        return cyr(chars, (uint)(*(int*)((nint)self + 16)), rightChars, (uint)(*(int*)((nint)_Right + 16)));
+    }
+
+    internal static unsafe uint StringFind(std.fo* self, sbyte* _Ptr, uint _Off)
+    {
+        sbyte* end = _Ptr;
+        while (*end != 0)
+        {
+            end += 1;
+        }
+        int length = (int)((nint)end - (nint)_Ptr);
+        sbyte* chars = (sbyte*)self;
+        if (16u <= (uint)(*(int*)((nint)self + 20)))
+        {
+            chars = (sbyte*)(*(int*)self);
+        }
+        return TraitsFind(chars, (uint)(*(int*)((nint)self + 16)), _Off, _Ptr, (uint)length);
+    }
+
+    internal static unsafe uint StringFind(std.fo* self, std.fo* _Right, uint _Off)
+    {
+        sbyte* rightChars = (sbyte*)_Right;
+        if (16u <= (uint)(*(int*)((nint)_Right + 20)))
+        {
+            rightChars = (sbyte*)(*(int*)_Right);
+        }
+        sbyte* chars = (sbyte*)self;
+        if (16u <= (uint)(*(int*)((nint)self + 20)))
+        {
+            chars = (sbyte*)(*(int*)self);
+        }
+        return TraitsFind(chars, (uint)(*(int*)((nint)self + 16)), _Off, rightChars, (uint)(*(int*)((nint)_Right + 16)));
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool StringEmpty(std.fo* self)
+    {
+        return *(int*)((nint)self + 16) == 0;
+    }
+
+    internal static unsafe uint StringSize(std.fo* self)
+    {
+        return (uint)(*(int*)((nint)self + 16));
+    }
+
+    internal static unsafe uint StringLength(std.fo* self)
+    {
+        return (uint)(*(int*)((nint)self + 16));
+    }
+
+    internal static unsafe std.fo* StringReplace(std.fo* self, uint _Off, uint _Nx, sbyte* _Ptr)
+    {
+        sbyte* end = _Ptr;
+        while (*end != 0)
+        {
+            end += 1;
+        }
+        int length = (int)((nint)end - (nint)_Ptr);
+        return cxh(self, _Off, _Nx, _Ptr, (uint)length);
+    }
+
+    internal static unsafe std.fo* StringAssign(std.fo* self, sbyte* _Ptr)
+    {
+        sbyte* end = _Ptr;
+        while (*end != 0)
+        {
+            end += 1;
+        }
+        int length = (int)((nint)end - (nint)_Ptr);
+        return cxi(self, _Ptr, (uint)length);
+    }
+
+    internal static unsafe std.fo* StringCopyAssign(std.fo* self, std.fo* _Right)
+    {
+        if ((nint)self != (nint)_Right)
+        {
+            sbyte* rightChars = (sbyte*)_Right;
+            if (16u <= (uint)(*(int*)((nint)_Right + 20)))
+            {
+                rightChars = (sbyte*)(*(int*)_Right);
+            }
+            cxi(self, rightChars, (uint)(*(int*)((nint)_Right + 16)));
+        }
+        return self;
+    }
+
+    internal static unsafe std.fo* StringMoveAssign(std.fo* self, std.fo* _Right)
+    {
+        if ((nint)self != (nint)_Right)
+        {
+            cxq(self);
+            cxv(self, _Right);
+        }
+        return self;
+    }
+
+    internal static unsafe void StringValueDestroy(std.fv* self)
+    {
+    }
+
+    internal static unsafe void StringStorageDestroy(std.fz* self)
+    {
+    }
+
+    internal static unsafe std.gb* StringGetAllocator(std.fo* self)
+    {
+        return (std.gb*)self;
+    }
+
+    internal static unsafe std.gb* StringGetAllocatorConst(std.fo* self)
+    {
+        return (std.gb*)self;
+    }
+
+    internal static unsafe void StringTidyInit(std.fo* self)
+    {
+        *(int*)((nint)self + 16) = 0;
+        *(int*)((nint)self + 20) = 15;
+        *(sbyte*)self = 0;
+    }
+
+    internal static unsafe void StringCopyConstruct(std.fo* self, std.fo* _Right, std.lj tag)
+    {
+        sbyte* rightChars = (sbyte*)_Right;
+        if (16u <= (uint)(*(int*)((nint)_Right + 20)))
+        {
+            rightChars = (sbyte*)(*(int*)_Right);
+        }
+        cxi(self, rightChars, (uint)(*(int*)((nint)_Right + 16)));
+    }
+
+    internal static unsafe void StringMoveConstruct(std.fo* self, std.fo* _Right, std._Equal_allocators tag)
+    {
+        cxq(self);
+        cxv(self, _Right);
+    }
+
+    internal static unsafe void StringBufferDestroy(std.fz._Bxty* self)
+    {
+    }
+
+    internal static unsafe void StringCheckOffset(std.fz* self, uint _Off)
+    {
+        if ((uint)(*(int*)((nint)self + 16)) < _Off)
+        {
+            cyk();
+        }
+    }
+
+    internal static unsafe sbyte* StringStorageData(std.fz* self)
+    {
+        sbyte* chars = (sbyte*)self;
+        if (16u <= (uint)(*(int*)((nint)self + 20)))
+        {
+            chars = (sbyte*)(*(int*)self);
+        }
+        return chars;
+    }
+
+    internal static unsafe std.gb* AllocatorCopyConstruct(std.gb* self, std.gb* _Al)
+    {
+        return self;
+    }
+
+    internal static unsafe void CharAssign(sbyte* _Left, sbyte* _Right)
+    {
+        *_Left = *_Right;
+    }
+
+    internal static unsafe uint CharLength(sbyte* _First)
+    {
+        sbyte* end = _First;
+        while (*end != 0)
+        {
+            end += 1;
+        }
+        return (uint)(int)((nint)end - (nint)_First);
+    }
+
+    internal static unsafe sbyte* CharMove(sbyte* _First1, sbyte* _First2, uint _Count)
+    {
+        memmove((void*)_First1, (void*)_First2, _Count);
+        return _First1;
+    }
+
+    internal static unsafe uint* MaxOf(uint* _Left, uint* _Right)
+    {
+        uint* larger;
+        if ((uint)(*(int*)_Left) >= (uint)(*(int*)_Right))
+        {
+            larger = _Left;
+        }
+        else
+        {
+            larger = _Right;
+        }
+        return larger;
+    }
+
+    internal static unsafe std.gb* StringValueGetAllocator(std.fv* self)
+    {
+        return (std.gb*)self;
+    }
+
+    internal static unsafe std.gb* StringValueGetAllocatorConst(std.fv* self)
+    {
+        return (std.gb*)self;
+    }
+
+    internal static unsafe void StringSwapProxy(std.fo* self, std.fo* _Right)
+    {
+    }
+
+    internal static unsafe uint StringMaxSize(std.fo* self)
+    {
+        return 2147483647u;
+    }
+
+    internal static unsafe sbyte* CharAllocate(std.gb* allocator, uint _Count)
+    {
+        void* buffer;
+        if (_Count >= 4096u)
+        {
+            buffer = czu(_Count);
+        }
+        else if (_Count != 0u)
+        {
+            buffer = @new(_Count);
+        }
+        else
+        {
+            buffer = null;
+        }
+        return (sbyte*)buffer;
+    }
+
+    internal static unsafe uint AllocatorMaxCount(std.gb* allocator)
+    {
+        return uint.MaxValue;
+    }
+
+    internal static unsafe std.fo* StringForward(std.fo* _Arg)
+    {
+        return _Arg;
+    }
+
+    internal static unsafe extensions.core_api.cast_channel.CastMessage* CastMessageForward(extensions.core_api.cast_channel.CastMessage* _Arg)
+    {
+        return _Arg;
+    }
+
+    internal static unsafe uint* MinOf(uint* _Left, uint* _Right)
+    {
+        uint* smaller;
+        if ((uint)(*(int*)_Right) >= (uint)(*(int*)_Left))
+        {
+            smaller = _Left;
+        }
+        else
+        {
+            smaller = _Right;
+        }
+        return smaller;
+    }
+
+    internal static unsafe uint TraitsFind(sbyte* _Haystack, uint _Hay_size, uint _Start_at, sbyte* _Needle, uint _Needle_size)
+    {
+        if (_Needle_size > _Hay_size || _Start_at > _Hay_size - _Needle_size)
+        {
+            return uint.MaxValue;
+        }
+        if (_Needle_size == 0u)
+        {
+            return _Start_at;
+        }
+        sbyte* searchEnd = _Haystack + (_Hay_size - _Needle_size) + 1;
+        sbyte* candidate = _Haystack + _Start_at;
+        sbyte firstChar = *_Needle;
+        while (true)
+        {
+            sbyte* match = null;
+            for (uint remaining = (uint)(searchEnd - candidate); remaining != 0u; remaining--, candidate++)
+            {
+                if (*candidate == firstChar)
+                {
+                    match = candidate;
+                    break;
+                }
+            }
+            if (match == null)
+            {
+                return uint.MaxValue;
+            }
+            uint matched = 0u;
+            while (matched < _Needle_size && match[matched] == _Needle[matched])
+            {
+                matched++;
+            }
+            if (matched == _Needle_size)
+            {
+                return (uint)(int)((nint)match - (nint)_Haystack);
+            }
+            candidate = match + 1;
+        }
+    }
+
+    internal static unsafe std.fo* StringMove(std.fo* _Val)
+    {
+        return _Val;
+    }
+
+    internal static unsafe std.fo* StringForwardValue(std.fo* _Val)
+    {
+        return _Val;
+    }
+
+    internal static unsafe std.gb* AllocatorForward(std.gb* _Arg)
+    {
+        return _Arg;
+    }
+
+    internal static unsafe void CharPointerDestroy(sbyte** _Obj)
+    {
+    }
+
+    internal static unsafe std.fz* StringStorageMove(std.fz* _Val)
+    {
+        return _Val;
+    }
+
+    internal static unsafe void AllocatorSwap(std.gb* _Left, std.gb* _Right)
+    {
+    }
+
+    internal static unsafe void CharPointerConstruct(sbyte** _Obj, sbyte** value)
+    {
+        *(int*)_Obj = *(int*)value;
+    }
+
+    internal static unsafe void CharPointerMoveConstruct(sbyte** _Obj, sbyte** value)
+    {
+        *(int*)_Obj = *(int*)value;
+    }
+
+    internal static unsafe void AllocatorMoveAssign(std.gb* _Left, std.gb* _Right)
+    {
+    }
+
+    internal static unsafe std.fz* StringStorageForward(std.fz* _Val)
+    {
+        return _Val;
+    }
+
+    internal static uint AllocationSize(uint _Count)
+    {
+        return _Count;
+    }
+
+    internal static unsafe void* AllocateBytesAligned(uint _Bytes)
+    {
+        if (_Bytes >= 4096u)
+        {
+            return czu(_Bytes);
+        }
+        if (_Bytes != 0u)
+        {
+            return @new(_Bytes);
+        }
+        return null;
+    }
+
+    internal static unsafe std.gb* AllocatorSelectOnCopy(std.gb* self)
+    {
+        return self;
+    }
+
+    internal static unsafe sbyte* CharFind(sbyte* _First, uint _Count, sbyte* _Ch)
+    {
+        sbyte target = *_Ch;
+        sbyte* current = _First;
+        for (uint remaining = _Count; remaining != 0u; remaining--, current++)
+        {
+            if (*current == target)
+            {
+                return current;
+            }
+        }
+        return null;
+    }
+
+    internal static unsafe int CharCompare(sbyte* _First1, sbyte* _First2, uint _Count)
+    {
+        for (uint index = 0u; index < _Count; index++)
+        {
+            byte left = ((byte*)_First1)[index];
+            byte right = ((byte*)_First2)[index];
+            if (left < right)
+            {
+                return -1;
+            }
+            if (left > right)
+            {
+                return 1;
+            }
+        }
+        return 0;
+    }
+
+    internal static unsafe std.fz._Bxty* StringBufferInit(std.fz._Bxty* self)
+    {
+        *(int*)self = 0;
+        return self;
+    }
+}
