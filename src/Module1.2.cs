@@ -13,7 +13,7 @@ internal partial class Module1
                 _SQString* filePath = APMediaCaptureGetMediaFilePath(self);
                 if (filePath != null)
                 {
-                    APMediaPlaylistSetPositionForFile(*(int*)((nint)self + 88), filePath, *(double*)((nint)self + 72), shouldSave);
+                    APMediaPlaylistSetPositionForFile(*(_APMediaPlaylist**)((nint)self + 88), filePath, *(double*)((nint)self + 72), shouldSave);
                 }
             }
         }
@@ -31,18 +31,18 @@ internal partial class Module1
 
     internal static unsafe _SQData* APMediaCaptureGetPhotoData(_APMediaCapture* self)
     {
-        return APHLSServerGetPhotoDataForFile(*(int*)((nint)self + 24), (uint)(*(int*)((nint)self + 28)));
+        return APHLSServerGetPhotoDataForFile(*(_APHLSServer**)((nint)self + 24), (uint)(*(int*)((nint)self + 28)));
     }
 
     internal static unsafe void MediaPlaylistRemoveFileCallback(_APMediaPlaylist* self, uint fileTag, void* context)
     {
         if (fileTag == uint.MaxValue)
         {
-            APHLSServerRemoveAllMediaFiles(*(int*)((nint)context + 24));
+            APHLSServerRemoveAllMediaFiles(*(_APHLSServer**)((nint)context + 24));
         }
         else
         {
-            APHLSServerRemoveMediaFile(*(int*)((nint)context + 24), fileTag);
+            APHLSServerRemoveMediaFile(*(_APHLSServer**)((nint)context + 24), fileTag);
         }
     }
 
@@ -50,7 +50,7 @@ internal partial class Module1
     {
         if (*(int*)((nint)context + 88) != 0)
         {
-            APMediaPlaylistSetPreviewListForFile(*(int*)((nint)context + 88), mediaURL, APHLSServerGetPreviewListForFile(server, (uint)(*(int*)((nint)context + 28))));
+            APMediaPlaylistSetPreviewListForFile(*(_APMediaPlaylist**)((nint)context + 88), mediaURL, APHLSServerGetPreviewListForFile(server, (uint)(*(int*)((nint)context + 28))));
         }
     }
 
@@ -59,7 +59,7 @@ internal partial class Module1
         uint playlist = (uint)(*(int*)((nint)context + 88));
         if (playlist != 0u)
         {
-            APMediaPlaylistSetPreviewForFile(playlist, mediaURL, preview);
+            APMediaPlaylistSetPreviewForFile((_APMediaPlaylist*)playlist, mediaURL, preview);
         }
     }
 
@@ -545,21 +545,21 @@ internal partial class Module1
         {
             return null;
         }
-        _SQValue* lockValue = (_SQValue*)SQObjectRetain(*(int*)((nint)castChannelContext + 65828));
+        _SQValue* lockValue = (_SQValue*)SQObjectRetain(*(void**)((nint)castChannelContext + 65828));
         bool locked = CastChannelContextAcquireLockReal(castChannelContext, lockValue);
         if (!locked)
         {
             uint weakLock = (uint)(*(int*)((nint)castChannelContext + 65788));
-            if (weakLock != 0u && SQValueGetPointer(weakLock) == null)
+            if (weakLock != 0u && SQValueGetPointer((_SQValue*)weakLock) == null)
             {
-                *(int*)((nint)castChannelContext + 65788) = (int)SQValueWithValueAndDestroyCallback(*(int*)((nint)castChannelContext + 65784), 0);
+                *(int*)((nint)castChannelContext + 65788) = (int)SQValueWithValueAndDestroyCallback(*(void**)((nint)castChannelContext + 65784), null);
                 int oldLock = *(int*)((nint)castChannelContext + 65784);
                 if (oldLock != 0)
                 {
                     *(int*)((nint)castChannelContext + 65784) = 0;
-                    CastChannelContextLockRelease(oldLock);
+                    CastChannelContextLockRelease((void*)oldLock);
                 }
-                *(int*)((nint)castChannelContext + 65784) = (int)SQValueGetPointer(*(int*)((nint)castChannelContext + 65788));
+                *(int*)((nint)castChannelContext + 65784) = (int)SQValueGetPointer(*(_SQValue**)((nint)castChannelContext + 65788));
                 locked = CastChannelContextAcquireLockReal(castChannelContext, lockValue);
             }
             if (!locked)
@@ -602,7 +602,7 @@ internal partial class Module1
 
     internal static unsafe void CastProcessMessage(CastChannelContext* castChannelContext, _SQData* message)
     {
-        CastSocketReceiveCallback(0, -1, SQDataGetBytes(message), SQDataGetLength(message), (void*)castChannelContext);
+        CastSocketReceiveCallback(null, -1, SQDataGetBytes(message), SQDataGetLength(message), (void*)castChannelContext);
     }
 
     internal static unsafe void _CastSocketSendCallback(_SQSocketSet* socketSet, int tag, int sendTag, uint bytesSent, void* context)

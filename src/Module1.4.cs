@@ -109,7 +109,7 @@ internal partial class Module1
 		uint num = (uint)(*(int*)((long)self + 128));
 		if (num != 0u)
 		{
-			result = SQTimerGetDurationSinceStart(num);
+			result = SQTimerGetDurationSinceStart((_SQTimer*)num);
 		}
 		LeaveCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
 		return result;

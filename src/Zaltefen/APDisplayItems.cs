@@ -4,6 +4,11 @@ namespace Zaltefen
 {
     public static class APDisplayItems
     {
+        public static System.Collections.Generic.List<APDisplay> GetDisplays()
+        {
+            throw new System.NotImplementedException("capture");
+        }
+
         public static void SetExtendedDisplayRunning(bool running)
         {
             unsafe

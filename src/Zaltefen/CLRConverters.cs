@@ -32,5 +32,17 @@ namespace Zaltefen
             return result;
         }
 
+        public static unsafe _SQString* CLRStringToSQString(string instring)
+        {
+            if (instring == null)
+            {
+                return null;
+            }
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(instring);
+            fixed (byte* p = bytes)
+            {
+                return (_SQString*)Module1.SQBytesCreate(_SQObjectType.SQObjectTypeString, p, (uint)bytes.Length);
+            }
+        }
     }
 }

@@ -213,6 +213,12 @@ namespace Zaltefen
 				GC.KeepAlive(this);
 				return null;
 			}
+			set
+			{
+				Module1.SQObjectRelease(*(_SQString**)DeviceField(IdOffset));
+				*(_SQString**)DeviceField(IdOffset) = Module1.dbv(value);
+				GC.KeepAlive(this);
+			}
 		}
 
 		public unsafe string Identifier

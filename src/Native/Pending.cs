@@ -1,0 +1,120 @@
+// Members whose issues have not landed yet: each names its group.
+using System;
+
+internal partial class Module1
+{
+	private static Exception Pending(string group) => new NotImplementedException(group);
+
+	// discovery
+	internal static unsafe _SQList* APConnectionControllerGetDevices(__APConnectionController* controller) => throw Pending("discovery");
+	internal static unsafe void APConnectionControllerRefreshMDNS(__APConnectionController* controller) => throw Pending("discovery");
+	internal static unsafe void APConnectionControllerRestartMDNSService(__APConnectionController* controller, bool restartBrowse) => throw Pending("discovery");
+	internal static unsafe void APConnectionControllerSetIsDeviceListVisible(__APConnectionController* controller, bool isVisible) => throw Pending("discovery");
+	internal static unsafe void SQMDNSEnumerateStopInternal(_SQMDNSEnumerate* self, int removeServices) => throw Pending("discovery");
+	internal static unsafe bool _SQMDNSParseMirroringMDNSRecord(__APDevice* device, void* txtRecord, uint length) => throw Pending("discovery");
+	internal static unsafe void BrowseReply(_DNSServiceRef_t* serviceRef, uint flags, uint interfaceIndex, int error, sbyte* name, sbyte* type, sbyte* domain, _SQMDNSEnumerate* self, int attempt) => throw Pending("discovery");
+
+	// connect
+	internal static unsafe void APConnectionControllerClearDeviceErrorState(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerClearRecentDevices(__APConnectionController* controller) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerConnectToDevice(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerConnectToDeviceWithAudio(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
+	internal static unsafe __APDevice* APConnectionControllerConnectToDeviceWithCode(__APConnectionController* controller, sbyte* code) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerDisconnectAllDevices(__APConnectionController* controller) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerDisconnectAudioFromDevice(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerDisconnectFromDevice(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
+	internal static unsafe _SQString* APConnectionControllerErrorMessageForDevice(__APDevice* device, APConnectionControllerErrorType type) => throw Pending("connect");
+	internal static unsafe float APConnectionControllerGetVolumeLevel(__APConnectionController* controller) => throw Pending("connect");
+	internal static unsafe int APConnectionControllerIsAnyDeviceConnected(__APConnectionController* controller) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerRemoveRecentDevice(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerSetRecentDevices(__APConnectionController* controller, _SQList* devices) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerSetSavedPasswordForDevice(__APConnectionController* controller, _SQString* password, __APDevice* device, bool savePassword) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerSetUnderscanForDevice(__APConnectionController* controller, float underscan, __APDevice* device) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerSetVolumeLevel(__APConnectionController* controller, float volumeLevel) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerSetVolumeLevelForDevice(__APConnectionController* controller, float volumeLevel, __APDevice* device) => throw Pending("connect");
+	internal static unsafe void APConnectionControllerStoreValueInKVStore(__APConnectionController* controller, _SQString* key, _SQString* value, bool useSecure, bool deferPersist) => throw Pending("connect");
+	internal static unsafe _SQString* APConnectionControllerGetValueFromKVStoreAsString(__APConnectionController* controller, _SQString* key, bool useSecure) => throw Pending("connect");
+	internal static unsafe sbyte* APRFBase30DecodeIP(sbyte* code) => throw Pending("connect");
+	internal static unsafe sbyte* APRFBase30EncodeIP(sbyte* ipAddress) => throw Pending("connect");
+	internal static unsafe _SQString* GetIPAddress() => throw Pending("connect");
+	internal static unsafe _SQList* APDeviceAppend(_SQList* list, __APDevice* device) => throw Pending("connect");
+	internal static unsafe int APDeviceIsConnected(__APDevice* device) => throw Pending("connect");
+	internal static unsafe int APDeviceIsConnecting(__APDevice* device) => throw Pending("connect");
+	internal static unsafe int APDeviceIsMediaCapable(__APDevice* device) => throw Pending("connect");
+
+	// capture
+	internal static unsafe SQCaptureType APConnectionControllerGetCaptureType(__APConnectionController* controller) => throw Pending("capture");
+	internal static unsafe int APConnectionControllerGetIsAudioOnly(__APConnectionController* controller) => throw Pending("capture");
+	internal static unsafe bool APConnectionControllerGetShowMouse(__APConnectionController* controller) => throw Pending("capture");
+	internal static unsafe bool APConnectionControllerGetStretchAppsToFillScreen(__APConnectionController* controller) => throw Pending("capture");
+	internal static unsafe void APConnectionControllerSetCaptureType(__APConnectionController* controller, SQCaptureType type) => throw Pending("capture");
+	internal static unsafe void APConnectionControllerSetMirrorCaptureInfo(__APConnectionController* controller, _APVideoWindowsCaptureInfo* info) => throw Pending("capture");
+	internal static unsafe void APConnectionControllerSetAudioOnly(__APConnectionController* controller, byte isAudioOnly) => throw Pending("capture");
+	internal static unsafe void APConnectionControllerSetDeferStatsPersistance(__APConnectionController* controller, bool defer) => throw Pending("capture");
+	internal static unsafe void APConnectionControllerSetDesiredFPS(__APConnectionController* controller, float fps) => throw Pending("capture");
+	internal static unsafe void APConnectionControllerSetForce720p(__APConnectionController* controller, byte force) => throw Pending("capture");
+	internal static unsafe void APConnectionControllerSetPRD(__APConnectionController* controller, int prd) => throw Pending("capture");
+	internal static unsafe void APConnectionControllerSetResourcePath(__APConnectionController* controller, sbyte* path) => throw Pending("capture");
+	internal static unsafe void APConnectionControllerSetShowMouse(__APConnectionController* controller, bool showMouse) => throw Pending("capture");
+	internal static unsafe void APConnectionControllerSetIsNetworkReachable(__APConnectionController* controller, bool reachable) => throw Pending("capture");
+	internal static void APDisplayItemsSetExtendedDisplayRunning(bool running) => throw Pending("capture");
+	internal static bool APDisplayItemsIsExtendedDisplayRunning() => throw Pending("capture");
+	internal static void APDisplayItemsUpdateDisplays() => throw Pending("capture");
+	internal static int APDisplayItemsGlobalMonitorCount() => throw Pending("capture");
+	internal static unsafe int APDisplayItemsMonitorForHWND(HWND__* hwnd) => throw Pending("capture");
+	internal static int APDisplayItemsMonitorForRect(tagRECT rect) => throw Pending("capture");
+	internal static unsafe HMONITOR__* APDisplayItemsHandleForMonitorAtIndex(int index) => throw Pending("capture");
+	internal static unsafe bool APDisplayItemsHasClippedContentForWindow(HWND__* window) => throw Pending("capture");
+	internal static tagRECT APDisplayItemsRectForMonitorAtIndex(int index) => throw Pending("capture");
+	internal static unsafe void APDisplayItemsResolutionForMonitorAtIndex(int index, int* width, int* height) => throw Pending("capture");
+	internal static unsafe void APDisplayItemsGetExcludeList(int* winCount, void** winList, HWND__* selectedApp, bool hideHostProcess) => throw Pending("capture");
+
+	// media
+	internal static unsafe void APConnectionControllerClearRecentMediaSources(__APConnectionController* controller) => throw Pending("media");
+	internal static unsafe int APConnectionControllerGetIsMediaOnly(__APConnectionController* controller) => throw Pending("media");
+	internal static unsafe double APConnectionControllerGetMediaDuration(__APConnectionController* controller) => throw Pending("media");
+	internal static unsafe _SQString* APConnectionControllerGetMediaLocation(__APConnectionController* controller) => throw Pending("media");
+	internal static unsafe int APConnectionControllerGetPlayPauseStatus(__APConnectionController* controller) => throw Pending("media");
+	internal static unsafe _SQArray* APConnectionControllerGetRecentMediaSources(__APConnectionController* controller) => throw Pending("media");
+	internal static unsafe void APConnectionControllerSetMediaOnly(__APConnectionController* controller, byte isMedia) => throw Pending("media");
+	internal static unsafe void APConnectionControllerSetMediaOnlyLocation(__APConnectionController* controller, _SQString* location) => throw Pending("media");
+	internal static unsafe void APConnectionControllerSetMediaPosition(__APConnectionController* controller, double position) => throw Pending("media");
+	internal static unsafe void APConnectionControllerSetPlayState(__APConnectionController* controller, byte isPlaying) => throw Pending("media");
+	internal static unsafe void APConnectionControllerSetSubtitleLanguage(__APConnectionController* controller, _SQString* language) => throw Pending("media");
+	internal static unsafe void APConnectionControllerSetSubtitleState(__APConnectionController* controller, int subtitleOptions) => throw Pending("media");
+
+	// remote
+	internal static unsafe void APConnectionControllerDenyRemotePairing(__APConnectionController* controller) => throw Pending("remote");
+	internal static unsafe _SQDictionary* APConnectionControllerGetPairedRemotes(__APConnectionController* controller) => throw Pending("remote");
+	internal static unsafe bool APConnectionControllerIsRemoteConnected(__APConnectionController* controller) => throw Pending("remote");
+	internal static unsafe bool APConnectionControllerIsRemoteEnabled(__APConnectionController* controller) => throw Pending("remote");
+	internal static unsafe void APConnectionControllerVerifyRemoteAuthCode(__APConnectionController* controller, _SQString* code) => throw Pending("remote");
+	internal static unsafe void APConnectionControllerSetRemoteEnabled(__APConnectionController* controller, bool enable) => throw Pending("remote");
+	internal static unsafe void APConnectionControllerUnpairRemote(__APConnectionController* controller, int remoteId) => throw Pending("remote");
+
+	// services
+	internal static unsafe void SQInAppAdControllerCheckAds(_SQInAppAdController* controller) => throw Pending("services");
+	internal static unsafe void SQInAppAdControllerClearIgnoredAds(_SQInAppAdController* controller) => throw Pending("services");
+	internal static unsafe void SQInAppAdControllerIgnoreAd(_SQInAppAdController* controller, _SQString* imageURL) => throw Pending("services");
+	internal static unsafe ZaltefenLicense* APConnectionControllerValidateAndReturnLicense(sbyte* key) => throw Pending("services");
+	internal static unsafe _SQString* SQWindowsAudioNotificationClientGetZaltefenVADDeviceId(_SQWindowsAudioNotificationClient* client) => throw Pending("services");
+	internal static unsafe _SQString* SQWindowsAudioNotificationClientGetDefaultDeviceId(_SQWindowsAudioNotificationClient* client, SQWindowsAudioDeviceType type) => throw Pending("services");
+}
+
+namespace AirParrotNative
+{
+	public partial class AirParrotNative
+	{
+		private unsafe void UpdateControllerWithSelectedSource(_APVideoWindowsCaptureInfo* info) => throw new NotImplementedException("capture");
+		private bool UpdateNetworkData() => throw new NotImplementedException("capture");
+	}
+}
+
+namespace Zaltefen
+{
+	public sealed partial class APApplication
+	{
+		public unsafe APApplication(Zaltefen.Native.APApplication* application, APApplication parent) => throw new NotImplementedException("capture");
+	}
+
+}

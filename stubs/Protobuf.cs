@@ -1,0 +1,73 @@
+// Replaces protobuf's arena strings and the generated cast-channel message: has-bits at 8, the
+// four string fields at 16, 20, 24 and 28, the binary payload at 32, the version at 36 and the
+// payload type at 40.
+using System.Runtime.InteropServices;
+
+namespace google.protobuf
+{
+	internal struct Arena { }
+}
+
+namespace google.protobuf.@internal
+{
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct ArenaStringPtr { }
+
+	internal struct pt { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct pu { }
+}
+
+namespace extensions.core_api.cast_channel
+{
+	[StructLayout(LayoutKind.Sequential, Size = 44)]
+	internal struct CastMessage { }
+
+	internal enum CastMessage_ProtocolVersion { CASTV2_1_0 = 0 }
+
+	internal enum CastMessage_PayloadType { STRING = 0, BINARY = 1 }
+}
+
+internal partial class Module1
+{
+	// Points the field at a new string holding a copy of the value.
+	internal static unsafe void cvz(google.protobuf.@internal.ArenaStringPtr* self, std.fo* value)
+	{
+		std.fo* copy = (std.fo*)malloc(24);
+		StringTidyInit(copy);
+		StringCopyAssign(copy, value);
+		*(std.fo**)self = copy;
+	}
+
+	// MergeFrom: the fields that the source has.
+	internal static unsafe void dgj(extensions.core_api.cast_channel.CastMessage* self, extensions.core_api.cast_channel.CastMessage* from)
+	{
+		int hasBits = *(int*)((byte*)from + 8);
+		for (int field = 0; field < 5; field++)
+		{
+			if ((hasBits & (1 << field)) != 0)
+			{
+				google.protobuf.@internal.ArenaStringPtr* target = (google.protobuf.@internal.ArenaStringPtr*)((byte*)self + 16 + 4 * field);
+				std.fo* source = *(std.fo**)((byte*)from + 16 + 4 * field);
+				if (*(void**)target == null)
+				{
+					cvz(target, source);
+				}
+				else
+				{
+					StringCopyAssign(ArenaStringGet(target), source);
+				}
+			}
+		}
+		if ((hasBits & 32) != 0)
+		{
+			CastMessageSetProtocolVersion(self, (extensions.core_api.cast_channel.CastMessage_ProtocolVersion)(*(int*)((byte*)from + 36)));
+		}
+		if ((hasBits & 64) != 0)
+		{
+			CastMessageSetPayloadType(self, CastMessageGetPayloadType(from));
+		}
+		*(int*)((byte*)self + 8) |= hasBits;
+	}
+}
