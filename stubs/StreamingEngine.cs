@@ -171,32 +171,9 @@ internal partial class Module1
 	{
 	}
 
-	// A literal address stays; a host name becomes its first IPv4 address.
 	internal static unsafe _SQString* APOMediaConnectionResolveServerAddress(_SQString* serverAddress)
 	{
-		string host = dbt(serverAddress);
-		if (host == null)
-		{
-			return null;
-		}
-		if (System.Net.IPAddress.TryParse(host, out System.Net.IPAddress address))
-		{
-			return dbv(address.ToString());
-		}
-		try
-		{
-			foreach (System.Net.IPAddress candidate in System.Net.Dns.GetHostAddresses(host))
-			{
-				if (candidate.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
-				{
-					return dbv(candidate.ToString());
-				}
-			}
-		}
-		catch (System.Net.Sockets.SocketException)
-		{
-		}
-		return null;
+		return serverAddress == null ? null : SQMDNSResolveHostAddress(dbt(serverAddress));
 	}
 
 	internal static unsafe void APOMediaConnectionProcessPinPairSetup(_APOAirPlayMediaConnection* self, int step, _SQSocketSet* socketSet, int tag)

@@ -35,6 +35,27 @@ namespace AirParrotNative
         {
             this.currentDevices = null;
             this.lastSelectedApplication = (HWND__*)0;
+            this.lastActiveRect = new APRect();
+            this.voidContextHandle = GCHandle.Alloc(this);
+            void* context = GCHandle.ToIntPtr(this.voidContextHandle).ToPointer();
+            APConnectionControllerCallbacks callbacks = new APConnectionControllerCallbacks
+            {
+                didUpdateDeviceList = (delegate*<__APConnectionController*, void*, void>)&Module1.ConnectionControllerDidUpdateDeviceList,
+                displayError = (delegate*<__APConnectionController*, _SQString*, APConnectionControllerErrorType, __APDevice*, void*, void>)&Module1.ConnectionControllerDisplayError,
+                didConnect = (delegate*<__APConnectionController*, __APDevice*, void*, void>)&Module1.DispatchDidConnect,
+                didDisconnect = (delegate*<__APConnectionController*, __APDevice*, APConnectionControllerErrorType, void*, void>)&Module1.DispatchDidDisconnect,
+                saveRecentDevices = (delegate*<__APConnectionController*, _SQList*, void*, void>)&Module1.DispatchSaveRecentDevices,
+                wantsPassword = (delegate*<__APConnectionController*, __APDevice*, void*, void>)&Module1.DispatchWantsPassword,
+                statusUpdate = (delegate*<__APConnectionController*, byte, byte, byte, double, double, _SQPixelBuffer*, _APOMediaPlayState, void*, void>)&Module1.DispatchStatusUpdate,
+                hasStats = (delegate*<__APConnectionController*, _SQString*, void*, void>)&Module1.DispatchHasStats,
+                lostContent = (delegate*<__APConnectionController*, sbyte*, void*, void>)&Module1.DispatchLostContent,
+                remoteAuthorization = (delegate*<__APConnectionController*, _SQString*, int, void*, void>)&Module1.DispatchRemoteAuthorization,
+                remoteDidConnect = (delegate*<__APConnectionController*, _SQString*, int, void*, void>)&Module1.DispatchRemoteDidConnect,
+                remoteDidDisconnect = (delegate*<__APConnectionController*, int, void*, void>)&Module1.DispatchRemoteDidDisconnect,
+            };
+            this.controller = Module1.APConnectionControllerCreate(&callbacks, context);
+            this.adController = Module1.SQInAppAdControllerCreate(&Module1.DispatchDisplayAd, context);
+            this.audioNotificationClient = Module1.SQWindowsAudioNotificationClientCreate(&Module1.DispatchVadDeviceAdded, &Module1.DispatchVadDeviceRemoved, context);
         }
 
         // Methods

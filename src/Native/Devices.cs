@@ -35,6 +35,7 @@ internal partial class Module1
 		SQObjectRelease(device->friendlyName);
 		SQObjectRelease(device->macAddress);
 		SQObjectRelease(device->roomName);
+		SQObjectRelease(device->model);
 		free(device);
 	}
 

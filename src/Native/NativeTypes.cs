@@ -95,6 +95,7 @@ public unsafe struct __APDevice
 	[FieldOffset(44)] public byte hasPin;
 	[FieldOffset(45)] public byte hasPassword;
 	[FieldOffset(48)] public _SQString* savedPassword;
+	[FieldOffset(52)] public _SQString* model;
 	[FieldOffset(88)] public int supportedProtocols;
 	[FieldOffset(120)] public byte errorType;
 	[FieldOffset(121)] public byte isActive;
@@ -123,7 +124,11 @@ internal unsafe struct _SQMDNSEnumerate
 	[FieldOffset(0)] public byte isRunning;
 	[FieldOffset(6)] public byte isMdnsResponderServiceRunning;
 	[FieldOffset(8)] public byte isListVisible;
+	[FieldOffset(12)] public void* listChanged;
+	[FieldOffset(16)] public void* context;
 	[FieldOffset(24)] public byte listFlag;
+	[FieldOffset(28)] public ulong listHash;
+	[FieldOffset(36)] public _DNSServiceRef_t* browseRef;
 	[FieldOffset(60)] public _RTL_CRITICAL_SECTION listLock;
 	[FieldOffset(84)] public _RTL_CRITICAL_SECTION timerLock;
 	[FieldOffset(120)] public double browseTimeInterval;
@@ -139,11 +144,6 @@ internal unsafe struct _SQMDNSEnumerate
 	[FieldOffset(166)] public byte disableDeviceIDNormalization;
 }
 
-public struct __APConnectionController { }
-internal struct _SQMDNSServiceRef { }
-internal struct _DNSServiceRef_t { }
-internal struct _SQInAppAdController { }
-internal struct _SQWindowsAudioNotificationClient { }
 internal struct _SQHTTPRequestManager { }
 internal struct _APNetworkClient { }
 internal struct _APVideoWindowsCapture { }

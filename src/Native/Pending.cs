@@ -6,13 +6,6 @@ internal partial class Module1
 	private static Exception Pending(string group) => new NotImplementedException(group);
 
 	// discovery
-	internal static unsafe _SQList* APConnectionControllerGetDevices(__APConnectionController* controller) => throw Pending("discovery");
-	internal static unsafe void APConnectionControllerRefreshMDNS(__APConnectionController* controller) => throw Pending("discovery");
-	internal static unsafe void APConnectionControllerRestartMDNSService(__APConnectionController* controller, bool restartBrowse) => throw Pending("discovery");
-	internal static unsafe void APConnectionControllerSetIsDeviceListVisible(__APConnectionController* controller, bool isVisible) => throw Pending("discovery");
-	internal static unsafe void SQMDNSEnumerateStopInternal(_SQMDNSEnumerate* self, int removeServices) => throw Pending("discovery");
-	internal static unsafe bool _SQMDNSParseMirroringMDNSRecord(__APDevice* device, void* txtRecord, uint length) => throw Pending("discovery");
-	internal static unsafe void BrowseReply(_DNSServiceRef_t* serviceRef, uint flags, uint interfaceIndex, int error, sbyte* name, sbyte* type, sbyte* domain, _SQMDNSEnumerate* self, int attempt) => throw Pending("discovery");
 
 	// connect
 	internal static unsafe void APConnectionControllerClearDeviceErrorState(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
