@@ -25,11 +25,6 @@ internal partial class Module1
 	internal static unsafe void APConnectionControllerSetUnderscanForDevice(__APConnectionController* controller, float underscan, __APDevice* device) => throw Pending("connect");
 	internal static unsafe void APConnectionControllerSetVolumeLevel(__APConnectionController* controller, float volumeLevel) => throw Pending("connect");
 	internal static unsafe void APConnectionControllerSetVolumeLevelForDevice(__APConnectionController* controller, float volumeLevel, __APDevice* device) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerStoreValueInKVStore(__APConnectionController* controller, _SQString* key, _SQString* value, bool useSecure, bool deferPersist) => throw Pending("connect");
-	internal static unsafe _SQString* APConnectionControllerGetValueFromKVStoreAsString(__APConnectionController* controller, _SQString* key, bool useSecure) => throw Pending("connect");
-	internal static unsafe sbyte* APRFBase30DecodeIP(sbyte* code) => throw Pending("connect");
-	internal static unsafe sbyte* APRFBase30EncodeIP(sbyte* ipAddress) => throw Pending("connect");
-	internal static unsafe _SQString* GetIPAddress() => throw Pending("connect");
 	internal static unsafe _SQList* APDeviceAppend(_SQList* list, __APDevice* device) => throw Pending("connect");
 	internal static unsafe int APDeviceIsConnected(__APDevice* device) => throw Pending("connect");
 	internal static unsafe int APDeviceIsConnecting(__APDevice* device) => throw Pending("connect");
