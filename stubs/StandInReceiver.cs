@@ -1,6 +1,9 @@
 // Stand-in for a receiver (a mirroring and media device): it listens on the loopback address
 // and the port it is given (0 takes a free one) and registers itself through the DNS-SD
-// stand-in with a TXT record of its id, features, model and password flag.
+// stand-in with a TXT record of its id, features, model and password flag. A sender opens a
+// connection with the line "CONNECT <mirror|audio> <password or ->" and is answered "OK",
+// "PASSWORD" (none or a wrong one) or "BUSY" (another sender mirrors to it); then it may send
+// "VOLUME <level>" lines until it closes the connection.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -25,6 +28,7 @@ namespace Zaltefen.Stubs
 			listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.BeginAcceptTcpClient(Accept, null);
 			List<byte> txt = new List<byte>();
 			foreach (string entry in new[] { "deviceid=" + deviceId, "features=0x" + features.ToString("X"), "model=StandInReceiver1,1", "pw=" + (password != null ? "1" : "0") })
 			{
@@ -44,6 +48,73 @@ namespace Zaltefen.Stubs
 		public string DeviceId { get; }
 		public string Password { get; }
 		public int Port { get; }
+		public float Volume { get; private set; } = 1f;
+		public int Senders { get { lock (senders) { return senders.Count; } } }
+
+		private readonly List<TcpClient> senders = new List<TcpClient>();
+		private TcpClient mirroringSender;
+
+		private void Accept(IAsyncResult result)
+		{
+			TcpClient client;
+			try
+			{
+				client = listener.EndAcceptTcpClient(result);
+				listener.BeginAcceptTcpClient(Accept, null);
+			}
+			catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
+			{
+				return;
+			}
+			new System.Threading.Thread(() => Serve(client)) { IsBackground = true }.Start();
+		}
+
+		private void Serve(TcpClient client)
+		{
+			using (client)
+			using (System.IO.StreamReader reader = new System.IO.StreamReader(client.GetStream()))
+			using (System.IO.StreamWriter writer = new System.IO.StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" })
+			{
+				try
+				{
+					string[] request = (reader.ReadLine() ?? "").Split(new[] { ' ' }, 3);
+					if (request.Length != 3 || request[0] != "CONNECT")
+					{
+						return;
+					}
+					bool mirroring = request[1] == "mirror";
+					lock (senders)
+					{
+						string answer = Password != null && request[2] != Password ? "PASSWORD" : (mirroring && mirroringSender != null ? "BUSY" : "OK");
+						writer.WriteLine(answer);
+						if (answer != "OK")
+						{
+							return;
+						}
+						senders.Add(client);
+						mirroringSender = mirroring ? client : mirroringSender;
+					}
+					for (string line; (line = reader.ReadLine()) != null;)
+					{
+						if (line.StartsWith("VOLUME ") && float.TryParse(line.Substring(7), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float volume))
+						{
+							Volume = volume;
+						}
+					}
+				}
+				catch (System.IO.IOException)
+				{
+				}
+				finally
+				{
+					lock (senders)
+					{
+						senders.Remove(client);
+						mirroringSender = mirroringSender == client ? null : mirroringSender;
+					}
+				}
+			}
+		}
 
 		public void Dispose()
 		{
@@ -53,6 +124,10 @@ namespace Zaltefen.Stubs
 				registration = null;
 			}
 			listener.Stop();
+			lock (senders)
+			{
+				senders.ForEach(sender => sender.Close());
+			}
 		}
 	}
 }

@@ -7,29 +7,6 @@ internal partial class Module1
 
 	// discovery
 
-	// connect
-	internal static unsafe void APConnectionControllerClearDeviceErrorState(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerClearRecentDevices(__APConnectionController* controller) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerConnectToDevice(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerConnectToDeviceWithAudio(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
-	internal static unsafe __APDevice* APConnectionControllerConnectToDeviceWithCode(__APConnectionController* controller, sbyte* code) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerDisconnectAllDevices(__APConnectionController* controller) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerDisconnectAudioFromDevice(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerDisconnectFromDevice(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
-	internal static unsafe _SQString* APConnectionControllerErrorMessageForDevice(__APDevice* device, APConnectionControllerErrorType type) => throw Pending("connect");
-	internal static unsafe float APConnectionControllerGetVolumeLevel(__APConnectionController* controller) => throw Pending("connect");
-	internal static unsafe int APConnectionControllerIsAnyDeviceConnected(__APConnectionController* controller) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerRemoveRecentDevice(__APConnectionController* controller, __APDevice* device) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerSetRecentDevices(__APConnectionController* controller, _SQList* devices) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerSetSavedPasswordForDevice(__APConnectionController* controller, _SQString* password, __APDevice* device, bool savePassword) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerSetUnderscanForDevice(__APConnectionController* controller, float underscan, __APDevice* device) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerSetVolumeLevel(__APConnectionController* controller, float volumeLevel) => throw Pending("connect");
-	internal static unsafe void APConnectionControllerSetVolumeLevelForDevice(__APConnectionController* controller, float volumeLevel, __APDevice* device) => throw Pending("connect");
-	internal static unsafe _SQList* APDeviceAppend(_SQList* list, __APDevice* device) => throw Pending("connect");
-	internal static unsafe int APDeviceIsConnected(__APDevice* device) => throw Pending("connect");
-	internal static unsafe int APDeviceIsConnecting(__APDevice* device) => throw Pending("connect");
-	internal static unsafe int APDeviceIsMediaCapable(__APDevice* device) => throw Pending("connect");
-
 	// capture
 	internal static unsafe SQCaptureType APConnectionControllerGetCaptureType(__APConnectionController* controller) => throw Pending("capture");
 	internal static unsafe int APConnectionControllerGetIsAudioOnly(__APConnectionController* controller) => throw Pending("capture");
