@@ -66,7 +66,10 @@ internal partial class Module1
 		DNSServiceOperation operation = new DNSServiceOperation { Name = new string(name), RegType = new string(regType), Domain = domain == null ? "local." : new string(domain) };
 		operation.File = Path.Combine(DNSServiceFolder(), Guid.NewGuid().ToString("N") + ".service");
 		byte[] txt = new byte[txtLength];
-		Marshal.Copy((IntPtr)txtRecord, txt, 0, txtLength);
+		if (txtLength != 0)
+		{
+			Marshal.Copy((IntPtr)txtRecord, txt, 0, txtLength);
+		}
 		string[] lines = { operation.Name, operation.RegType, operation.Domain, host == null ? "localhost" : new string(host), port.ToString(), Convert.ToBase64String(txt) };
 		System.IO.File.WriteAllLines(operation.File + ".tmp", lines, Encoding.UTF8);
 		System.IO.File.Move(operation.File + ".tmp", operation.File);

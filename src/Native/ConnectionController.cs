@@ -74,12 +74,13 @@ internal partial class Module1
 		SQMDNSEnumerateBrowse(controller->enumerate);
 	}
 
-	// Browses anew from an empty list.
+	// Browses anew from an empty list, and advertises the remote listener again.
 	internal static unsafe void APConnectionControllerRestartMDNSService(__APConnectionController* controller, bool restartBrowse)
 	{
 		SQMDNSEnumerateStop(controller->enumerate);
 		SQMDNSEnumerateStart(controller->enumerate);
 		SQMDNSEnumerateBrowse(controller->enumerate);
+		APConnectionControllerAdvertiseRemote(controller);
 	}
 
 	internal static unsafe void APConnectionControllerSetIsDeviceListVisible(__APConnectionController* controller, bool isVisible)

@@ -48,15 +48,6 @@ internal partial class Module1
 	internal static unsafe void APConnectionControllerSetSubtitleLanguage(__APConnectionController* controller, _SQString* language) => throw Pending("media");
 	internal static unsafe void APConnectionControllerSetSubtitleState(__APConnectionController* controller, int subtitleOptions) => throw Pending("media");
 
-	// remote
-	internal static unsafe void APConnectionControllerDenyRemotePairing(__APConnectionController* controller) => throw Pending("remote");
-	internal static unsafe _SQDictionary* APConnectionControllerGetPairedRemotes(__APConnectionController* controller) => throw Pending("remote");
-	internal static unsafe bool APConnectionControllerIsRemoteConnected(__APConnectionController* controller) => throw Pending("remote");
-	internal static unsafe bool APConnectionControllerIsRemoteEnabled(__APConnectionController* controller) => throw Pending("remote");
-	internal static unsafe void APConnectionControllerVerifyRemoteAuthCode(__APConnectionController* controller, _SQString* code) => throw Pending("remote");
-	internal static unsafe void APConnectionControllerSetRemoteEnabled(__APConnectionController* controller, bool enable) => throw Pending("remote");
-	internal static unsafe void APConnectionControllerUnpairRemote(__APConnectionController* controller, int remoteId) => throw Pending("remote");
-
 	// services
 	internal static unsafe void SQInAppAdControllerCheckAds(_SQInAppAdController* controller) => throw Pending("services");
 	internal static unsafe void SQInAppAdControllerClearIgnoredAds(_SQInAppAdController* controller) => throw Pending("services");
