@@ -1,4 +1,6 @@
 // The in-app ad controller: asks the ad service for its ads and shows those not ignored.
+using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 [StructLayout(LayoutKind.Sequential)]
@@ -16,5 +18,63 @@ internal partial class Module1
 		controller->displayAd = displayAd;
 		controller->context = context;
 		return controller;
+	}
+
+	private const string SQInAppAdIgnoredAdsKey = "IgnoredAds";
+
+	// The image URLs of the ignored ads, kept in the key-value store one a line.
+	private static unsafe List<string> SQInAppAdControllerIgnoredAds()
+	{
+		_SQString* key = dbv(SQInAppAdIgnoredAdsKey);
+		string value = dbt(SQKVStoreGetValue(key, false));
+		SQObjectRelease(key);
+		return new List<string>(value == null ? new string[0] : value.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+	}
+
+	// An empty list removes the key.
+	private static unsafe void SQInAppAdControllerSetIgnoredAds(List<string> imageURLs)
+	{
+		_SQString* key = dbv(SQInAppAdIgnoredAdsKey);
+		_SQString* value = imageURLs.Count == 0 ? null : dbv(string.Join("\n", imageURLs));
+		SQKVStoreSetValue(key, value, false, false);
+		SQObjectRelease(key);
+		SQObjectRelease(value);
+	}
+
+	// Raises displayAd for each of the ad service's current ads that is not ignored.
+	internal static unsafe void SQInAppAdControllerCheckAds(_SQInAppAdController* controller)
+	{
+		List<string> ignored = SQInAppAdControllerIgnoredAds();
+		var displayAd = (delegate*<_SQInAppAdController*, _SQString*, int, int, _SQString*, _SQString*, void*, void>)controller->displayAd;
+		foreach (SQInAppAd ad in SQInAppAdServiceCurrentAds())
+		{
+			if (ignored.Contains(ad.ImageURL))
+			{
+				continue;
+			}
+			_SQString* imageURL = dbv(ad.ImageURL);
+			_SQString* actionURL = dbv(ad.ActionURL);
+			_SQString* title = dbv(ad.Title);
+			displayAd(controller, imageURL, ad.Height, ad.Width, actionURL, title, controller->context);
+			SQObjectRelease(imageURL);
+			SQObjectRelease(actionURL);
+			SQObjectRelease(title);
+		}
+	}
+
+	internal static unsafe void SQInAppAdControllerIgnoreAd(_SQInAppAdController* controller, _SQString* imageURL)
+	{
+		List<string> ignored = SQInAppAdControllerIgnoredAds();
+		string url = dbt(imageURL);
+		if (!ignored.Contains(url))
+		{
+			ignored.Add(url);
+			SQInAppAdControllerSetIgnoredAds(ignored);
+		}
+	}
+
+	internal static unsafe void SQInAppAdControllerClearIgnoredAds(_SQInAppAdController* controller)
+	{
+		SQInAppAdControllerSetIgnoredAds(new List<string>());
 	}
 }

@@ -13,4 +13,19 @@ public class ServicesTests
         new Zaltefen.SQLicenseValidation(null).SetUseQAEndpoints(true);
         Assert.True(Module1._useQAEndpoints);
     }
+
+    [Fact]
+    public void IgnoredAdStaysHiddenUntilTheIgnoredAdsAreCleared()
+    {
+        Environment.SetEnvironmentVariable("ZALTEFEN_DATA_DIR", Path.Combine(Path.GetTempPath(), "zaltefen-ads-" + Guid.NewGuid().ToString("N")));
+        Environment.SetEnvironmentVariable("ZALTEFEN_ADS", "http://127.0.0.1/a.png|90|728|http://127.0.0.1/a|Sale;http://127.0.0.1/b.png|60|468|http://127.0.0.1/b|New");
+        AirParrotNative.AirParrotNative native = RecordingCallback.Start(out RecordingCallback callback);
+        native.IgnoreAd("http://127.0.0.1/a.png");
+        native.CheckForAds();
+        Assert.Equal(new[] { "ad http://127.0.0.1/b.png 60x468 http://127.0.0.1/b New" }, callback.Events);
+        callback.Clear();
+        native.ClearIgnoredAds();
+        native.CheckForAds();
+        Assert.Equal(new[] { "ad http://127.0.0.1/a.png 90x728 http://127.0.0.1/a Sale", "ad http://127.0.0.1/b.png 60x468 http://127.0.0.1/b New" }, callback.Events);
+    }
 }
