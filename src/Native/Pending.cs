@@ -81,8 +81,6 @@ internal partial class Module1
 	internal static unsafe void APConnectionControllerUnpairRemote(__APConnectionController* controller, int remoteId) => throw Pending("remote");
 
 	// services
-	internal static unsafe _SQString* SQWindowsAudioNotificationClientGetZaltefenVADDeviceId(_SQWindowsAudioNotificationClient* client) => throw Pending("services");
-	internal static unsafe _SQString* SQWindowsAudioNotificationClientGetDefaultDeviceId(_SQWindowsAudioNotificationClient* client, SQWindowsAudioDeviceType type) => throw Pending("services");
 }
 
 namespace AirParrotNative

@@ -28,4 +28,22 @@ public class ServicesTests
         native.CheckForAds();
         Assert.Equal(new[] { "ad http://127.0.0.1/a.png 90x728 http://127.0.0.1/a Sale", "ad http://127.0.0.1/b.png 60x468 http://127.0.0.1/b New" }, callback.Events);
     }
+
+    [Fact]
+    public void NoVirtualAudioDeviceUntilItsEndpointIsAddedAndNoneOnceRemoved()
+    {
+        const string speakers = "{spk}|Speakers|render|1;{mic}|Microphone|capture|1";
+        Environment.SetEnvironmentVariable("ZALTEFEN_AUDIO_ENDPOINTS", speakers);
+        AirParrotNative.AirParrotNative native = RecordingCallback.Start(out RecordingCallback callback);
+        Assert.Equal("{spk}", native.GetDefaultAudioDeviceId());
+        Assert.Null(native.GetZaltefenVADDeviceId());
+        Environment.SetEnvironmentVariable("ZALTEFEN_AUDIO_ENDPOINTS", speakers + ";{vad}|Speakers (Zaltefen Virtual Audio Device)|render|0");
+        Module1.AudioEndpointsRefresh();
+        Assert.True(callback.WaitFor("vad added"));
+        Assert.Equal("{vad}", native.GetZaltefenVADDeviceId());
+        Environment.SetEnvironmentVariable("ZALTEFEN_AUDIO_ENDPOINTS", speakers);
+        Module1.AudioEndpointsRefresh();
+        Assert.Equal(new[] { "vad added", "vad removed" }, callback.Events);
+        Assert.Null(native.GetZaltefenVADDeviceId());
+    }
 }
