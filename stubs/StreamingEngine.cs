@@ -28,6 +28,15 @@ internal partial class Module1
 	}
 
 	// Media capture, playlist and HLS server.
+	internal static unsafe _APHLSServer* APHLSServerCreate()
+	{
+		_APHLSServer* server = (_APHLSServer*)malloc((uint)sizeof(_APHLSServer));
+		*server = default;
+		InitializeCriticalSection(&server->queueLock);
+		InitializeCriticalSection(&server->mediaFileLock);
+		return server;
+	}
+
 	internal static unsafe _SQString* APMediaCaptureGetMediaFilePath(_APMediaCapture* self)
 	{
 		return self->fileURL;

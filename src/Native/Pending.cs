@@ -34,20 +34,6 @@ internal partial class Module1
 	internal static unsafe void APDisplayItemsResolutionForMonitorAtIndex(int index, int* width, int* height) => throw Pending("capture");
 	internal static unsafe void APDisplayItemsGetExcludeList(int* winCount, void** winList, HWND__* selectedApp, bool hideHostProcess) => throw Pending("capture");
 
-	// media
-	internal static unsafe void APConnectionControllerClearRecentMediaSources(__APConnectionController* controller) => throw Pending("media");
-	internal static unsafe int APConnectionControllerGetIsMediaOnly(__APConnectionController* controller) => throw Pending("media");
-	internal static unsafe double APConnectionControllerGetMediaDuration(__APConnectionController* controller) => throw Pending("media");
-	internal static unsafe _SQString* APConnectionControllerGetMediaLocation(__APConnectionController* controller) => throw Pending("media");
-	internal static unsafe int APConnectionControllerGetPlayPauseStatus(__APConnectionController* controller) => throw Pending("media");
-	internal static unsafe _SQArray* APConnectionControllerGetRecentMediaSources(__APConnectionController* controller) => throw Pending("media");
-	internal static unsafe void APConnectionControllerSetMediaOnly(__APConnectionController* controller, byte isMedia) => throw Pending("media");
-	internal static unsafe void APConnectionControllerSetMediaOnlyLocation(__APConnectionController* controller, _SQString* location) => throw Pending("media");
-	internal static unsafe void APConnectionControllerSetMediaPosition(__APConnectionController* controller, double position) => throw Pending("media");
-	internal static unsafe void APConnectionControllerSetPlayState(__APConnectionController* controller, byte isPlaying) => throw Pending("media");
-	internal static unsafe void APConnectionControllerSetSubtitleLanguage(__APConnectionController* controller, _SQString* language) => throw Pending("media");
-	internal static unsafe void APConnectionControllerSetSubtitleState(__APConnectionController* controller, int subtitleOptions) => throw Pending("media");
-
 	// services
 }
 
