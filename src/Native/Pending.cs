@@ -50,17 +50,6 @@ internal partial class Module1
 	internal static unsafe void APConnectionControllerSetResourcePath(__APConnectionController* controller, sbyte* path) => throw Pending("capture");
 	internal static unsafe void APConnectionControllerSetShowMouse(__APConnectionController* controller, bool showMouse) => throw Pending("capture");
 	internal static unsafe void APConnectionControllerSetIsNetworkReachable(__APConnectionController* controller, bool reachable) => throw Pending("capture");
-	internal static void APDisplayItemsSetExtendedDisplayRunning(bool running) => throw Pending("capture");
-	internal static bool APDisplayItemsIsExtendedDisplayRunning() => throw Pending("capture");
-	internal static void APDisplayItemsUpdateDisplays() => throw Pending("capture");
-	internal static int APDisplayItemsGlobalMonitorCount() => throw Pending("capture");
-	internal static unsafe int APDisplayItemsMonitorForHWND(HWND__* hwnd) => throw Pending("capture");
-	internal static int APDisplayItemsMonitorForRect(tagRECT rect) => throw Pending("capture");
-	internal static unsafe HMONITOR__* APDisplayItemsHandleForMonitorAtIndex(int index) => throw Pending("capture");
-	internal static unsafe bool APDisplayItemsHasClippedContentForWindow(HWND__* window) => throw Pending("capture");
-	internal static tagRECT APDisplayItemsRectForMonitorAtIndex(int index) => throw Pending("capture");
-	internal static unsafe void APDisplayItemsResolutionForMonitorAtIndex(int index, int* width, int* height) => throw Pending("capture");
-	internal static unsafe void APDisplayItemsGetExcludeList(int* winCount, void** winList, HWND__* selectedApp, bool hideHostProcess) => throw Pending("capture");
 
 	// media
 	internal static unsafe void APConnectionControllerClearRecentMediaSources(__APConnectionController* controller) => throw Pending("media");

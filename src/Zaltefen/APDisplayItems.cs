@@ -6,7 +6,17 @@ namespace Zaltefen
     {
         public static System.Collections.Generic.List<APDisplay> GetDisplays()
         {
-            throw new System.NotImplementedException("capture");
+            System.Collections.Generic.List<APDisplay> displays = new System.Collections.Generic.List<APDisplay>();
+            unsafe
+            {
+                std.lm* items = Module1.APDisplayItemsGetDisplays();
+                std.ll* end = Module1.DisplayVectorEnd(items);
+                for (std.ll* item = Module1.DisplayVectorBegin(items); item != end; item++)
+                {
+                    displays.Add(new APDisplay(Module1.DisplayPtrGet(item)));
+                }
+            }
+            return displays;
         }
 
         public static void SetExtendedDisplayRunning(bool running)

@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using Xunit;
+using Zaltefen;
+using Zaltefen.Stubs;
+
+public class CaptureTests
+{
+	private static tagRECT Rect(int left, int top, int right, int bottom) => new tagRECT { left = left, top = top, right = right, bottom = bottom };
+
+	private static void TwoMonitors()
+	{
+		Environment.SetEnvironmentVariable("ZALTEFEN_MONITORS", "0,0,1920,1080;1920,0,3200,1024");
+		APDisplayItems.SetExtendedDisplayRunning(false);
+	}
+
+	[Fact]
+	public void DisplaysListTheMonitorsFromTheSetting()
+	{
+		TwoMonitors();
+		var displays = APDisplayItems.GetDisplays();
+		Assert.Equal(new[] { "\\\\.\\DISPLAY1", "\\\\.\\DISPLAY2" }, displays.Select(d => d.Name));
+		Assert.Equal(new[] { 1920, 1280 }, displays.Select(d => d.ResolutionWidth));
+		Assert.Equal(1024, displays[1].ResolutionHeight);
+		Assert.Equal(2, APDisplayItems.GlobalMonitorCount());
+		Assert.Equal(1920, APDisplayItems.RectForMonitorAtIndex(1).left);
+		Environment.SetEnvironmentVariable("ZALTEFEN_MONITORS", null);
+		APDisplayItems.UpdateDisplays();
+		Assert.Equal(1080, Assert.Single(APDisplayItems.GetDisplays()).ResolutionHeight);
+	}
+
+	[Fact]
+	public void RectAcrossTwoMonitorsBelongsToTheOneItOverlapsMost()
+	{
+		TwoMonitors();
+		Assert.Equal(1, APDisplayItems.MonitorForRect(Rect(1800, 100, 2400, 600)));
+		Assert.Equal(0, APDisplayItems.MonitorForRect(Rect(1500, 100, 2000, 600)));
+	}
+
+	[Fact]
+	public unsafe void WindowPartlyOffEveryMonitorHasClippedContent()
+	{
+		TwoMonitors();
+		IntPtr below = StandInWindows.Add(Rect(2000, 900, 2600, 1200), 77, "viewer.exe", "Viewer");
+		IntPtr across = StandInWindows.Add(Rect(1000, 100, 2400, 600), 77, "viewer.exe", "Viewer");
+		Assert.True(APDisplayItems.HasClippedContentForWindow((HWND__*)below));
+		Assert.False(APDisplayItems.HasClippedContentForWindow((HWND__*)across));
+		Assert.Equal(1, APDisplayItems.MonitorForHWND((HWND__*)below));
+		StandInWindows.Remove(below);
+		StandInWindows.Remove(across);
+	}
+
+	[Fact]
+	public unsafe void DisplayIndexPastTheEndHasNoMonitor()
+	{
+		TwoMonitors();
+		int width = -1, height = -1;
+		APDisplayItems.ResolutionForMonitorAtIndex(2, &width, &height);
+		Assert.Equal(0, width + height);
+		Assert.True(APDisplayItems.HandleForMonitorAtIndex(2) == null);
+	}
+
+	[Fact]
+	public void ExtendedDisplayIsTheLastMonitorWhileItRuns()
+	{
+		TwoMonitors();
+		APDisplayItems.SetExtendedDisplayRunning(true);
+		Assert.True(APDisplayItems.IsExtendedDisplayRunning());
+		Assert.Equal(new[] { false, true }, APDisplayItems.GetDisplays().Select(d => d.IsExtendedDisplay));
+		APDisplayItems.SetExtendedDisplayRunning(false);
+		Assert.False(APDisplayItems.GetDisplays()[1].IsExtendedDisplay);
+	}
+}
