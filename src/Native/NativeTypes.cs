@@ -152,8 +152,17 @@ internal struct _APInputCapture { }
 internal struct _APOHTTPHeaderSettings { }
 internal struct _SQPixelBuffer { }
 
-[StructLayout(LayoutKind.Sequential, Size = 36)]
-internal struct _APVideoWindowsCaptureInfo { }
+// What to capture, as AirParrotNative's Set* methods fill it.
+[StructLayout(LayoutKind.Explicit, Size = 36)]
+internal unsafe struct _APVideoWindowsCaptureInfo
+{
+	[FieldOffset(0)] public SQCaptureType captureType;
+	[FieldOffset(4)] public int displayIndex;
+	[FieldOffset(8)] public HWND__* hwnd;
+	[FieldOffset(12)] public int showCursor;
+	[FieldOffset(16)] public tagRECT rect;
+	[FieldOffset(32)] public byte useClassicDesktopCapture;
+}
 
 // A licence as the check returns it.
 [StructLayout(LayoutKind.Sequential)]
@@ -200,5 +209,16 @@ namespace Zaltefen.Native
 		[FieldOffset(48)] public tagRECT rect;
 	}
 
-	public struct APApplication { }
+	// An application as the window list builds it: its process, names, window and icon, and the
+	// applications under it (a vector of shared pointers).
+	[StructLayout(LayoutKind.Explicit, Size = 72)]
+	public unsafe struct APApplication
+	{
+		[FieldOffset(0)] public int processID;
+		[FieldOffset(4)] public std.fo name;
+		[FieldOffset(28)] public std.fo windowName;
+		[FieldOffset(52)] public HWND__* hwnd;
+		[FieldOffset(56)] public HICON__* icon;
+		[FieldOffset(60)] internal std.lo children;
+	}
 }

@@ -92,11 +92,3 @@ namespace AirParrotNative
 	}
 }
 
-namespace Zaltefen
-{
-	public sealed partial class APApplication
-	{
-		public unsafe APApplication(Zaltefen.Native.APApplication* application, APApplication parent) => throw new NotImplementedException("capture");
-	}
-
-}

@@ -30,6 +30,25 @@ public class CaptureTests
 	}
 
 	[Fact]
+	public unsafe void ApplicationWrapsItsWindowsAsChildren()
+	{
+		IntPtr main = StandInWindows.Add(Rect(0, 0, 800, 600), 42, "editor.exe", "Notes - Editor");
+		IntPtr tool = StandInWindows.Add(Rect(0, 0, 200, 600), 42, "editor.exe", "Tools");
+		Zaltefen.Native.APApplication* native = Module1.APApplicationCreate((HWND__*)main);
+		Module1.APApplicationAddChild(native, Module1.APApplicationCreate((HWND__*)tool));
+		using (APApplication application = new APApplication(native))
+		{
+			Module1.APApplicationRelease(native);
+			Assert.Equal((42, "editor.exe", "Notes - Editor", main), (application.ProcessID, application.Name, application.WindowName, (IntPtr)application.HwndPointer));
+			APApplication child = Assert.Single(application.Children);
+			Assert.Equal("Tools", child.WindowName);
+			Assert.Same(application, child.Parent);
+		}
+		StandInWindows.Remove(main);
+		StandInWindows.Remove(tool);
+	}
+
+	[Fact]
 	public void RectAcrossTwoMonitorsBelongsToTheOneItOverlapsMost()
 	{
 		TwoMonitors();
