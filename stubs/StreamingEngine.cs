@@ -11,6 +11,13 @@ internal unsafe struct _SQAirPlayClientSessionState
 	public int feedbackCount;
 }
 
+// The screen capture keeps the source and frame rate it is handed.
+internal unsafe struct APVideoWindowsCaptureState
+{
+	public _APVideoWindowsCaptureInfo info;
+	public float fps;
+}
+
 internal unsafe struct CastRTPSource
 {
 	public uint queuedBytes;
@@ -25,6 +32,30 @@ internal partial class Module1
 	internal static unsafe _SQHTTPRequestManager* SQHTTPRequestManagerCreate()
 	{
 		return (_SQHTTPRequestManager*)malloc(4);
+	}
+
+	// Screen capture.
+	internal static unsafe _APVideoWindowsCapture* APVideoWindowsCaptureCreate(_APVideoWindowsCaptureInfo* info, float fps)
+	{
+		APVideoWindowsCaptureState* capture = (APVideoWindowsCaptureState*)malloc((uint)sizeof(APVideoWindowsCaptureState));
+		capture->info = *info;
+		capture->fps = fps;
+		return (_APVideoWindowsCapture*)capture;
+	}
+
+	internal static unsafe void APVideoWindowsCaptureSetCaptureInfo(_APVideoWindowsCapture* capture, _APVideoWindowsCaptureInfo* info)
+	{
+		((APVideoWindowsCaptureState*)capture)->info = *info;
+	}
+
+	internal static unsafe void APVideoWindowsCaptureSetFPS(_APVideoWindowsCapture* capture, float fps)
+	{
+		((APVideoWindowsCaptureState*)capture)->fps = fps;
+	}
+
+	internal static unsafe void APVideoWindowsCaptureDestroy(_APVideoWindowsCapture* capture)
+	{
+		free(capture);
 	}
 
 	// Media capture, playlist and HLS server.

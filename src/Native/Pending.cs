@@ -35,21 +35,6 @@ internal partial class Module1
 	internal static unsafe int APDeviceIsConnecting(__APDevice* device) => throw Pending("connect");
 	internal static unsafe int APDeviceIsMediaCapable(__APDevice* device) => throw Pending("connect");
 
-	// capture
-	internal static unsafe SQCaptureType APConnectionControllerGetCaptureType(__APConnectionController* controller) => throw Pending("capture");
-	internal static unsafe int APConnectionControllerGetIsAudioOnly(__APConnectionController* controller) => throw Pending("capture");
-	internal static unsafe bool APConnectionControllerGetShowMouse(__APConnectionController* controller) => throw Pending("capture");
-	internal static unsafe bool APConnectionControllerGetStretchAppsToFillScreen(__APConnectionController* controller) => throw Pending("capture");
-	internal static unsafe void APConnectionControllerSetCaptureType(__APConnectionController* controller, SQCaptureType type) => throw Pending("capture");
-	internal static unsafe void APConnectionControllerSetMirrorCaptureInfo(__APConnectionController* controller, _APVideoWindowsCaptureInfo* info) => throw Pending("capture");
-	internal static unsafe void APConnectionControllerSetAudioOnly(__APConnectionController* controller, byte isAudioOnly) => throw Pending("capture");
-	internal static unsafe void APConnectionControllerSetDeferStatsPersistance(__APConnectionController* controller, bool defer) => throw Pending("capture");
-	internal static unsafe void APConnectionControllerSetDesiredFPS(__APConnectionController* controller, float fps) => throw Pending("capture");
-	internal static unsafe void APConnectionControllerSetForce720p(__APConnectionController* controller, byte force) => throw Pending("capture");
-	internal static unsafe void APConnectionControllerSetPRD(__APConnectionController* controller, int prd) => throw Pending("capture");
-	internal static unsafe void APConnectionControllerSetResourcePath(__APConnectionController* controller, sbyte* path) => throw Pending("capture");
-	internal static unsafe void APConnectionControllerSetShowMouse(__APConnectionController* controller, bool showMouse) => throw Pending("capture");
-	internal static unsafe void APConnectionControllerSetIsNetworkReachable(__APConnectionController* controller, bool reachable) => throw Pending("capture");
 
 	// media
 	internal static unsafe void APConnectionControllerClearRecentMediaSources(__APConnectionController* controller) => throw Pending("media");
@@ -82,13 +67,3 @@ internal partial class Module1
 	internal static unsafe _SQString* SQWindowsAudioNotificationClientGetZaltefenVADDeviceId(_SQWindowsAudioNotificationClient* client) => throw Pending("services");
 	internal static unsafe _SQString* SQWindowsAudioNotificationClientGetDefaultDeviceId(_SQWindowsAudioNotificationClient* client, SQWindowsAudioDeviceType type) => throw Pending("services");
 }
-
-namespace AirParrotNative
-{
-	public partial class AirParrotNative
-	{
-		private unsafe void UpdateControllerWithSelectedSource(_APVideoWindowsCaptureInfo* info) => throw new NotImplementedException("capture");
-		private bool UpdateNetworkData() => throw new NotImplementedException("capture");
-	}
-}
-

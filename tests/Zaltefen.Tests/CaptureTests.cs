@@ -29,6 +29,53 @@ public class CaptureTests
 		Assert.Equal(1080, Assert.Single(APDisplayItems.GetDisplays()).ResolutionHeight);
 	}
 
+	private static unsafe __APConnectionController* Mirror(AirParrotNative.AirParrotNative native, string deviceName)
+	{
+		__APConnectionController* controller = native.Controller;
+		__APDevice* device = Module1.APDeviceCreate();
+		device->name = Module1.dbv(deviceName);
+		Module1.APConnectionControllerStartMirroring(controller, device);
+		Module1.APDeviceRelease(device);
+		return controller;
+	}
+
+	[Fact]
+	public unsafe void ChosenSourceIsReadBackAndMirroredUntilItsWindowIsGone()
+	{
+		TwoMonitors();
+		AirParrotNative.AirParrotNative native = RecordingCallback.Start(out RecordingCallback callback);
+		native.SetSelectedDisplay(1, true);
+		Assert.Equal((AirParrotNative.SQWCaptureType.SQWCaptureDisplay, 1, true), (native.GetCaptureType(), native.GetSelectedDisplay(), native.GetShowMouseCursor()));
+		native.SetMirroringRect(10, 10, 650, 490);
+		Assert.True(native.IsUsingMirroringRect());
+		__APConnectionController* controller = Mirror(native, "Den");
+		Assert.True(callback.WaitFor("stats source: rect, size: 640x480, fps: 30, device: Den"));
+		IntPtr window = StandInWindows.Add(Rect(0, 0, 800, 600), 42, "editor.exe", "Notes");
+		native.SetSelectedApplication((int)window, false);
+		Assert.Equal((AirParrotNative.SQWCaptureType.SQWCaptureApp, (int)window, false), (native.GetCaptureType(), native.GetSelectedApplication(), native.GetShowMouseCursor()));
+		Assert.True(callback.WaitFor("stats source: application Notes, size: 800x600, fps: 30, device: Den"));
+		StandInWindows.Remove(window);
+		Assert.True(callback.WaitFor("lost The selected application's window is gone."));
+		Module1.APConnectionControllerStopMirroring(controller);
+	}
+
+	[Fact]
+	public unsafe void OptionsShapeTheMirroringSession()
+	{
+		TwoMonitors();
+		AirParrotNative.AirParrotNative native = RecordingCallback.Start(out RecordingCallback callback);
+		native.SetForce720p(true);
+		native.SetDesiredFPS(24);
+		native.SetSelectedDisplay(0, false);
+		__APConnectionController* controller = Mirror(native, "Den");
+		Assert.True(callback.WaitFor("stats source: display 1, size: 1280x720, fps: 24, device: Den"));
+		native.SetAudioOnly(true);
+		Assert.True(native.GetIsAudioOnly());
+		Assert.True(callback.WaitFor("stats source: audio only, device: Den"));
+		Assert.False(native.GetStretchAppsToFillScreen());
+		Module1.APConnectionControllerStopMirroring(controller);
+	}
+
 	[Fact]
 	public unsafe void ApplicationWrapsItsWindowsAsChildren()
 	{
@@ -86,6 +133,9 @@ public class CaptureTests
 		APDisplayItems.SetExtendedDisplayRunning(true);
 		Assert.True(APDisplayItems.IsExtendedDisplayRunning());
 		Assert.Equal(new[] { false, true }, APDisplayItems.GetDisplays().Select(d => d.IsExtendedDisplay));
+		AirParrotNative.AirParrotNative native = RecordingCallback.Start(out RecordingCallback callback);
+		native.SetSelectedDisplay(1, false);
+		Assert.Equal(AirParrotNative.SQWCaptureType.SQWCaptureExtDisplay, native.GetCaptureType());
 		APDisplayItems.SetExtendedDisplayRunning(false);
 		Assert.False(APDisplayItems.GetDisplays()[1].IsExtendedDisplay);
 	}
