@@ -77,6 +77,22 @@ public class CaptureTests
 	}
 
 	[Fact]
+	public void RemoteBroadcastRestartsOnlyWhenTheAddressChanged()
+	{
+		AirParrotNative.AirParrotNative native = RecordingCallback.Start(out RecordingCallback callback);
+		Environment.SetEnvironmentVariable("ZALTEFEN_IP_ADDRESS", "127.0.0.2");
+		native.RefreshRemoteBroadcast();
+		Assert.True(callback.WaitFor("list"));
+		callback.Clear();
+		native.RefreshRemoteBroadcast();
+		Assert.DoesNotContain("list", callback.Events);
+		Environment.SetEnvironmentVariable("ZALTEFEN_IP_ADDRESS", "127.0.0.3");
+		native.RefreshRemoteBroadcast();
+		Assert.True(callback.WaitFor("list"));
+		Environment.SetEnvironmentVariable("ZALTEFEN_IP_ADDRESS", null);
+	}
+
+	[Fact]
 	public unsafe void ApplicationWrapsItsWindowsAsChildren()
 	{
 		IntPtr main = StandInWindows.Add(Rect(0, 0, 800, 600), 42, "editor.exe", "Notes - Editor");
