@@ -6,12 +6,6 @@ namespace AirParrotNative
     {
         private string lastNetworkAddress;
 
-        // The controller, for code that starts mirroring on it.
-        unsafe internal __APConnectionController* Controller
-        {
-            get { return this.controller; }
-        }
-
         unsafe private void UpdateControllerWithSelectedSource(_APVideoWindowsCaptureInfo* info)
         {
             Module1.APConnectionControllerUpdateSelectedSource(this.controller, info);

@@ -137,6 +137,14 @@ internal partial class Module1
 		device->previouslyConnected = 1;
 		device->isAudioConnected = device->isAudioEnabled = connection.Audio != null ? (byte)1 : (byte)0;
 		APConnectionControllerSendVolume(connection, device->volumeLevel = state.VolumeLevel);
+		if (state.MediaOnly)
+		{
+			APConnectionControllerStartMediaSession(controller);
+		}
+		else
+		{
+			APConnectionControllerStartMirroring(controller, device);
+		}
 		lock (state)
 		{
 			state.Recents.Remove((IntPtr)device);
@@ -176,6 +184,14 @@ internal partial class Module1
 				return;
 			}
 			state.Connections.Remove((IntPtr)device);
+			if (state.Connections.Count == 0)
+			{
+				APConnectionControllerStopMediaSession(controller);
+			}
+		}
+		if (state.MirroringDevice == (IntPtr)device)
+		{
+			APConnectionControllerStopMirroring(controller);
 		}
 		connection.Mirroring?.Close();
 		connection.Audio?.Close();

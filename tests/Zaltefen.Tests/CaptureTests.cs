@@ -29,14 +29,13 @@ public class CaptureTests
 		Assert.Equal(1080, Assert.Single(APDisplayItems.GetDisplays()).ResolutionHeight);
 	}
 
-	private static unsafe __APConnectionController* Mirror(AirParrotNative.AirParrotNative native, string deviceName)
+	private static StandInReceiver Mirror(AirParrotNative.AirParrotNative native, RecordingCallback callback, string deviceName)
 	{
-		__APConnectionController* controller = native.Controller;
-		__APDevice* device = Module1.APDeviceCreate();
-		device->name = Module1.dbv(deviceName);
-		Module1.APConnectionControllerStartMirroring(controller, device);
-		Module1.APDeviceRelease(device);
-		return controller;
+		StandInReceiver receiver = new StandInReceiver(deviceName, 0, "CC:00:00:00:00:01");
+		native.RefreshMDNS();
+		native.ConnectToDevice(native.GetAirPlayDeviceList().Single(d => d.Name == deviceName));
+		Assert.True(callback.WaitFor("connect " + deviceName));
+		return receiver;
 	}
 
 	[Fact]
@@ -48,7 +47,7 @@ public class CaptureTests
 		Assert.Equal((AirParrotNative.SQWCaptureType.SQWCaptureDisplay, 1, true), (native.GetCaptureType(), native.GetSelectedDisplay(), native.GetShowMouseCursor()));
 		native.SetMirroringRect(10, 10, 650, 490);
 		Assert.True(native.IsUsingMirroringRect());
-		__APConnectionController* controller = Mirror(native, "Den");
+		using StandInReceiver receiver = Mirror(native, callback, "Den");
 		Assert.True(callback.WaitFor("stats source: rect, size: 640x480, fps: 30, device: Den"));
 		IntPtr window = StandInWindows.Add(Rect(0, 0, 800, 600), 42, "editor.exe", "Notes");
 		native.SetSelectedApplication((int)window, false);
@@ -56,7 +55,7 @@ public class CaptureTests
 		Assert.True(callback.WaitFor("stats source: application Notes, size: 800x600, fps: 30, device: Den"));
 		StandInWindows.Remove(window);
 		Assert.True(callback.WaitFor("lost The selected application's window is gone."));
-		Module1.APConnectionControllerStopMirroring(controller);
+		native.DisconnectFromAllDevices();
 	}
 
 	[Fact]
@@ -67,13 +66,13 @@ public class CaptureTests
 		native.SetForce720p(true);
 		native.SetDesiredFPS(24);
 		native.SetSelectedDisplay(0, false);
-		__APConnectionController* controller = Mirror(native, "Den");
+		using StandInReceiver receiver = Mirror(native, callback, "Den");
 		Assert.True(callback.WaitFor("stats source: display 1, size: 1280x720, fps: 24, device: Den"));
 		native.SetAudioOnly(true);
 		Assert.True(native.GetIsAudioOnly());
 		Assert.True(callback.WaitFor("stats source: audio only, device: Den"));
 		Assert.False(native.GetStretchAppsToFillScreen());
-		Module1.APConnectionControllerStopMirroring(controller);
+		native.DisconnectFromAllDevices();
 	}
 
 	[Fact]
