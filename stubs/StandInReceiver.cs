@@ -3,7 +3,9 @@
 // stand-in with a TXT record of its id, features, model and password flag. A sender opens a
 // connection with the line "CONNECT <mirror|audio> <password or ->" and is answered "OK",
 // "PASSWORD" (none or a wrong one) or "BUSY" (another sender mirrors to it); then it may send
-// "VOLUME <level>" lines until it closes the connection.
+// "VOLUME <level>" lines until it closes the connection. A media connection ("CONNECT media")
+// sends a file as "FILE <name>", "DATA <base64>" lines and "END", then "PLAY", "PAUSE",
+// "SEEK <seconds>" and "SUBTITLES <mode> <language>".
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -50,6 +52,11 @@ namespace Zaltefen.Stubs
 		public int Port { get; }
 		public float Volume { get; private set; } = 1f;
 		public int Senders { get { lock (senders) { return senders.Count; } } }
+		public string MediaName { get; private set; }
+		public int MediaBytes { get; private set; }
+		public bool MediaPlaying { get; private set; }
+		public double MediaPosition { get; private set; }
+		public string Subtitles { get; private set; }
 
 		private readonly List<TcpClient> senders = new List<TcpClient>();
 		private TcpClient mirroringSender;
@@ -99,6 +106,27 @@ namespace Zaltefen.Stubs
 						if (line.StartsWith("VOLUME ") && float.TryParse(line.Substring(7), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float volume))
 						{
 							Volume = volume;
+						}
+						string[] words = line.Split(new[] { ' ' }, 2);
+						switch (words[0])
+						{
+							case "FILE":
+								MediaName = words[1];
+								MediaBytes = 0;
+								break;
+							case "DATA":
+								MediaBytes += Convert.FromBase64String(words[1]).Length;
+								break;
+							case "PLAY":
+							case "PAUSE":
+								MediaPlaying = words[0] == "PLAY";
+								break;
+							case "SEEK":
+								MediaPosition = double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
+								break;
+							case "SUBTITLES":
+								Subtitles = words[1];
+								break;
 						}
 					}
 				}
