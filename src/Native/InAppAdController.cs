@@ -20,31 +20,13 @@ internal partial class Module1
 		return controller;
 	}
 
+	// The image URLs of the ignored ads, kept in the key-value store.
 	private const string SQInAppAdIgnoredAdsKey = "IgnoredAds";
-
-	// The image URLs of the ignored ads, kept in the key-value store one a line.
-	private static unsafe List<string> SQInAppAdControllerIgnoredAds()
-	{
-		_SQString* key = dbv(SQInAppAdIgnoredAdsKey);
-		string value = dbt(SQKVStoreGetValue(key, false));
-		SQObjectRelease(key);
-		return new List<string>(value == null ? new string[0] : value.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
-	}
-
-	// An empty list removes the key.
-	private static unsafe void SQInAppAdControllerSetIgnoredAds(List<string> imageURLs)
-	{
-		_SQString* key = dbv(SQInAppAdIgnoredAdsKey);
-		_SQString* value = imageURLs.Count == 0 ? null : dbv(string.Join("\n", imageURLs));
-		SQKVStoreSetValue(key, value, false, false);
-		SQObjectRelease(key);
-		SQObjectRelease(value);
-	}
 
 	// Raises displayAd for each of the ad service's current ads that is not ignored.
 	internal static unsafe void SQInAppAdControllerCheckAds(_SQInAppAdController* controller)
 	{
-		List<string> ignored = SQInAppAdControllerIgnoredAds();
+		List<string> ignored = SQKVStoreGetLines(SQInAppAdIgnoredAdsKey);
 		var displayAd = (delegate*<_SQInAppAdController*, _SQString*, int, int, _SQString*, _SQString*, void*, void>)controller->displayAd;
 		foreach (SQInAppAd ad in SQInAppAdServiceCurrentAds())
 		{
@@ -64,17 +46,17 @@ internal partial class Module1
 
 	internal static unsafe void SQInAppAdControllerIgnoreAd(_SQInAppAdController* controller, _SQString* imageURL)
 	{
-		List<string> ignored = SQInAppAdControllerIgnoredAds();
+		List<string> ignored = SQKVStoreGetLines(SQInAppAdIgnoredAdsKey);
 		string url = dbt(imageURL);
 		if (!ignored.Contains(url))
 		{
 			ignored.Add(url);
-			SQInAppAdControllerSetIgnoredAds(ignored);
+			SQKVStoreSetLines(SQInAppAdIgnoredAdsKey, ignored);
 		}
 	}
 
 	internal static unsafe void SQInAppAdControllerClearIgnoredAds(_SQInAppAdController* controller)
 	{
-		SQInAppAdControllerSetIgnoredAds(new List<string>());
+		SQKVStoreSetLines(SQInAppAdIgnoredAdsKey, new List<string>());
 	}
 }

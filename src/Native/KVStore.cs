@@ -114,6 +114,23 @@ internal partial class Module1
 		}
 	}
 
+	// A list kept under a key, an entry a line; an empty list removes the key.
+	internal static unsafe List<string> SQKVStoreGetLines(string key)
+	{
+		_SQString* storeKey = dbv(key);
+		string value = dbt(SQKVStoreGetValue(storeKey, false));
+		SQObjectRelease(storeKey);
+		return new List<string>(value == null ? new string[0] : value.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+	}
+
+	internal static unsafe void SQKVStoreSetLines(string key, List<string> lines)
+	{
+		_SQString* storeKey = dbv(key), value = lines.Count == 0 ? null : dbv(string.Join("\n", lines));
+		SQKVStoreSetValue(storeKey, value, false, false);
+		SQObjectRelease(storeKey);
+		SQObjectRelease(value);
+	}
+
 	internal static unsafe void APConnectionControllerStoreValueInKVStore(__APConnectionController* controller, _SQString* key, _SQString* value, bool useSecure, bool deferPersist)
 	{
 		SQKVStoreSetValue(key, value, useSecure, deferPersist);

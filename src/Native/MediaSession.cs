@@ -118,14 +118,12 @@ internal partial class Module1
 			if (state.RecentMediaSources == IntPtr.Zero)
 			{
 				_SQArray* recents = SQArrayCreate();
-				_SQString* key = dbv("RecentMediaSources");
-				foreach (string line in (dbt(SQKVStoreGetValue(key, false)) ?? "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+				foreach (string line in SQKVStoreGetLines("RecentMediaSources"))
 				{
 					_SQString* location = dbv(line);
 					SQArrayAppendObject(recents, location);
 					SQObjectRelease(location);
 				}
-				SQObjectRelease(key);
 				state.RecentMediaSources = (IntPtr)recents;
 			}
 			return (_SQArray*)state.RecentMediaSources;
@@ -139,10 +137,7 @@ internal partial class Module1
 		{
 			lines.Add(dbt((_SQString*)SQArrayObjectAtIndex(recents, i)));
 		}
-		_SQString* key = dbv("RecentMediaSources"), value = lines.Count == 0 ? null : dbv(string.Join("\n", lines));
-		SQKVStoreSetValue(key, value, false, false);
-		SQObjectRelease(key);
-		SQObjectRelease(value);
+		SQKVStoreSetLines("RecentMediaSources", lines);
 	}
 
 	internal static unsafe void APConnectionControllerClearRecentMediaSources(__APConnectionController* controller)

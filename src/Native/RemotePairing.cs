@@ -174,17 +174,8 @@ internal partial class Module1
 		{
 			state.PendingRemote = null;
 			state.ConnectedRemotes[remote.Id] = remote;
-			_SQDictionary* entry = SQDictionaryCreate();
-			_SQString* nameKey = dbv("name"), idKey = dbv("id"), name = dbv(remote.Name), id = dbv(remote.Id.ToString());
-			SQDictionarySetObjectForKey(entry, name, nameKey);
-			SQDictionarySetObjectForKey(entry, id, idKey);
-			SQDictionarySetObjectForKey(APConnectionControllerGetPairedRemotes(controller), entry, id);
+			APConnectionControllerAddPairedRemote(APConnectionControllerGetPairedRemotes(controller), remote.Id.ToString(), remote.Name);
 			APConnectionControllerSavePairedRemotes(controller);
-			SQObjectRelease(entry);
-			SQObjectRelease(nameKey);
-			SQObjectRelease(idKey);
-			SQObjectRelease(id);
-			SQObjectRelease(name);
 		}
 		_SQString* remoteName = dbv(remote.Name);
 		((delegate*<__APConnectionController*, _SQString*, int, void*, void>)controller->callbacks.remoteDidConnect)(controller, remoteName, remote.Id, controller->context);
@@ -222,44 +213,45 @@ internal partial class Module1
 			if (state.PairedRemotes == IntPtr.Zero)
 			{
 				_SQDictionary* paired = SQDictionaryCreate();
-				_SQString* storeKey = dbv("PairedRemotes");
-				foreach (string line in (dbt(SQKVStoreGetValue(storeKey, false)) ?? "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+				foreach (string line in SQKVStoreGetLines("PairedRemotes"))
 				{
 					string[] fields = line.Split(new[] { ' ' }, 2);
-					_SQDictionary* entry = SQDictionaryCreate();
-					_SQString* nameKey = dbv("name"), idKey = dbv("id"), name = dbv(fields[1]), id = dbv(fields[0]);
-					SQDictionarySetObjectForKey(entry, name, nameKey);
-					SQDictionarySetObjectForKey(entry, id, idKey);
-					SQDictionarySetObjectForKey(paired, entry, id);
-					SQObjectRelease(entry);
-					SQObjectRelease(nameKey);
-					SQObjectRelease(idKey);
-					SQObjectRelease(id);
-					SQObjectRelease(name);
+					APConnectionControllerAddPairedRemote(paired, fields[0], fields[1]);
 				}
-				SQObjectRelease(storeKey);
 				state.PairedRemotes = (IntPtr)paired;
 			}
 			return (_SQDictionary*)state.PairedRemotes;
 		}
 	}
 
+	// A paired remote: a dictionary of its name and id, under its id.
+	private static unsafe void APConnectionControllerAddPairedRemote(_SQDictionary* paired, string remoteId, string remoteName)
+	{
+		_SQDictionary* entry = SQDictionaryCreate();
+		_SQString* nameKey = dbv("name"), idKey = dbv("id"), name = dbv(remoteName), id = dbv(remoteId);
+		SQDictionarySetObjectForKey(entry, name, nameKey);
+		SQDictionarySetObjectForKey(entry, id, idKey);
+		SQDictionarySetObjectForKey(paired, entry, id);
+		SQObjectRelease(entry);
+		SQObjectRelease(nameKey);
+		SQObjectRelease(idKey);
+		SQObjectRelease(id);
+		SQObjectRelease(name);
+	}
+
 	// Each paired remote a line: its id, a space, its name.
 	private static unsafe void APConnectionControllerSavePairedRemotes(__APConnectionController* controller)
 	{
 		_SQDictionary* paired = APConnectionControllerGetPairedRemotes(controller);
-		StringBuilder lines = new StringBuilder();
+		List<string> lines = new List<string>();
 		_SQString* nameKey = dbv("name");
 		for (uint i = 0; i < SQDictionaryCount(paired); i++)
 		{
 			void* id = SQDictionaryKeyAtIndex(paired, i);
-			lines.Append(dbt((_SQString*)id)).Append(' ').Append(dbt((_SQString*)SQDictionaryObjectForKey((_SQDictionary*)SQDictionaryObjectForKey(paired, id), nameKey))).Append('\n');
+			lines.Add(dbt((_SQString*)id) + " " + dbt((_SQString*)SQDictionaryObjectForKey((_SQDictionary*)SQDictionaryObjectForKey(paired, id), nameKey)));
 		}
-		_SQString* storeKey = dbv("PairedRemotes"), value = dbv(lines.ToString());
-		SQKVStoreSetValue(storeKey, value, false, false);
-		SQObjectRelease(storeKey);
-		SQObjectRelease(value);
 		SQObjectRelease(nameKey);
+		SQKVStoreSetLines("PairedRemotes", lines);
 	}
 
 	private static unsafe void APConnectionControllerDropRemote(__APConnectionController* controller, ConnectionControllerState.Remote remote)
