@@ -24,7 +24,7 @@ namespace Zaltefen
                 return null;
             }
             char* ptr;
-            uint length = (Module1.SQStringGetLength(instring) << 2);
+            uint length = ((Module1.SQStringGetLength(instring) + 1) << 2);
             ptr = (char*)Module1.malloc(length);
             Module1.SQStringToWChar(instring, ptr, (int)length);
             string result = new string(ptr);

@@ -19,6 +19,10 @@ public class FoundationTests
         Assert.Equal((uint)System.Text.Encoding.UTF8.GetByteCount(text), Module1.SQStringGetLength(native));
         Assert.Equal(text, CLRConverters.SQStringToCLRString(native));
         Module1.SQObjectRelease(native);
+        for (int i = 0; i < 100; i++)
+        {
+            Assert.Equal("", CLRConverters.SQStringToCLRString(CLRConverters.CLRStringToSQString("")));
+        }
     }
 
     [Fact]
