@@ -88,6 +88,14 @@ internal partial class Module1
 				APMediaCaptureDestroy((_APMediaCapture*)state.MediaCapture);
 			}
 			state.MediaCapture = (IntPtr)APMediaCaptureCreate(location, APMediaProbeDuration(dbt(location)));
+			APMediaCaptureSetPRD((_APMediaCapture*)state.MediaCapture, state.PRD);
+			if (state.ResourcePath != null)
+			{
+				fixed (byte* path = System.Text.Encoding.UTF8.GetBytes(state.ResourcePath + "\0"))
+				{
+					APMediaCaptureSetResourcePath((_APMediaCapture*)state.MediaCapture, (sbyte*)path);
+				}
+			}
 			state.MediaPlaying = false;
 			state.MediaState = _APOMediaPlayState.Stopped;
 			if (File.Exists(dbt(location)))

@@ -4,7 +4,7 @@ using Xunit;
 using Zaltefen;
 using Zaltefen.Stubs;
 
-public class CaptureTests
+public class CaptureTests : IsolatedTest
 {
 	private static tagRECT Rect(int left, int top, int right, int bottom) => new tagRECT { left = left, top = top, right = right, bottom = bottom };
 

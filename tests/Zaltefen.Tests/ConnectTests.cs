@@ -6,7 +6,7 @@ using Zaltefen;
 using Zaltefen.Stubs;
 using AirParrotNative;
 
-public class ConnectTests
+public class ConnectTests : IsolatedTest
 {
     private static SQMDNSService Discover(AirParrotNative.AirParrotNative native, string name)
     {
@@ -38,7 +38,7 @@ public class ConnectTests
     public void AsksForAPasswordThenUsesTheOneSavedForLaterSessions()
     {
         Environment.SetEnvironmentVariable("ZALTEFEN_DATA_DIR", Path.Combine(Path.GetTempPath(), "zaltefen-kv-" + Guid.NewGuid().ToString("N")));
-        using (new StandInReceiver("Study", 0, "AA:00:00:00:00:02", "open sesame"))
+        using (StandInReceiver receiver = new StandInReceiver("Study", 0, "AA:00:00:00:00:02", "open sesame"))
         {
             AirParrotNative.AirParrotNative native = RecordingCallback.Start(out RecordingCallback callback);
             SQMDNSService study = Discover(native, "Study");
@@ -48,6 +48,7 @@ public class ConnectTests
             Assert.True(callback.WaitFor("connect Study"));
             Assert.Equal("open sesame", study.SavedPassword);
             native.DisconnectFromDevice(study);
+            for (int i = 0; i < 100 && receiver.Senders != 0; i++) System.Threading.Thread.Sleep(20);
 
             AirParrotNative.AirParrotNative later = RecordingCallback.Start(out RecordingCallback laterCallback);
             later.ConnectToDevice(Discover(later, "Study"));
@@ -102,7 +103,7 @@ public class ConnectTests
         using (StandInReceiver receiver = new StandInReceiver("Attic", 0, "AA:00:00:00:00:05"))
         {
             AirParrotNative.AirParrotNative native = RecordingCallback.Start(out RecordingCallback callback);
-            native.RefreshMDNS();
+            Discover(native, "Attic");
             SQMDNSService attic = native.QuickConnectWithCode(native.GetQuickConnectCode("127.0.0.1"));
             Assert.True(callback.WaitFor("connect Attic"));
             Assert.Equal(receiver.Port, attic.MirroringPort);

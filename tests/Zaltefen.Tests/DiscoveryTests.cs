@@ -4,7 +4,7 @@ using Xunit;
 using Zaltefen;
 using Zaltefen.Stubs;
 
-public class DiscoveryTests
+public class DiscoveryTests : IsolatedTest
 {
     [Fact]
     public void StartWiresTheControllerCallbacksToTheCaller()

@@ -3,7 +3,7 @@ using System.IO;
 using Xunit;
 using Zaltefen;
 
-public class FoundationTests
+public class FoundationTests : IsolatedTest
 {
     [Fact]
     public void RunsAsA32BitProcess()

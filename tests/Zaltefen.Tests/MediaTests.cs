@@ -6,7 +6,7 @@ using Xunit;
 using Zaltefen;
 using Zaltefen.Stubs;
 
-public class MediaTests
+public class MediaTests : IsolatedTest
 {
     // A mono 8 kHz 16-bit WAV file of the given length.
     private static string MakeWav(double seconds)
@@ -46,6 +46,8 @@ public class MediaTests
             Assert.True(native.GetIsDeviceMediaCapable(cinema));
             native.SetMedia(true);
             Assert.True(native.GetIsMedia());
+            native.SetPRD(true);
+            native.SetResourceLocation("/opt/resources");
             native.SetMediaLocation(file);
             Assert.Equal(file, native.GetMediaLocation());
             Assert.Equal(Path.GetFileName(file), native.GetMediaFileName());

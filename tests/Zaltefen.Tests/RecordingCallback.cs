@@ -7,16 +7,19 @@ using Zaltefen;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
+// Every test class advertises and browses in a DNS-SD folder of this test run's own.
+public abstract class IsolatedTest
+{
+    static IsolatedTest()
+    {
+        Environment.SetEnvironmentVariable("ZALTEFEN_DNSSD_DIR", Path.Combine(Path.GetTempPath(), "zaltefen-tests-" + Guid.NewGuid().ToString("N")));
+    }
+}
+
 // Records every callback as a line, for the tests to wait on.
 public sealed class RecordingCallback : IAirParrotNativeCallback
 {
     private readonly List<string> events = new List<string>();
-
-    static RecordingCallback()
-    {
-        string folder = Path.Combine(Path.GetTempPath(), "zaltefen-tests-" + Guid.NewGuid().ToString("N"));
-        Environment.SetEnvironmentVariable("ZALTEFEN_DNSSD_DIR", folder);
-    }
 
     public static AirParrotNative.AirParrotNative Start(out RecordingCallback callback)
     {
@@ -38,7 +41,7 @@ public sealed class RecordingCallback : IAirParrotNativeCallback
                 TimeSpan left = end - DateTime.UtcNow;
                 if (left <= TimeSpan.Zero)
                 {
-                    return false;
+                    throw new Xunit.Sdk.XunitException("No \"" + line + "\" among: " + string.Join(" | ", events));
                 }
                 Monitor.Wait(events, left);
             }

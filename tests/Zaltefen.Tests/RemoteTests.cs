@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using Xunit;
 using Zaltefen.Stubs;
 
-public class RemoteTests
+public class RemoteTests : IsolatedTest
 {
     private static AirParrotNative.AirParrotNative StartWithRemotes(out RecordingCallback callback, out int port)
     {

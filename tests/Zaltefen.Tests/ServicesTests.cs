@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-public class ServicesTests
+public class ServicesTests : IsolatedTest
 {
     [Fact]
     public void LicenceKeysAreRefusedWithTheErrorMessageCleared()

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-public class StoreAndCodeTests
+public class StoreAndCodeTests : IsolatedTest
 {
     [Fact]
     public void KeyValueStoreKeepsPlainAndSecureValuesApartAndDefersWrites()
