@@ -23,7 +23,7 @@ internal sealed partial class ConnectionControllerState
 internal partial class Module1
 {
 	internal const byte APDeviceStateConnecting = 1, APDeviceStateConnected = 2;
-	internal const int APDeviceFeatureMirroring = 0x2, APDeviceFeatureMedia = 0x4;
+	internal const int APDeviceFeatureMedia = 0x4;
 	private const int APConnectionTimeout = 3000;
 
 	internal static unsafe int APDeviceIsConnected(__APDevice* device)
@@ -162,10 +162,16 @@ internal partial class Module1
 
 	private static void APConnectionControllerSendVolume(ConnectionControllerState.Connection connection, float level)
 	{
+		APConnectionSendLine(connection.Mirroring, "VOLUME " + level.ToString(System.Globalization.CultureInfo.InvariantCulture));
+	}
+
+	// A line to the receiver; one that has gone away takes nothing.
+	private static void APConnectionSendLine(TcpClient client, string line)
+	{
 		try
 		{
-			byte[] line = System.Text.Encoding.ASCII.GetBytes("VOLUME " + level.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\n");
-			connection.Mirroring?.GetStream().Write(line, 0, line.Length);
+			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(line + "\n");
+			client?.GetStream().Write(bytes, 0, bytes.Length);
 		}
 		catch (Exception e) when (e is IOException || e is InvalidOperationException || e is ObjectDisposedException)
 		{

@@ -220,14 +220,7 @@ internal partial class Module1
 
 	private static void APConnectionControllerSendMedia(ConnectionControllerState state, string line)
 	{
-		try
-		{
-			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(line + "\n");
-			state.MediaClient?.GetStream().Write(bytes, 0, bytes.Length);
-		}
-		catch (Exception e) when (e is IOException || e is InvalidOperationException || e is ObjectDisposedException)
-		{
-		}
+		APConnectionSendLine(state.MediaClient, line);
 	}
 
 	private static unsafe void APConnectionControllerSendSubtitles(ConnectionControllerState state)

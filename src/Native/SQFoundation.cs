@@ -428,16 +428,6 @@ internal partial class Module1
 		return list;
 	}
 
-	internal static unsafe uint SQListCount(_SQList* list)
-	{
-		uint count = 0;
-		for (; list != null; list = list->next)
-		{
-			count++;
-		}
-		return count;
-	}
-
 	internal static unsafe void SQListDestroy(_SQList* list)
 	{
 		while (list != null)
