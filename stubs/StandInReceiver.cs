@@ -1,6 +1,6 @@
 // Stand-in for a receiver (a mirroring and media device): it listens on the loopback address
 // and the port it is given (0 takes a free one) and registers itself through the DNS-SD
-// stand-in with a TXT record of its id, features, model and password flag. A sender opens a
+// stand-in with a TXT record of its id, features and password flag. A sender opens a
 // connection with the line "CONNECT <mirror|audio> <password or ->" and is answered "OK",
 // "PASSWORD" (none or a wrong one) or "BUSY" (another sender mirrors to it); then it may send
 // "VOLUME <level>" lines until it closes the connection. A media connection ("CONNECT media")
@@ -32,7 +32,7 @@ namespace Zaltefen.Stubs
 			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.BeginAcceptTcpClient(Accept, null);
 			List<byte> txt = new List<byte>();
-			foreach (string entry in new[] { "deviceid=" + deviceId, "features=0x" + features.ToString("X"), "model=StandInReceiver1,1", "pw=" + (password != null ? "1" : "0") })
+			foreach (string entry in new[] { "deviceid=" + deviceId, "features=0x" + features.ToString("X"), "pw=" + (password != null ? "1" : "0") })
 			{
 				byte[] bytes = Encoding.UTF8.GetBytes(entry);
 				txt.Add((byte)bytes.Length);

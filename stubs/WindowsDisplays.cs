@@ -1,6 +1,6 @@
 // Stand-in for the Windows API's monitors and windows (EnumDisplayMonitors, GetMonitorInfo,
 // EnumWindows, GetWindowRect, GetWindowThreadProcessId, GetWindowText, the window's module and
-// class icon, IsWindow, CopyIcon). Monitors come from the ZALTEFEN_MONITORS setting
+// class icon, CopyIcon). Monitors come from the ZALTEFEN_MONITORS setting
 // ("left,top,right,bottom;..."), one 1920x1080 monitor where it is not set; a monitor's handle is
 // its index plus one. Windows are the ones added through StandInWindows.
 using System;
@@ -131,11 +131,6 @@ internal partial class Module1
 			}
 		}
 		return 1;
-	}
-
-	internal static unsafe int IsWindow(HWND__* hwnd)
-	{
-		return Zaltefen.Stubs.StandInWindows.Find(hwnd) != null ? 1 : 0;
 	}
 
 	internal static unsafe int GetWindowRect(HWND__* hwnd, tagRECT* rect)

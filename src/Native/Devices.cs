@@ -35,7 +35,6 @@ internal partial class Module1
 		SQObjectRelease(device->friendlyName);
 		SQObjectRelease(device->macAddress);
 		SQObjectRelease(device->roomName);
-		SQObjectRelease(device->model);
 		free(device);
 	}
 

@@ -213,10 +213,6 @@ internal partial class Module1
 					SQObjectRelease(device->id);
 					device->id = dbv(value);
 					break;
-				case "model":
-					SQObjectRelease(device->model);
-					device->model = dbv(value);
-					break;
 				case "pw":
 					device->hasPassword = value == "1" || value == "true" ? (byte)1 : (byte)0;
 					break;

@@ -95,7 +95,6 @@ public unsafe struct __APDevice
 	[FieldOffset(44)] public byte hasPin;
 	[FieldOffset(45)] public byte hasPassword;
 	[FieldOffset(48)] public _SQString* savedPassword;
-	[FieldOffset(52)] public _SQString* model;
 	[FieldOffset(88)] public int supportedProtocols;
 	[FieldOffset(120)] public byte errorType;
 	[FieldOffset(121)] public byte isActive;
