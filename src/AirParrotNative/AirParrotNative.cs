@@ -809,6 +809,11 @@ namespace AirParrotNative
             ((int*)infoPtr)[1] = this.lastSelectedDisplayIndex;
             ((int*)infoPtr)[2] = (int)this.lastSelectedApplication;
             ((int*)infoPtr)[3] = showCursor ? 1 : 0;
+            ((int*)infoPtr)[4] = this.lastActiveRect.Left;
+            ((int*)infoPtr)[5] = this.lastActiveRect.Top;
+            ((int*)infoPtr)[6] = this.lastActiveRect.Right;
+            ((int*)infoPtr)[7] = this.lastActiveRect.Bottom;
+            *((sbyte*)infoPtr + 32) = this.lastUseClassicDesktopCapture ? ((sbyte)1) : ((sbyte)0);
             Module1.APConnectionControllerSetCaptureType(this.controller, (SQCaptureType)(*((int*)infoPtr)));
             Module1.APConnectionControllerSetMirrorCaptureInfo(this.controller, infoPtr);
             Module1.APConnectionControllerSetShowMouse(this.controller, showCursor);

@@ -109,9 +109,16 @@ internal partial class Module1
 		APConnectionControllerGetState(controller).ResourcePath = new string(path);
 	}
 
+	// The network back after it was lost: the receivers are browsed anew.
 	internal static unsafe void APConnectionControllerSetIsNetworkReachable(__APConnectionController* controller, bool reachable)
 	{
-		APConnectionControllerGetState(controller).IsNetworkReachable = reachable;
+		ConnectionControllerState state = APConnectionControllerGetState(controller);
+		bool wasReachable = state.IsNetworkReachable;
+		state.IsNetworkReachable = reachable;
+		if (reachable && !wasReachable)
+		{
+			APConnectionControllerRestartMDNSService(controller, false);
+		}
 	}
 
 	// Mirroring to a connected device: video capture of the chosen source unless audio-only,

@@ -67,6 +67,7 @@ internal partial class Module1
 			}
 			device->state = APDeviceStateConnecting;
 			device->errorType = 0;
+			device->isAudioEnabled = withAudio ? (byte)1 : (byte)0;
 			state.Connections[(IntPtr)APDeviceRetain(device)] = new ConnectionControllerState.Connection { WithAudio = withAudio };
 		}
 		IntPtr controllerPointer = (IntPtr)controller, devicePointer = (IntPtr)device;
@@ -190,7 +191,7 @@ internal partial class Module1
 				return;
 			}
 			state.Connections.Remove((IntPtr)device);
-			if (state.Connections.Count == 0)
+			if (state.Connections.Count == 0 || state.MediaDevice == (IntPtr)device)
 			{
 				APConnectionControllerStopMediaSession(controller);
 			}
@@ -357,7 +358,7 @@ internal partial class Module1
 		ConnectionControllerState state = APConnectionControllerGetState(controller);
 		lock (state)
 		{
-			state.Recents.ForEach(device => APDeviceRelease((__APDevice*)device));
+			state.Recents.ForEach(device => { ((__APDevice*)device)->isRecentDevice = 0; APDeviceRelease((__APDevice*)device); });
 			state.Recents.Clear();
 			for (_SQList* node = devices; node != null; node = node->next)
 			{

@@ -15,6 +15,7 @@ internal sealed partial class ConnectionControllerState
 	public IntPtr MediaCapture;
 	public IntPtr RecentMediaSources;
 	public TcpClient MediaClient;
+	public IntPtr MediaDevice;
 	public bool MediaPlaying;
 	public _APOMediaPlayState MediaState;
 	public readonly Stopwatch MediaClock = new Stopwatch();
@@ -97,6 +98,7 @@ internal partial class Module1
 				}
 			}
 			state.MediaPlaying = false;
+			state.MediaClock.Reset();
 			state.MediaState = _APOMediaPlayState.Stopped;
 			if (File.Exists(dbt(location)))
 			{
@@ -199,6 +201,7 @@ internal partial class Module1
 			return;
 		}
 		state.MediaClient = client;
+		state.MediaDevice = (IntPtr)device;
 		capture->running = true;
 		device->isMediaConnected = 1;
 		APConnectionControllerSendMedia(state, "FILE " + Path.GetFileName(path));
@@ -238,6 +241,11 @@ internal partial class Module1
 			state.MediaStatusTimer = null;
 			state.MediaClient?.Close();
 			state.MediaClient = null;
+			if (state.MediaDevice != IntPtr.Zero)
+			{
+				((__APDevice*)state.MediaDevice)->isMediaConnected = 0;
+				state.MediaDevice = IntPtr.Zero;
+			}
 			if (state.MediaCapture != IntPtr.Zero)
 			{
 				((_APMediaCapture*)state.MediaCapture)->running = false;

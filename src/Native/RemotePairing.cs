@@ -70,6 +70,8 @@ internal partial class Module1
 		lock (state)
 		{
 			remotes = new List<ConnectionControllerState.Remote>(state.ConnectedRemotes.Values);
+			state.PendingRemote?.Client.Close();
+			state.PendingRemote = null;
 		}
 		remotes.ForEach(remote => APConnectionControllerDropRemote(controller, remote));
 	}

@@ -46,6 +46,7 @@ public class CaptureTests : IsolatedTest
 		native.SetSelectedDisplay(1, true);
 		Assert.Equal((AirParrotNative.SQWCaptureType.SQWCaptureDisplay, 1, true), (native.GetCaptureType(), native.GetSelectedDisplay(), native.GetShowMouseCursor()));
 		native.SetMirroringRect(10, 10, 650, 490);
+		native.SetShowMouseCursor(false);
 		Assert.True(native.IsUsingMirroringRect());
 		using StandInReceiver receiver = Mirror(native, callback, "Den");
 		Assert.True(callback.WaitFor("stats source: rect, size: 640x480, fps: 30, device: Den"));

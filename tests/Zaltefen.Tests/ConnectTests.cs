@@ -42,11 +42,11 @@ public class ConnectTests : IsolatedTest
         {
             AirParrotNative.AirParrotNative native = RecordingCallback.Start(out RecordingCallback callback);
             SQMDNSService study = Discover(native, "Study");
-            native.ConnectToDevice(study);
+            native.ConnectToDeviceWithAudio(study);
             Assert.True(callback.WaitFor("password Study"));
             native.SetPasswordForDevice("open sesame", study, true);
             Assert.True(callback.WaitFor("connect Study"));
-            Assert.Equal("open sesame", study.SavedPassword);
+            Assert.Equal(("open sesame", true, 2), (study.SavedPassword, study.isAudioConnected, receiver.Senders));
             native.DisconnectFromDevice(study);
             for (int i = 0; i < 100 && receiver.Senders != 0; i++) System.Threading.Thread.Sleep(20);
 
@@ -121,12 +121,15 @@ public class ConnectTests : IsolatedTest
             SQMDNSService one = Discover(native, "One"), two = Discover(native, "Two");
             native.SetRecentDevices(new System.Collections.Generic.List<SQMDNSService> { one, two });
             Assert.True(callback.WaitFor("recents One,Two") && one.isRecentDevice);
-            native.ConnectToDevice(two);
-            Assert.True(callback.WaitFor("recents Two,One"));
-            native.RemoveRecentDevice(one);
+            native.SetRecentDevices(new System.Collections.Generic.List<SQMDNSService> { two });
             Assert.True(callback.WaitFor("recents Two") && !one.isRecentDevice);
+            callback.Clear();
+            native.ConnectToDevice(one);
+            Assert.True(callback.WaitFor("recents One,Two"));
+            native.RemoveRecentDevice(two);
+            Assert.True(callback.WaitFor("recents One") && !two.isRecentDevice);
             native.ClearRecentDestinations();
-            Assert.True(callback.WaitFor("recents "));
+            Assert.True(callback.WaitFor("recents ") && !one.isRecentDevice);
             native.DisconnectFromAllDevices();
         }
     }

@@ -60,6 +60,12 @@ public class DiscoveryTests : IsolatedTest
             native.RestartMDNS();
             Assert.True(callback.WaitFor("list"));
             Assert.Equal("Den", Assert.Single(native.GetAirPlayDeviceList()).Name);
+            native.SetNetworkReachable(false);
+            using (new StandInReceiver("Hall", 0, "AA:BB:CC:00:00:04"))
+            {
+                native.SetNetworkReachable(true);
+                Assert.Equal(2, native.GetAirPlayDeviceList().Count);
+            }
         }
     }
 

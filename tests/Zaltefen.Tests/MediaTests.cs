@@ -54,7 +54,7 @@ public class MediaTests : IsolatedTest
             Assert.Equal(3.0, native.GetMediaDuration(), 1);
             native.SetSubtitles(1, "de");
             native.ConnectToDevice(cinema);
-            Assert.True(callback.WaitFor("connect Cinema"));
+            Assert.True(callback.WaitFor("connect Cinema") && cinema.isMediaConnected);
             Until(() => receiver.MediaBytes == 48044 && receiver.MediaName == Path.GetFileName(file) && receiver.Subtitles == "1 de");
             native.SetPlayState(true);
             Assert.True(native.GetPlayState());
@@ -65,7 +65,12 @@ public class MediaTests : IsolatedTest
             native.SetPlayState(false);
             Assert.True(callback.WaitFor("status False Paused"));
             Until(() => !receiver.MediaPlaying);
+            native.SetPlayState(true);
+            native.SetMediaLocation(MakeWav(3));
+            callback.Clear();
+            Assert.True(callback.WaitFor("status False Stopped") && callback.MediaPosition == 0);
             native.DisconnectFromAllDevices();
+            Assert.False(cinema.isMediaConnected);
         }
     }
 

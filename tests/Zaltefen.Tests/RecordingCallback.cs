@@ -59,7 +59,8 @@ public sealed class RecordingCallback : IAirParrotNativeCallback
     public void APNativeWantsPasswordCallback(SQMDNSService device) => Add("password " + device.Name);
     public void APNativeDisplayErrorCallback(string message, APNativeControllerErrorType type, SQMDNSService device) => Add("error " + type + " " + device.Name);
     public void APNativeSaveRecentDevicesCallback(List<SQMDNSService> recentDevices) => Add("recents " + string.Join(",", recentDevices.ConvertAll(d => d.Name)));
-    public void APNativeDidUpdateStatusCallback(bool hasPlayPauseStatus, bool playing, bool hasMediaDurationAndPosition, double mediaDuration, double mediaPosition, APMediaPlayState mediaState) => Add("status " + playing + " " + mediaState);
+    public double MediaPosition;
+    public void APNativeDidUpdateStatusCallback(bool hasPlayPauseStatus, bool playing, bool hasMediaDurationAndPosition, double mediaDuration, double mediaPosition, APMediaPlayState mediaState) { MediaPosition = mediaPosition; Add("status " + playing + " " + mediaState); }
     public void APNativeHasStatsCallback(string stats) => Add("stats " + stats);
     public void APNativeLostContentCallback(string message) => Add("lost " + message);
     public void APNativeRemoteAuthorization(string remoteName, int remoteId) => Add("remote authorization " + remoteName + " " + remoteId);

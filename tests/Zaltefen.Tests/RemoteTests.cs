@@ -39,7 +39,11 @@ public class RemoteTests : IsolatedTest
         Assert.True(callback.WaitFor("remote disconnect 1"));
         Assert.Empty(native.GetPairedRemotes());
         Assert.False(native.IsRemoteConnected());
+        StandInRemote late = new StandInRemote("Watch", "7777", "127.0.0.1", port);
+        Assert.True(callback.WaitFor("remote authorization Watch 1"));
         native.SetRemoteEnabled(false);
+        native.SendRemotePairCode("7777", 1);
+        Assert.False(late.Paired);
     }
 
     [Fact]
