@@ -358,7 +358,7 @@ internal partial class Module1
 		ConnectionControllerState state = APConnectionControllerGetState(controller);
 		lock (state)
 		{
-			state.Recents.ForEach(device => { ((__APDevice*)device)->isRecentDevice = 0; APDeviceRelease((__APDevice*)device); });
+			state.Recents.ForEach(APDeviceForgetRecent);
 			state.Recents.Clear();
 			for (_SQList* node = devices; node != null; node = node->next)
 			{
@@ -380,11 +380,17 @@ internal partial class Module1
 			{
 				return;
 			}
-			((__APDevice*)state.Recents[index])->isRecentDevice = 0;
-			APDeviceRelease((__APDevice*)state.Recents[index]);
+			APDeviceForgetRecent(state.Recents[index]);
 			state.Recents.RemoveAt(index);
 		}
 		APConnectionControllerSaveRecents(controller);
+	}
+
+	// A device that leaves the recents loses its flag and the recents' hold on it.
+	private static unsafe void APDeviceForgetRecent(IntPtr device)
+	{
+		((__APDevice*)device)->isRecentDevice = 0;
+		APDeviceRelease((__APDevice*)device);
 	}
 
 	internal static unsafe void APConnectionControllerClearRecentDevices(__APConnectionController* controller)
@@ -392,7 +398,7 @@ internal partial class Module1
 		ConnectionControllerState state = APConnectionControllerGetState(controller);
 		lock (state)
 		{
-			state.Recents.ForEach(device => { ((__APDevice*)device)->isRecentDevice = 0; APDeviceRelease((__APDevice*)device); });
+			state.Recents.ForEach(APDeviceForgetRecent);
 			state.Recents.Clear();
 		}
 		APConnectionControllerSaveRecents(controller);
