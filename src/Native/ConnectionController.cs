@@ -74,12 +74,16 @@ internal partial class Module1
 		SQMDNSEnumerateBrowse(controller->enumerate);
 	}
 
-	// Browses anew from an empty list, and advertises the remote listener again.
+	// Reports the list anew (from an empty one when restartBrowse asks to browse anew), and
+	// advertises the remote listener again.
 	internal static unsafe void APConnectionControllerRestartMDNSService(__APConnectionController* controller, bool restartBrowse)
 	{
-		SQMDNSEnumerateStop(controller->enumerate);
-		SQMDNSEnumerateStart(controller->enumerate);
-		SQMDNSEnumerateBrowse(controller->enumerate);
+		if (restartBrowse)
+		{
+			SQMDNSEnumerateStop(controller->enumerate);
+			SQMDNSEnumerateStart(controller->enumerate);
+		}
+		APConnectionControllerRefreshMDNS(controller);
 		APConnectionControllerAdvertiseRemote(controller);
 	}
 

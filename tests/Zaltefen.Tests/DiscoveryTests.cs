@@ -56,10 +56,15 @@ public class DiscoveryTests : IsolatedTest
             Assert.DoesNotContain("list", callback.Events);
             native.SetIsMDNSListVisible(true);
             Assert.True(callback.WaitFor("list"));
+            native.ConnectToDevice(Assert.Single(native.GetAirPlayDeviceList()));
+            Assert.True(callback.WaitFor("connect Den"));
             callback.Clear();
             native.RestartMDNS();
             Assert.True(callback.WaitFor("list"));
-            Assert.Equal("Den", Assert.Single(native.GetAirPlayDeviceList()).Name);
+            SQMDNSService listed = Assert.Single(native.GetAirPlayDeviceList());
+            Assert.True(listed.Name == "Den" && listed.isConnected);
+            native.DisconnectFromDevice(listed);
+            Assert.True(callback.WaitFor("disconnect Den") && !native.IsAnyDeviceConnected());
             native.SetNetworkReachable(false);
             using (new StandInReceiver("Hall", 0, "AA:BB:CC:00:00:04"))
             {
