@@ -67,6 +67,11 @@ internal partial class Module1 {
             SQObjectRelease((void*)currentAddress);
             *(_SQString**)self = null;
         }
+        _SQString* currentResolved = *(_SQString**)((nint)self + 4);
+        if (currentResolved != null) {
+            SQObjectRelease((void*)currentResolved);
+            *(_SQString**)((nint)self + 4) = null;
+        }
         if (serverAddress != null) {
             SQObjectRetain((void*)serverAddress);
         }

@@ -713,7 +713,7 @@ internal partial class Module1
 							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
 							end = (delegate*<void>*)((byte*)grown.ToPointer() + usedBytes);
 							begin = (delegate*<void>*)grown.ToPointer();
-							*__pexit_list_size = *__pexit_list_size + 4;
+							*__pexit_list_size = *__pexit_list_size + 2;
 						}
 					}
 					*end = func;

@@ -166,7 +166,9 @@ internal partial class Module1
 	{
 		if (self != null)
 		{
+			Module1.EnterCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)self + 436));
 			self->retainCount += 1;
+			Module1.LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)self + 436));
 		}
 	}
 
@@ -353,7 +355,7 @@ internal partial class Module1
 		}
 		else if (whence == 2)
 		{
-			long num3 = buffer->position - pos;
+			long num3 = (long)(uint)buffer->writeOffset + pos;
 			if (num3 < 0L || num3 >= (long)(uint)buffer->writeOffset)
 			{
 				return -22L;

@@ -388,6 +388,7 @@ namespace AirParrotNative
         {
             IntPtr ptr = Marshal.StringToHGlobalAnsi(ip);
             string str = new string(Module1.APRFBase30EncodeIP((sbyte*)ptr.ToPointer()));
+            Marshal.FreeHGlobal(ptr);
             GC.KeepAlive(this);
             return str;
         }
@@ -580,6 +581,7 @@ namespace AirParrotNative
         {
             IntPtr ptr = Marshal.StringToHGlobalAnsi(remoteCode);
             _SQString* code = Module1.SQStringWithCString((sbyte*)ptr.ToPointer(), 0);
+            Marshal.FreeHGlobal(ptr);
             Module1.APConnectionControllerVerifyRemoteAuthCode(this.controller, code);
             Module1.SQObjectRelease(code);
             GC.KeepAlive(this);
@@ -814,6 +816,7 @@ namespace AirParrotNative
             ((int*)infoPtr)[6] = this.lastActiveRect.Right;
             ((int*)infoPtr)[7] = this.lastActiveRect.Bottom;
             *((sbyte*)infoPtr + 32) = this.lastUseClassicDesktopCapture ? ((sbyte)1) : ((sbyte)0);
+            this.lastShouldRenderCursor = showCursor;
             Module1.APConnectionControllerSetCaptureType(this.controller, (SQCaptureType)(*((int*)infoPtr)));
             Module1.APConnectionControllerSetMirrorCaptureInfo(this.controller, infoPtr);
             Module1.APConnectionControllerSetShowMouse(this.controller, showCursor);
@@ -829,6 +832,7 @@ namespace AirParrotNative
             IntPtr ptr = Marshal.StringToHGlobalAnsi(preferredLanguage);
             sbyte* language = (sbyte*)ptr.ToPointer();
             Module1.APConnectionControllerSetSubtitleLanguage(this.controller, Module1.SQStringWithCString(language, 0));
+            Marshal.FreeHGlobal(ptr);
             Module1.APConnectionControllerSetSubtitleState(this.controller, subtitleOptions);
             GC.KeepAlive(this);
         }

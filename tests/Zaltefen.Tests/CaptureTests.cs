@@ -47,7 +47,9 @@ public class CaptureTests : IsolatedTest
 		Assert.Equal((AirParrotNative.SQWCaptureType.SQWCaptureDisplay, 1, true), (native.GetCaptureType(), native.GetSelectedDisplay(), native.GetShowMouseCursor()));
 		native.SetMirroringRect(10, 10, 650, 490);
 		native.SetShowMouseCursor(false);
+		native.SetMirroringRect(10, 10, 650, 490);
 		Assert.True(native.IsUsingMirroringRect());
+		Assert.False(native.GetShowMouseCursor());
 		using StandInReceiver receiver = Mirror(native, callback, "Den");
 		Assert.True(callback.WaitFor("stats source: rect, size: 640x480, fps: 30, device: Den"));
 		IntPtr window = StandInWindows.Add(Rect(0, 0, 800, 600), 42, "editor.exe", "Notes");
