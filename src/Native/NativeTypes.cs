@@ -116,7 +116,7 @@ public unsafe struct __APDevice
 	[FieldOffset(220)] public _SQString* roomName;
 }
 
-// The receiver browser: the offsets that Module1.4.cs reads.
+// The receiver browser: the offsets that Module1.Discovery.cs reads.
 [StructLayout(LayoutKind.Explicit, Size = 168)]
 internal unsafe struct _SQMDNSEnumerate
 {
