@@ -227,24 +227,24 @@ internal partial class Module1
 	/// </summary>
 	internal static void ThrowHandlerFailure(Exception innerException, Exception nestedException)
 	{
-		throw new e.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+		throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
 	}
 
 	internal static void ThrowLoadFailure(string errorMessage)
 	{
 		// Always throws ModuleLoadException.
-		throw new e.ModuleLoadException(errorMessage);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
 	}
 
 	internal static void ThrowLoadFailure(string errorMessage, Exception innerException)
 	{
-		throw new e.ModuleLoadException(errorMessage, innerException);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
 	}
 
 	internal static void RegisterUnloadHandler(EventHandler handler)
 	{
 		// FailUnloadRegistration hooks OnUnloadEvent through this method.
-		e.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+		CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
 	}
 
 	[SecuritySafeCritical]
@@ -316,40 +316,40 @@ internal partial class Module1
 	{
 		// Each Reset*Progress helper returns one separate stage field to NotStarted, so they can
 		// be called in any order.
-		cos = e.Progress.NotStarted;
+		cos = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	internal static void ResetInitProgress()
 	{
-		cop = e.Progress.NotStarted;
+		cop = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	internal static void ResetRegisterProgress()
 	{
-		cog = e.Progress.NotStarted;
+		cog = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	internal static void ResetExitProgress()
 	{
-		coj = e.Progress.NotStarted;
+		coj = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe void FailDefaultAppDomainLoad(e.LanguageSupport* support)
+	internal static unsafe void FailDefaultAppDomainLoad(CrtImplementationDetails.LanguageSupport* support)
 	{
 		// Stores the message before ddv runs, so anything that later reads the handle through
 		// GetErrorMessage sees this default-appdomain text.
-		SetErrorMessage((yw*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetErrorMessage((gcroot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		ddv();
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe void FailUnloadRegistration(e.LanguageSupport* support)
+	internal static unsafe void FailUnloadRegistration(CrtImplementationDetails.LanguageSupport* support)
 	{
 		// The message is set before OnUnloadEvent is registered, so the handle already holds it if
 		// registration throws.
-		SetErrorMessage((yw*)support, "The C++ module failed to load during registration for the unload events.\n");
+		SetErrorMessage((gcroot*)support, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterUnloadHandler(new EventHandler(OnUnloadEvent));
 	}
 
@@ -399,7 +399,7 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe void RollbackLoadFailure(e.LanguageSupport* support, Exception innerException)
+	internal static unsafe void RollbackLoadFailure(CrtImplementationDetails.LanguageSupport* support, Exception innerException)
 	{
 		try
 		{
@@ -421,24 +421,24 @@ internal partial class Module1
 	}
 
 	[SecurityCritical]
-	internal static unsafe e.LanguageSupport* CreateErrorHandle(e.LanguageSupport* support)
+	internal static unsafe CrtImplementationDetails.LanguageSupport* CreateErrorHandle(CrtImplementationDetails.LanguageSupport* support)
 	{
 		// Fills the block's first slot with a new handle and returns the same pointer so the call
 		// can be chained.
-		AllocErrorHandle((yw*)support);
+		AllocErrorHandle((gcroot*)support);
 		return support;
 	}
 
 	[SecurityCritical]
-	internal static unsafe void ReleaseErrorHandle(e.LanguageSupport* support)
+	internal static unsafe void ReleaseErrorHandle(CrtImplementationDetails.LanguageSupport* support)
 	{
-		FreeErrorHandle((yw*)support);
+		FreeErrorHandle((gcroot*)support);
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal static unsafe void LoadModuleSafely(e.LanguageSupport* support)
+	internal static unsafe void LoadModuleSafely(CrtImplementationDetails.LanguageSupport* support)
 	{
 		bool counted = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
@@ -446,7 +446,7 @@ internal partial class Module1
 		{
 			// The generic message is set first, so the handle holds text even if dej fails at
 			// once.
-			SetErrorMessage((yw*)support, "The C++ module failed to load.\n");
+			SetErrorMessage((gcroot*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			// The increment runs inside the finally of a constrained region, which a thread abort
 			// cannot interrupt. As a result con and counted change together, and the catch rolls
@@ -469,12 +469,12 @@ internal partial class Module1
 			}
 			// Rethrows as ModuleLoadException with whatever text the handle holds, such as the
 			// default message above, and keeps the original exception inside.
-			ThrowLoadFailure(GetErrorMessage((yw*)support), loadException);
+			ThrowLoadFailure(GetErrorMessage((gcroot*)support), loadException);
 		}
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe string GetErrorMessage(yw* errorHandle)
+	internal static unsafe string GetErrorMessage(gcroot* errorHandle)
 	{
 		// The block's first pointer-sized slot holds a GCHandle. It must come from
 		// AllocErrorHandle and not be freed yet, because a zero slot cannot be turned back into a
@@ -485,7 +485,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe yw* SetErrorMessage(yw* errorHandle, string message)
+	internal static unsafe gcroot* SetErrorMessage(gcroot* errorHandle, string message)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)errorHandle);
 		// Replaces the target in place, so the slot value stays the same and every later reader of
@@ -496,7 +496,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe void FreeErrorHandle(yw* errorHandle)
+	internal static unsafe void FreeErrorHandle(gcroot* errorHandle)
 	{
 		GCHandle handle = (GCHandle)(*(IntPtr*)errorHandle);
 		// After the free the slot is zeroed, so later Get or Set calls on this block throw instead
@@ -507,7 +507,7 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal static unsafe yw* AllocErrorHandle(yw* errorHandle)
+	internal static unsafe gcroot* AllocErrorHandle(gcroot* errorHandle)
 	{
 		// The new handle has a null target, so GetErrorMessage returns null until SetErrorMessage
 		// runs.
@@ -778,9 +778,9 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static ModuleHandle GetThisModuleHandle()
 	{
-		// The handle comes from the module that defines e.ThisModule, which is where
+		// The handle comes from the module that defines CrtImplementationDetails.ThisModule, which is where
 		// ResolveFunctionPointer looks up its tokens.
-		return typeof(e.ThisModule).Module.ModuleHandle;
+		return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
 	}
 
 	[DebuggerStepThrough]

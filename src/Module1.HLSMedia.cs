@@ -112,7 +112,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static sbyte* StringGetPointer(std.fo* a)
+	internal unsafe static sbyte* StringGetPointer(std.basic_string* a)
 	{
 		sbyte* result = (sbyte*)a;
 		if (*(uint*)((byte*)a + 20) >= 16u)
@@ -122,7 +122,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static sbyte* StringBufferGetPointer(std.fz* a)
+	internal unsafe static sbyte* StringBufferGetPointer(std._String_val* a)
 	{
 		sbyte* result = (sbyte*)a;
 		if (*(uint*)((byte*)a + 20) >= 16u)
@@ -133,7 +133,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool StringBufferIsLarge(std.fz* a)
+	internal unsafe static bool StringBufferIsLarge(std._String_val* a)
 	{
 		bool result;
 		if (*(uint*)((byte*)a + 20) >= 16u)

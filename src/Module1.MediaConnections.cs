@@ -1,7 +1,7 @@
 using System.Security.Cryptography;
 
 internal partial class Module1 {
-    internal static unsafe std.gb* UnfancyNode(std.gb* _Arg) {
+    internal static unsafe std.allocator* UnfancyNode(std.allocator* _Arg) {
         return _Arg;
     }
     internal static unsafe sbyte** AddressOf(sbyte** _Val) {

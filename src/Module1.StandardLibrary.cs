@@ -72,7 +72,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe void DisplayPtrDestroy(std.ll* self)
+    internal static unsafe void DisplayPtrDestroy(std.DisplayPtr* self)
     {
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
@@ -81,22 +81,22 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.ll* DisplayVectorEnd(std.lm* self)
+    internal static unsafe std.DisplayPtr* DisplayVectorEnd(std.DisplayVector* self)
     {
-        return (std.ll*)(*(int*)((nint)self + 4));
+        return (std.DisplayPtr*)(*(int*)((nint)self + 4));
     }
 
-    internal static unsafe std.ll* DisplayVectorBegin(std.lm* self)
+    internal static unsafe std.DisplayPtr* DisplayVectorBegin(std.DisplayVector* self)
     {
-        return (std.ll*)(*(int*)self);
+        return (std.DisplayPtr*)(*(int*)self);
     }
 
-    internal static unsafe void DisplayVectorDestroy(std.lm* self)
+    internal static unsafe void DisplayVectorDestroy(std.DisplayVector* self)
     {
         ctm(self);
     }
 
-    internal static unsafe void ApplicationPtrDestroy(std.ln* self)
+    internal static unsafe void ApplicationPtrDestroy(std.ApplicationPtr* self)
     {
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
@@ -105,69 +105,69 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.ln* ApplicationVectorEnd(std.lo* self)
+    internal static unsafe std.ApplicationPtr* ApplicationVectorEnd(std.ApplicationVector* self)
     {
-        return (std.ln*)(*(int*)((nint)self + 4));
+        return (std.ApplicationPtr*)(*(int*)((nint)self + 4));
     }
 
-    internal static unsafe std.ln* ApplicationVectorEndConst(std.lo* self)
+    internal static unsafe std.ApplicationPtr* ApplicationVectorEndConst(std.ApplicationVector* self)
     {
-        return (std.ln*)(*(int*)((nint)self + 4));
+        return (std.ApplicationPtr*)(*(int*)((nint)self + 4));
     }
 
-    internal static unsafe std.ln* ApplicationVectorBegin(std.lo* self)
+    internal static unsafe std.ApplicationPtr* ApplicationVectorBegin(std.ApplicationVector* self)
     {
-        return (std.ln*)(*(int*)self);
+        return (std.ApplicationPtr*)(*(int*)self);
     }
 
-    internal static unsafe std.ln* ApplicationVectorBeginConst(std.lo* self)
+    internal static unsafe std.ApplicationPtr* ApplicationVectorBeginConst(std.ApplicationVector* self)
     {
-        return (std.ln*)(*(int*)self);
+        return (std.ApplicationPtr*)(*(int*)self);
     }
 
-    internal static unsafe void ApplicationVectorDestroy(std.lo* self)
+    internal static unsafe void ApplicationVectorDestroy(std.ApplicationVector* self)
     {
         cto(self);
     }
 
-    internal static unsafe sbyte* CharBufferRelease(msclr.interop.details.lp* self)
+    internal static unsafe sbyte* CharBufferRelease(msclr.interop.details.char_buffer* self)
     {
         int buffer = *(int*)self;
         *(int*)self = 0;
         return (sbyte*)buffer;
     }
 
-    internal static unsafe sbyte* CharBufferGet(msclr.interop.details.lp* self)
+    internal static unsafe sbyte* CharBufferGet(msclr.interop.details.char_buffer* self)
     {
         return (sbyte*)(*(int*)self);
     }
 
-    internal static unsafe void CharBufferDestroy(msclr.interop.details.lp* self)
+    internal static unsafe void CharBufferDestroy(msclr.interop.details.char_buffer* self)
     {
         dfn((void*)(*(int*)self));
     }
 
-    internal static unsafe msclr.interop.details.lp* CharBufferCreate(msclr.interop.details.lp* self, uint _size)
+    internal static unsafe msclr.interop.details.char_buffer* CharBufferCreate(msclr.interop.details.char_buffer* self, uint _size)
     {
         *(int*)self = (int)dfo(_size);
         return self;
     }
 
-    internal static unsafe std.lr* DisplaySharedPtrInit(std.lr* self)
+    internal static unsafe std.DisplaySharedPtr* DisplaySharedPtrInit(std.DisplaySharedPtr* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
         return self;
     }
 
-    internal static unsafe std.ls* ApplicationSharedPtrInit(std.ls* self)
+    internal static unsafe std.ApplicationSharedPtr* ApplicationSharedPtrInit(std.ApplicationSharedPtr* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
         return self;
     }
 
-    internal static unsafe void DisplaySharedPtrDestroy(std.lr* self)
+    internal static unsafe void DisplaySharedPtrDestroy(std.DisplaySharedPtr* self)
     {
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
@@ -176,7 +176,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void ApplicationSharedPtrDestroy(std.ls* self)
+    internal static unsafe void ApplicationSharedPtrDestroy(std.ApplicationSharedPtr* self)
     {
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
@@ -185,16 +185,16 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.lt* DisplayVectorGetAllocator(std.lm* self)
+    internal static unsafe std.DisplayAllocator* DisplayVectorGetAllocator(std.DisplayVector* self)
     {
-        return (std.lt*)self;
+        return (std.DisplayAllocator*)self;
     }
 
-    internal static unsafe void DisplayVectorDestroyRange(std.lm* self, std.ll* _First, std.ll* _Last)
+    internal static unsafe void DisplayVectorDestroyRange(std.DisplayVector* self, std.DisplayPtr* _First, std.DisplayPtr* _Last)
     {
         if ((nint)_First != (nint)_Last)
         {
-            std.ll* controlBlockSlot = (std.ll*)((nint)_First + 4);
+            std.DisplayPtr* controlBlockSlot = (std.DisplayPtr*)((nint)_First + 4);
             do
             {
                 uint controlBlock = (uint)(*(int*)controlBlockSlot);
@@ -202,22 +202,22 @@ internal partial class Module1
                 {
                     csr(controlBlock);
                 }
-                controlBlockSlot = (std.ll*)((nint)controlBlockSlot + 8);
+                controlBlockSlot = (std.DisplayPtr*)((nint)controlBlockSlot + 8);
             }
             while ((nint)controlBlockSlot - 4 != (nint)_Last);
         }
     }
 
-    internal static unsafe std.lu* ApplicationVectorGetAllocator(std.lo* self)
+    internal static unsafe std.ApplicationAllocator* ApplicationVectorGetAllocator(std.ApplicationVector* self)
     {
-        return (std.lu*)self;
+        return (std.ApplicationAllocator*)self;
     }
 
-    internal static unsafe void ApplicationVectorDestroyRange(std.lo* self, std.ln* _First, std.ln* _Last)
+    internal static unsafe void ApplicationVectorDestroyRange(std.ApplicationVector* self, std.ApplicationPtr* _First, std.ApplicationPtr* _Last)
     {
         if ((nint)_First != (nint)_Last)
         {
-            std.ln* controlBlockSlot = (std.ln*)((nint)_First + 4);
+            std.ApplicationPtr* controlBlockSlot = (std.ApplicationPtr*)((nint)_First + 4);
             do
             {
                 uint controlBlock = (uint)(*(int*)controlBlockSlot);
@@ -225,37 +225,37 @@ internal partial class Module1
                 {
                     csr(controlBlock);
                 }
-                controlBlockSlot = (std.ln*)((nint)controlBlockSlot + 8);
+                controlBlockSlot = (std.ApplicationPtr*)((nint)controlBlockSlot + 8);
             }
             while ((nint)controlBlockSlot - 4 != (nint)_Last);
         }
     }
 
-    internal static unsafe std.lt* DisplayVectorValueGetAllocator(std.lv* self)
+    internal static unsafe std.DisplayAllocator* DisplayVectorValueGetAllocator(std.DisplayVectorValue* self)
     {
-        return (std.lt*)self;
+        return (std.DisplayAllocator*)self;
     }
 
-    internal static unsafe std.lu* ApplicationVectorValueGetAllocator(std.lw* self)
+    internal static unsafe std.ApplicationAllocator* ApplicationVectorValueGetAllocator(std.ApplicationVectorValue* self)
     {
-        return (std.lu*)self;
+        return (std.ApplicationAllocator*)self;
     }
 
-    internal static unsafe Zaltefen.Native.APApplication* ApplicationPtrGet(std.ln* self)
+    internal static unsafe Zaltefen.Native.APApplication* ApplicationPtrGet(std.ApplicationPtr* self)
     {
         return (Zaltefen.Native.APApplication*)(*(int*)self);
     }
 
-    internal static unsafe Zaltefen.Native.APDisplay* DisplayPtrGet(std.ll* self)
+    internal static unsafe Zaltefen.Native.APDisplay* DisplayPtrGet(std.DisplayPtr* self)
     {
         return (Zaltefen.Native.APDisplay*)(*(int*)self);
     }
 
-    internal static unsafe void DestroyDisplayRange(std.ll* _First, std.ll* _Last, std.lt* _Al)
+    internal static unsafe void DestroyDisplayRange(std.DisplayPtr* _First, std.DisplayPtr* _Last, std.DisplayAllocator* _Al)
     {
         if ((nint)_First != (nint)_Last)
         {
-            std.ll* controlBlockSlot = (std.ll*)((nint)_First + 4);
+            std.DisplayPtr* controlBlockSlot = (std.DisplayPtr*)((nint)_First + 4);
             do
             {
                 uint controlBlock = (uint)(*(int*)controlBlockSlot);
@@ -263,17 +263,17 @@ internal partial class Module1
                 {
                     csr(controlBlock);
                 }
-                controlBlockSlot = (std.ll*)((nint)controlBlockSlot + 8);
+                controlBlockSlot = (std.DisplayPtr*)((nint)controlBlockSlot + 8);
             }
             while ((nint)controlBlockSlot - 4 != (nint)_Last);
         }
     }
 
-    internal static unsafe void DestroyApplicationRange(std.ln* _First, std.ln* _Last, std.lu* _Al)
+    internal static unsafe void DestroyApplicationRange(std.ApplicationPtr* _First, std.ApplicationPtr* _Last, std.ApplicationAllocator* _Al)
     {
         if ((nint)_First != (nint)_Last)
         {
-            std.ln* controlBlockSlot = (std.ln*)((nint)_First + 4);
+            std.ApplicationPtr* controlBlockSlot = (std.ApplicationPtr*)((nint)_First + 4);
             do
             {
                 uint controlBlock = (uint)(*(int*)controlBlockSlot);
@@ -281,28 +281,28 @@ internal partial class Module1
                 {
                     csr(controlBlock);
                 }
-                controlBlockSlot = (std.ln*)((nint)controlBlockSlot + 8);
+                controlBlockSlot = (std.ApplicationPtr*)((nint)controlBlockSlot + 8);
             }
             while ((nint)controlBlockSlot - 4 != (nint)_Last);
         }
     }
 
-    internal static unsafe Zaltefen.Native.APDisplay* DisplaySharedPtrGet(std.lr* self)
+    internal static unsafe Zaltefen.Native.APDisplay* DisplaySharedPtrGet(std.DisplaySharedPtr* self)
     {
         return (Zaltefen.Native.APDisplay*)(*(int*)self);
     }
 
-    internal static unsafe Zaltefen.Native.APApplication* ApplicationSharedPtrGet(std.ls* self)
+    internal static unsafe Zaltefen.Native.APApplication* ApplicationSharedPtrGet(std.ApplicationSharedPtr* self)
     {
         return (Zaltefen.Native.APApplication*)(*(int*)self);
     }
 
-    internal static unsafe std.ll* DisplayPtrAddress(std.ll* _Ptr)
+    internal static unsafe std.DisplayPtr* DisplayPtrAddress(std.DisplayPtr* _Ptr)
     {
         return _Ptr;
     }
 
-    internal static unsafe void DisplayAllocatorDestroy(std.lt* allocator, std.ll* _Ptr)
+    internal static unsafe void DisplayAllocatorDestroy(std.DisplayAllocator* allocator, std.DisplayPtr* _Ptr)
     {
         uint controlBlock = (uint)(*(int*)((nint)_Ptr + 4));
         if (controlBlock != 0u)
@@ -311,12 +311,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.ln* ApplicationPtrAddress(std.ln* _Ptr)
+    internal static unsafe std.ApplicationPtr* ApplicationPtrAddress(std.ApplicationPtr* _Ptr)
     {
         return _Ptr;
     }
 
-    internal static unsafe void ApplicationAllocatorDestroy(std.lu* allocator, std.ln* _Ptr)
+    internal static unsafe void ApplicationAllocatorDestroy(std.ApplicationAllocator* allocator, std.ApplicationPtr* _Ptr)
     {
         uint controlBlock = (uint)(*(int*)((nint)_Ptr + 4));
         if (controlBlock != 0u)
@@ -325,7 +325,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void* DisplayPtrDeletingDestructor(std.ll* self, uint flags)
+    internal static unsafe void* DisplayPtrDeletingDestructor(std.DisplayPtr* self, uint flags)
     {
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
@@ -339,7 +339,7 @@ internal partial class Module1
         return (void*)self;
     }
 
-    internal static unsafe void* ApplicationPtrDeletingDestructor(std.ln* self, uint flags)
+    internal static unsafe void* ApplicationPtrDeletingDestructor(std.ApplicationPtr* self, uint flags)
     {
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
@@ -424,7 +424,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void ArenaStringSet(google.protobuf.@internal.ArenaStringPtr* self, std.fo* default_value, std.fo* value)
+    internal static unsafe void ArenaStringSet(google.protobuf.@internal.ArenaStringPtr* self, std.basic_string* default_value, std.basic_string* value)
     {
         uint current = (uint)(*(int*)self);
         if ((nint)current == (nint)default_value)
@@ -433,17 +433,17 @@ internal partial class Module1
         }
         else
         {
-            StringCopyAssign((std.fo*)current, value);
+            StringCopyAssign((std.basic_string*)current, value);
         }
     }
 
-    internal static unsafe std.fo* ArenaStringGet(google.protobuf.@internal.ArenaStringPtr* self)
+    internal static unsafe std.basic_string* ArenaStringGet(google.protobuf.@internal.ArenaStringPtr* self)
     {
-        return (std.fo*)(*(int*)self);
+        return (std.basic_string*)(*(int*)self);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ArenaStringIsDefault(google.protobuf.@internal.ArenaStringPtr* self, std.fo* default_value)
+    internal static unsafe bool ArenaStringIsDefault(google.protobuf.@internal.ArenaStringPtr* self, std.basic_string* default_value)
     {
         return *(int*)self == (nint)default_value;
     }
@@ -478,9 +478,9 @@ internal partial class Module1
         *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 1;
     }
 
-    internal static unsafe std.fo* CastMessageGetSourceId(extensions.core_api.cast_channel.CastMessage* self)
+    internal static unsafe std.basic_string* CastMessageGetSourceId(extensions.core_api.cast_channel.CastMessage* self)
     {
-        return (std.fo*)(*(int*)((nint)self + 16));
+        return (std.basic_string*)(*(int*)((nint)self + 16));
     }
 
     internal static unsafe void CastMessageSetHasDestinationId(extensions.core_api.cast_channel.CastMessage* self)
@@ -488,9 +488,9 @@ internal partial class Module1
         *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 2;
     }
 
-    internal static unsafe std.fo* CastMessageGetDestinationId(extensions.core_api.cast_channel.CastMessage* self)
+    internal static unsafe std.basic_string* CastMessageGetDestinationId(extensions.core_api.cast_channel.CastMessage* self)
     {
-        return (std.fo*)(*(int*)((nint)self + 20));
+        return (std.basic_string*)(*(int*)((nint)self + 20));
     }
 
     internal static unsafe void CastMessageSetHasNamespace(extensions.core_api.cast_channel.CastMessage* self)
@@ -498,9 +498,9 @@ internal partial class Module1
         *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 4;
     }
 
-    internal static unsafe std.fo* CastMessageGetNamespace(extensions.core_api.cast_channel.CastMessage* self)
+    internal static unsafe std.basic_string* CastMessageGetNamespace(extensions.core_api.cast_channel.CastMessage* self)
     {
-        return (std.fo*)(*(int*)((nint)self + 24));
+        return (std.basic_string*)(*(int*)((nint)self + 24));
     }
 
     internal static unsafe void CastMessageSetHasPayloadType(extensions.core_api.cast_channel.CastMessage* self)
@@ -524,9 +524,9 @@ internal partial class Module1
         *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 8;
     }
 
-    internal static unsafe std.fo* CastMessageGetPayloadUtf8(extensions.core_api.cast_channel.CastMessage* self)
+    internal static unsafe std.basic_string* CastMessageGetPayloadUtf8(extensions.core_api.cast_channel.CastMessage* self)
     {
-        return (std.fo*)(*(int*)((nint)self + 28));
+        return (std.basic_string*)(*(int*)((nint)self + 28));
     }
 
     internal static unsafe void CastMessageSetHasPayloadBinary(extensions.core_api.cast_channel.CastMessage* self)
@@ -534,9 +534,9 @@ internal partial class Module1
         *(int*)((nint)self + 8) = *(int*)((nint)self + 8) | 16;
     }
 
-    internal static unsafe std.fo* CastMessageGetPayloadBinary(extensions.core_api.cast_channel.CastMessage* self)
+    internal static unsafe std.basic_string* CastMessageGetPayloadBinary(extensions.core_api.cast_channel.CastMessage* self)
     {
-        return (std.fo*)(*(int*)((nint)self + 32));
+        return (std.basic_string*)(*(int*)((nint)self + 32));
     }
 
     internal static unsafe CastChannelContext* CastChannelContextRetain(CastChannelContext* castChannelContext)
@@ -627,7 +627,7 @@ internal partial class Module1
         while (registration != null)
         {
             CastMessageHandlerCallbackRegistration* next = (CastMessageHandlerCallbackRegistration*)(*(int*)((nint)registration + 12));
-            std.fo* registeredNamespace = (std.fo*)(*(int*)registration);
+            std.basic_string* registeredNamespace = (std.basic_string*)(*(int*)registration);
             sbyte* namespaceChars = (sbyte*)registeredNamespace;
             if (16u <= (uint)(*(int*)((nint)registeredNamespace + 20)))
             {
@@ -656,17 +656,17 @@ internal partial class Module1
         return 3004000;
     }
 
-    internal static unsafe uint* HasBitsWord(google.protobuf.@internal.pt* self, int index)
+    internal static unsafe uint* HasBitsWord(google.protobuf.@internal.HasBits* self, int index)
     {
         return (uint*)(index * 4 + (nint)self);
     }
 
-    internal static unsafe std.fo* ExplicitlyConstructedGet(google.protobuf.@internal.pu* self)
+    internal static unsafe std.basic_string* ExplicitlyConstructedGet(google.protobuf.@internal.ExplicitlyConstructed* self)
     {
-        return (std.fo*)self;
+        return (std.basic_string*)self;
     }
 
-    internal static unsafe int StringCompare(std.fo* self, sbyte* _Ptr)
+    internal static unsafe int StringCompare(std.basic_string* self, sbyte* _Ptr)
     {
         sbyte* end = _Ptr;
         while (*end != 0)
@@ -682,7 +682,7 @@ internal partial class Module1
         return cyr(chars, (uint)(*(int*)((nint)self + 16)), _Ptr, (uint)length);
     }
 
-    internal static unsafe int StringCompare(std.fo* self, std.fo* _Right)
+    internal static unsafe int StringCompare(std.basic_string* self, std.basic_string* _Right)
     {
         sbyte* rightChars = (sbyte*)_Right;
         if (16u <= (uint)(*(int*)((nint)_Right + 20)))
@@ -697,7 +697,7 @@ internal partial class Module1
         return cyr(chars, (uint)(*(int*)((nint)self + 16)), rightChars, (uint)(*(int*)((nint)_Right + 16)));
     }
 
-    internal static unsafe uint StringFind(std.fo* self, sbyte* _Ptr, uint _Off)
+    internal static unsafe uint StringFind(std.basic_string* self, sbyte* _Ptr, uint _Off)
     {
         sbyte* end = _Ptr;
         while (*end != 0)
@@ -713,7 +713,7 @@ internal partial class Module1
         return TraitsFind(chars, (uint)(*(int*)((nint)self + 16)), _Off, _Ptr, (uint)length);
     }
 
-    internal static unsafe uint StringFind(std.fo* self, std.fo* _Right, uint _Off)
+    internal static unsafe uint StringFind(std.basic_string* self, std.basic_string* _Right, uint _Off)
     {
         sbyte* rightChars = (sbyte*)_Right;
         if (16u <= (uint)(*(int*)((nint)_Right + 20)))
@@ -729,22 +729,22 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool StringEmpty(std.fo* self)
+    internal static unsafe bool StringEmpty(std.basic_string* self)
     {
         return *(int*)((nint)self + 16) == 0;
     }
 
-    internal static unsafe uint StringSize(std.fo* self)
+    internal static unsafe uint StringSize(std.basic_string* self)
     {
         return (uint)(*(int*)((nint)self + 16));
     }
 
-    internal static unsafe uint StringLength(std.fo* self)
+    internal static unsafe uint StringLength(std.basic_string* self)
     {
         return (uint)(*(int*)((nint)self + 16));
     }
 
-    internal static unsafe std.fo* StringReplace(std.fo* self, uint _Off, uint _Nx, sbyte* _Ptr)
+    internal static unsafe std.basic_string* StringReplace(std.basic_string* self, uint _Off, uint _Nx, sbyte* _Ptr)
     {
         sbyte* end = _Ptr;
         while (*end != 0)
@@ -755,7 +755,7 @@ internal partial class Module1
         return cxh(self, _Off, _Nx, _Ptr, (uint)length);
     }
 
-    internal static unsafe std.fo* StringAssign(std.fo* self, sbyte* _Ptr)
+    internal static unsafe std.basic_string* StringAssign(std.basic_string* self, sbyte* _Ptr)
     {
         sbyte* end = _Ptr;
         while (*end != 0)
@@ -766,7 +766,7 @@ internal partial class Module1
         return cxi(self, _Ptr, (uint)length);
     }
 
-    internal static unsafe std.fo* StringCopyAssign(std.fo* self, std.fo* _Right)
+    internal static unsafe std.basic_string* StringCopyAssign(std.basic_string* self, std.basic_string* _Right)
     {
         if ((nint)self != (nint)_Right)
         {
@@ -780,7 +780,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.fo* StringMoveAssign(std.fo* self, std.fo* _Right)
+    internal static unsafe std.basic_string* StringMoveAssign(std.basic_string* self, std.basic_string* _Right)
     {
         if ((nint)self != (nint)_Right)
         {
@@ -790,32 +790,32 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void StringValueDestroy(std.fv* self)
+    internal static unsafe void StringValueDestroy(std._Compressed_pair* self)
     {
     }
 
-    internal static unsafe void StringStorageDestroy(std.fz* self)
+    internal static unsafe void StringStorageDestroy(std._String_val* self)
     {
     }
 
-    internal static unsafe std.gb* StringGetAllocator(std.fo* self)
+    internal static unsafe std.allocator* StringGetAllocator(std.basic_string* self)
     {
-        return (std.gb*)self;
+        return (std.allocator*)self;
     }
 
-    internal static unsafe std.gb* StringGetAllocatorConst(std.fo* self)
+    internal static unsafe std.allocator* StringGetAllocatorConst(std.basic_string* self)
     {
-        return (std.gb*)self;
+        return (std.allocator*)self;
     }
 
-    internal static unsafe void StringTidyInit(std.fo* self)
+    internal static unsafe void StringTidyInit(std.basic_string* self)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 15;
         *(sbyte*)self = 0;
     }
 
-    internal static unsafe void StringCopyConstruct(std.fo* self, std.fo* _Right, std.lj tag)
+    internal static unsafe void StringCopyConstruct(std.basic_string* self, std.basic_string* _Right, std._One_then_variadic_args_t tag)
     {
         sbyte* rightChars = (sbyte*)_Right;
         if (16u <= (uint)(*(int*)((nint)_Right + 20)))
@@ -825,17 +825,17 @@ internal partial class Module1
         cxi(self, rightChars, (uint)(*(int*)((nint)_Right + 16)));
     }
 
-    internal static unsafe void StringMoveConstruct(std.fo* self, std.fo* _Right, std._Equal_allocators tag)
+    internal static unsafe void StringMoveConstruct(std.basic_string* self, std.basic_string* _Right, std._Equal_allocators tag)
     {
         cxq(self);
         cxv(self, _Right);
     }
 
-    internal static unsafe void StringBufferDestroy(std.fz._Bxty* self)
+    internal static unsafe void StringBufferDestroy(std._String_val._Bxty* self)
     {
     }
 
-    internal static unsafe void StringCheckOffset(std.fz* self, uint _Off)
+    internal static unsafe void StringCheckOffset(std._String_val* self, uint _Off)
     {
         if ((uint)(*(int*)((nint)self + 16)) < _Off)
         {
@@ -843,7 +843,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe sbyte* StringStorageData(std.fz* self)
+    internal static unsafe sbyte* StringStorageData(std._String_val* self)
     {
         sbyte* chars = (sbyte*)self;
         if (16u <= (uint)(*(int*)((nint)self + 20)))
@@ -853,7 +853,7 @@ internal partial class Module1
         return chars;
     }
 
-    internal static unsafe std.gb* AllocatorCopyConstruct(std.gb* self, std.gb* _Al)
+    internal static unsafe std.allocator* AllocatorCopyConstruct(std.allocator* self, std.allocator* _Al)
     {
         return self;
     }
@@ -893,26 +893,26 @@ internal partial class Module1
         return larger;
     }
 
-    internal static unsafe std.gb* StringValueGetAllocator(std.fv* self)
+    internal static unsafe std.allocator* StringValueGetAllocator(std._Compressed_pair* self)
     {
-        return (std.gb*)self;
+        return (std.allocator*)self;
     }
 
-    internal static unsafe std.gb* StringValueGetAllocatorConst(std.fv* self)
+    internal static unsafe std.allocator* StringValueGetAllocatorConst(std._Compressed_pair* self)
     {
-        return (std.gb*)self;
+        return (std.allocator*)self;
     }
 
-    internal static unsafe void StringSwapProxy(std.fo* self, std.fo* _Right)
+    internal static unsafe void StringSwapProxy(std.basic_string* self, std.basic_string* _Right)
     {
     }
 
-    internal static unsafe uint StringMaxSize(std.fo* self)
+    internal static unsafe uint StringMaxSize(std.basic_string* self)
     {
         return 2147483647u;
     }
 
-    internal static unsafe sbyte* CharAllocate(std.gb* allocator, uint _Count)
+    internal static unsafe sbyte* CharAllocate(std.allocator* allocator, uint _Count)
     {
         void* buffer;
         if (_Count >= 4096u)
@@ -930,12 +930,12 @@ internal partial class Module1
         return (sbyte*)buffer;
     }
 
-    internal static unsafe uint AllocatorMaxCount(std.gb* allocator)
+    internal static unsafe uint AllocatorMaxCount(std.allocator* allocator)
     {
         return uint.MaxValue;
     }
 
-    internal static unsafe std.fo* StringForward(std.fo* _Arg)
+    internal static unsafe std.basic_string* StringForward(std.basic_string* _Arg)
     {
         return _Arg;
     }
@@ -1000,17 +1000,17 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.fo* StringMove(std.fo* _Val)
+    internal static unsafe std.basic_string* StringMove(std.basic_string* _Val)
     {
         return _Val;
     }
 
-    internal static unsafe std.fo* StringForwardValue(std.fo* _Val)
+    internal static unsafe std.basic_string* StringForwardValue(std.basic_string* _Val)
     {
         return _Val;
     }
 
-    internal static unsafe std.gb* AllocatorForward(std.gb* _Arg)
+    internal static unsafe std.allocator* AllocatorForward(std.allocator* _Arg)
     {
         return _Arg;
     }
@@ -1019,12 +1019,12 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.fz* StringStorageMove(std.fz* _Val)
+    internal static unsafe std._String_val* StringStorageMove(std._String_val* _Val)
     {
         return _Val;
     }
 
-    internal static unsafe void AllocatorSwap(std.gb* _Left, std.gb* _Right)
+    internal static unsafe void AllocatorSwap(std.allocator* _Left, std.allocator* _Right)
     {
     }
 
@@ -1038,11 +1038,11 @@ internal partial class Module1
         *(int*)_Obj = *(int*)value;
     }
 
-    internal static unsafe void AllocatorMoveAssign(std.gb* _Left, std.gb* _Right)
+    internal static unsafe void AllocatorMoveAssign(std.allocator* _Left, std.allocator* _Right)
     {
     }
 
-    internal static unsafe std.fz* StringStorageForward(std.fz* _Val)
+    internal static unsafe std._String_val* StringStorageForward(std._String_val* _Val)
     {
         return _Val;
     }
@@ -1065,7 +1065,7 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe std.gb* AllocatorSelectOnCopy(std.gb* self)
+    internal static unsafe std.allocator* AllocatorSelectOnCopy(std.allocator* self)
     {
         return self;
     }
@@ -1102,7 +1102,7 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe std.fz._Bxty* StringBufferInit(std.fz._Bxty* self)
+    internal static unsafe std._String_val._Bxty* StringBufferInit(std._String_val._Bxty* self)
     {
         *(int*)self = 0;
         return self;

@@ -3,7 +3,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace e
+namespace CrtImplementationDetails
 {
 	[StructLayout(LayoutKind.Sequential)]
 	internal struct LanguageSupport { public IntPtr errorHandle; }
@@ -41,7 +41,7 @@ namespace e
 }
 
 [StructLayout(LayoutKind.Sequential)]
-internal struct yw { public IntPtr errorHandle; }
+internal struct gcroot { public IntPtr errorHandle; }
 
 internal struct _EXCEPTION_POINTERS { }
 internal struct EHExceptionRecord { }
@@ -62,7 +62,7 @@ internal partial class Module1
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 	internal static bool com, cot, cok, cor, coq;
 	internal static int coo, coi, con, cpg;
-	internal static e.Progress cos, cop, cog, coj;
+	internal static CrtImplementationDetails.Progress cos, cop, cog, coj;
 	internal static unsafe void* cpf;
 	internal static unsafe delegate*<void>* cpd, cph, __onexitbegin_app_domain, __onexitend_app_domain;
 	internal static uint cpe, __exit_list_size_app_domain;
@@ -85,7 +85,7 @@ internal partial class Module1
 	}
 
 	// Module start: the exit lists, then the unload handler.
-	internal static unsafe void dej(e.LanguageSupport* support)
+	internal static unsafe void dej(CrtImplementationDetails.LanguageSupport* support)
 	{
 		_initatexit_m();
 		_initatexit_app_domain();

@@ -7,20 +7,20 @@ using System.Runtime.InteropServices;
 namespace std
 {
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	public struct fo { }
+	public struct basic_string { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct fz
+	internal struct _String_val
 	{
 		[StructLayout(LayoutKind.Sequential, Size = 16)]
 		internal struct _Bxty { }
 	}
 
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct fv { }
+	internal struct _Compressed_pair { }
 
-	internal struct gb { }
-	internal struct lj { }
+	internal struct allocator { }
+	internal struct _One_then_variadic_args_t { }
 	internal struct _Equal_allocators { }
 	internal struct _Container_base0 { }
 	internal struct _Fake_allocator { }
@@ -32,32 +32,32 @@ namespace std
 
 	// shared_ptr<APDisplay> and shared_ptr<APApplication>: the object, then its control block.
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct ll { }
+	internal struct DisplayPtr { }
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct ln { }
+	internal struct ApplicationPtr { }
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct lr { }
+	internal struct DisplaySharedPtr { }
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct ls { }
+	internal struct ApplicationSharedPtr { }
 
 	// vector<shared_ptr<...>>: first, last, end.
 	[StructLayout(LayoutKind.Sequential, Size = 12)]
-	internal struct lm { }
+	internal struct DisplayVector { }
 	[StructLayout(LayoutKind.Sequential, Size = 12)]
-	internal struct lo { }
+	internal struct ApplicationVector { }
 	[StructLayout(LayoutKind.Sequential, Size = 12)]
-	internal struct lv { }
+	internal struct DisplayVectorValue { }
 	[StructLayout(LayoutKind.Sequential, Size = 12)]
-	internal struct lw { }
+	internal struct ApplicationVectorValue { }
 
-	internal struct lt { }
-	internal struct lu { }
+	internal struct DisplayAllocator { }
+	internal struct ApplicationAllocator { }
 }
 
 namespace msclr.interop.details
 {
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct lp { }
+	internal struct char_buffer { }
 }
 
 internal partial class Module1
@@ -144,13 +144,13 @@ internal partial class Module1
 		return leftSize < rightSize ? -1 : (leftSize > rightSize ? 1 : 0);
 	}
 
-	internal static unsafe std.fo* cxi(std.fo* self, sbyte* chars, uint count)
+	internal static unsafe std.basic_string* cxi(std.basic_string* self, sbyte* chars, uint count)
 	{
 		uint capacity = *(uint*)((byte*)self + 20);
 		if (count > capacity)
 		{
 			uint newCapacity = Math.Max(count | 15u, capacity + capacity / 2);
-			sbyte* buffer = CharAllocate((std.gb*)self, newCapacity + 1);
+			sbyte* buffer = CharAllocate((std.allocator*)self, newCapacity + 1);
 			memmove(buffer, chars, count);
 			if (capacity >= 16u)
 			{
@@ -168,10 +168,10 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe std.fo* cxh(std.fo* self, uint offset, uint removed, sbyte* chars, uint count)
+	internal static unsafe std.basic_string* cxh(std.basic_string* self, uint offset, uint removed, sbyte* chars, uint count)
 	{
 		uint size = StringSize(self);
-		StringCheckOffset((std.fz*)self, offset);
+		StringCheckOffset((std._String_val*)self, offset);
 		removed = Math.Min(removed, size - offset);
 		byte[] result = new byte[size - removed + count];
 		Marshal.Copy((IntPtr)StringGetPointer(self), result, 0, (int)offset);
@@ -183,7 +183,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void cxq(std.fo* self)
+	internal static unsafe void cxq(std.basic_string* self)
 	{
 		uint capacity = *(uint*)((byte*)self + 20);
 		if (capacity >= 16u)
@@ -193,7 +193,7 @@ internal partial class Module1
 		StringTidyInit(self);
 	}
 
-	internal static unsafe void cxv(std.fo* self, std.fo* right)
+	internal static unsafe void cxv(std.basic_string* self, std.basic_string* right)
 	{
 		memmove(self, right, 24);
 		StringTidyInit(right);
@@ -233,7 +233,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void ctm(std.lm* self)
+	internal static unsafe void ctm(std.DisplayVector* self)
 	{
 		DisplayVectorDestroyRange(self, DisplayVectorBegin(self), DisplayVectorEnd(self));
 		free(*(void**)self);
@@ -241,7 +241,7 @@ internal partial class Module1
 		*(int*)((byte*)self + 8) = 0;
 	}
 
-	internal static unsafe void cto(std.lo* self)
+	internal static unsafe void cto(std.ApplicationVector* self)
 	{
 		ApplicationVectorDestroyRange(self, ApplicationVectorBegin(self), ApplicationVectorEnd(self));
 		free(*(void**)self);

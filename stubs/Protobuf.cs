@@ -13,10 +13,10 @@ namespace google.protobuf.@internal
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct ArenaStringPtr { }
 
-	internal struct pt { }
+	internal struct HasBits { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct pu { }
+	internal struct ExplicitlyConstructed { }
 }
 
 namespace extensions.core_api.cast_channel
@@ -32,12 +32,12 @@ namespace extensions.core_api.cast_channel
 internal partial class Module1
 {
 	// Points the field at a new string holding a copy of the value.
-	internal static unsafe void cvz(google.protobuf.@internal.ArenaStringPtr* self, std.fo* value)
+	internal static unsafe void cvz(google.protobuf.@internal.ArenaStringPtr* self, std.basic_string* value)
 	{
-		std.fo* copy = (std.fo*)malloc(24);
+		std.basic_string* copy = (std.basic_string*)malloc(24);
 		StringTidyInit(copy);
 		StringCopyAssign(copy, value);
-		*(std.fo**)self = copy;
+		*(std.basic_string**)self = copy;
 	}
 
 	// MergeFrom: the fields that the source has.
@@ -49,7 +49,7 @@ internal partial class Module1
 			if ((hasBits & (1 << field)) != 0)
 			{
 				google.protobuf.@internal.ArenaStringPtr* target = (google.protobuf.@internal.ArenaStringPtr*)((byte*)self + 16 + 4 * field);
-				std.fo* source = *(std.fo**)((byte*)from + 16 + 4 * field);
+				std.basic_string* source = *(std.basic_string**)((byte*)from + 16 + 4 * field);
 				if (*(void**)target == null)
 				{
 					cvz(target, source);

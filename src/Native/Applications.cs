@@ -40,7 +40,7 @@ internal partial class Module1
 	// Appends the child to the parent's vector, which then shares it.
 	internal static unsafe void APApplicationAddChild(Zaltefen.Native.APApplication* parent, Zaltefen.Native.APApplication* child)
 	{
-		std.lo* children = &parent->children;
+		std.ApplicationVector* children = &parent->children;
 		int count = (int)((byte*)ApplicationVectorEnd(children) - (byte*)ApplicationVectorBegin(children)) / 8;
 		int* items = (int*)malloc((uint)((count + 1) * 8));
 		memmove(items, ApplicationVectorBegin(children), (uint)(count * 8));

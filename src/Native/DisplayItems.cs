@@ -5,14 +5,14 @@ using System.Collections.Generic;
 
 internal partial class Module1
 {
-	private static readonly unsafe std.lm* displayItems = APDisplayItemsVectorCreate();
+	private static readonly unsafe std.DisplayVector* displayItems = APDisplayItemsVectorCreate();
 	private static bool displayItemsBuilt;
 	private static bool extendedDisplayRunning;
 	private static readonly List<IntPtr> displayItemsMonitors = new List<IntPtr>();
 
-	private static unsafe std.lm* APDisplayItemsVectorCreate()
+	private static unsafe std.DisplayVector* APDisplayItemsVectorCreate()
 	{
-		std.lm* vector = (std.lm*)malloc(12);
+		std.DisplayVector* vector = (std.DisplayVector*)malloc(12);
 		*(long*)vector = 0;
 		*(int*)((byte*)vector + 8) = 0;
 		return vector;
@@ -85,7 +85,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe std.lm* APDisplayItemsGetDisplays()
+	internal static unsafe std.DisplayVector* APDisplayItemsGetDisplays()
 	{
 		if (!displayItemsBuilt)
 		{

@@ -198,7 +198,7 @@ namespace Zaltefen.Native
 	[StructLayout(LayoutKind.Explicit, Size = 64)]
 	public unsafe struct APDisplay
 	{
-		[FieldOffset(0)] public std.fo name;
+		[FieldOffset(0)] public std.basic_string name;
 		[FieldOffset(24)] public HMONITOR__* monitor;
 		[FieldOffset(28)] public HDC__* hdc;
 		[FieldOffset(32)] public int displayIndex;
@@ -214,10 +214,10 @@ namespace Zaltefen.Native
 	public unsafe struct APApplication
 	{
 		[FieldOffset(0)] public int processID;
-		[FieldOffset(4)] public std.fo name;
-		[FieldOffset(28)] public std.fo windowName;
+		[FieldOffset(4)] public std.basic_string name;
+		[FieldOffset(28)] public std.basic_string windowName;
 		[FieldOffset(52)] public HWND__* hwnd;
 		[FieldOffset(56)] public HICON__* icon;
-		[FieldOffset(60)] internal std.lo children;
+		[FieldOffset(60)] internal std.ApplicationVector children;
 	}
 }

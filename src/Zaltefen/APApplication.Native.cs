@@ -15,9 +15,9 @@ namespace Zaltefen {
             this.hwndPointer = new IntPtr(application->hwnd);
             this.icon = Module1.CopyIcon(application->icon);
             this.children = new List<APApplication>();
-            std.lo* applications = &application->children;
-            std.ln* end = Module1.ApplicationVectorEnd(applications);
-            for (std.ln* child = Module1.ApplicationVectorBegin(applications); child != end; child++) {
+            std.ApplicationVector* applications = &application->children;
+            std.ApplicationPtr* end = Module1.ApplicationVectorEnd(applications);
+            for (std.ApplicationPtr* child = Module1.ApplicationVectorBegin(applications); child != end; child++) {
                 this.children.Add(new APApplication(Module1.ApplicationPtrGet(child), this));
             }
             GC.KeepAlive(this);

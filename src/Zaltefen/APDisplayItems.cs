@@ -9,9 +9,9 @@ namespace Zaltefen
             System.Collections.Generic.List<APDisplay> displays = new System.Collections.Generic.List<APDisplay>();
             unsafe
             {
-                std.lm* items = Module1.APDisplayItemsGetDisplays();
-                std.ll* end = Module1.DisplayVectorEnd(items);
-                for (std.ll* item = Module1.DisplayVectorBegin(items); item != end; item++)
+                std.DisplayVector* items = Module1.APDisplayItemsGetDisplays();
+                std.DisplayPtr* end = Module1.DisplayVectorEnd(items);
+                for (std.DisplayPtr* item = Module1.DisplayVectorBegin(items); item != end; item++)
                 {
                     displays.Add(new APDisplay(Module1.DisplayPtrGet(item)));
                 }
