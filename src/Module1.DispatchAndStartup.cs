@@ -18,6 +18,7 @@ using System.Runtime.CompilerServices;
 using System.Security;
 using System.Security.Permissions;
 using System.Threading;
+using Zaltefen;
 
 internal partial class Module1
 {
@@ -183,10 +184,10 @@ internal partial class Module1
 
 	internal static unsafe void DispatchDisplayAd(_SQInAppAdController* controller, _SQString* imageURL, int imageHeight, int imageWidth, _SQString* actionURL, _SQString* title, void* context)
 	{
-		// Each of the three native strings passes through dbt, and the sizes keep their order:
+		// Each of the three native strings passes through CLRConverters.SQStringToCLRString, and the sizes keep their order:
 		// height first, then width.
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(context));
-		((AirParrotNative.AirParrotNative)handle.Target).GetNativeCallback().APNativeDisplayAd(dbt(imageURL), imageHeight, imageWidth, dbt(actionURL), dbt(title));
+		((AirParrotNative.AirParrotNative)handle.Target).GetNativeCallback().APNativeDisplayAd(CLRConverters.SQStringToCLRString(imageURL), imageHeight, imageWidth, CLRConverters.SQStringToCLRString(actionURL), CLRConverters.SQStringToCLRString(title));
 	}
 
 	/// <summary>
@@ -283,64 +284,64 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsNativeStartupPending()
 	{
-		// True when ddr() holds while com is still false, or when dds() holds, cot is false and
-		// native startup is uninitialized. RunExitCallbacks clears com and cot, which can make
+		// True when IsDefaultDomain() holds while defaultDomainInitialized is still false, or when HasNative() holds, nativeStartupInitialized is false and
+		// native startup is uninitialized. RunExitCallbacks clears defaultDomainInitialized and nativeStartupInitialized, which can make
 		// this true again.
-		return (ddr() && !com) || (dds() && !cot && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
+		return (IsDefaultDomain() && !defaultDomainInitialized) || (HasNative() && !nativeStartupInitialized && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsNativeInitialized()
 	{
-		return cok;
+		return nativeInitialized;
 	}
 
 	internal static void ResetUnloadCount()
 	{
-		// With coo at zero, OnUnloadEvent does nothing.
-		coo = 0;
+		// With unloadHandlerActive at zero, OnUnloadEvent does nothing.
+		unloadHandlerActive = 0;
 	}
 
 	internal static void ResetUnloadFlag()
 	{
-		// Clearing coi lets the next OnUnloadEvent win the Interlocked.Exchange and run once more.
-		coi = 0;
+		// Clearing unloadStarted lets the next OnUnloadEvent win the Interlocked.Exchange and run once more.
+		unloadStarted = 0;
 	}
 
 	internal static void ClearRegisteredFlag()
 	{
-		cor = false;
+		unloadHandlerRegistered = false;
 	}
 
 	internal static void ResetLoadProgress()
 	{
 		// Each Reset*Progress helper returns one separate stage field to NotStarted, so they can
 		// be called in any order.
-		cos = CrtImplementationDetails.Progress.NotStarted;
+		loadProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	internal static void ResetInitProgress()
 	{
-		cop = CrtImplementationDetails.Progress.NotStarted;
+		initProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	internal static void ResetRegisterProgress()
 	{
-		cog = CrtImplementationDetails.Progress.NotStarted;
+		registerProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	internal static void ResetExitProgress()
 	{
-		coj = CrtImplementationDetails.Progress.NotStarted;
+		exitProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	[SecuritySafeCritical]
 	internal static unsafe void FailDefaultAppDomainLoad(CrtImplementationDetails.LanguageSupport* support)
 	{
-		// Stores the message before ddv runs, so anything that later reads the handle through
+		// Stores the message before InitializeDefaultDomain runs, so anything that later reads the handle through
 		// GetErrorMessage sees this default-appdomain text.
 		SetErrorMessage((gcroot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		ddv();
+		InitializeDefaultDomain();
 	}
 
 	[DebuggerStepThrough]
@@ -362,18 +363,18 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe int RunExitCallbacks(void* cookie)
 	{
-		// Runs the exit callback first, then clears com. Only when coq is set does it call _cexit,
-		// reset native startup to uninitialized and clear coq, so a second call skips _cexit. cot
+		// Runs the exit callback first, then clears defaultDomainInitialized. Only when nativeExitPending is set does it call _cexit,
+		// reset native startup to uninitialized and clear nativeExitPending, so a second call skips _cexit. nativeStartupInitialized
 		// is cleared every time and 0 is always returned.
 		_exit_callback();
-		com = false;
-		if (coq)
+		defaultDomainInitialized = false;
+		if (nativeExitPending)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
-			coq = false;
+			nativeExitPending = false;
 		}
-		cot = false;
+		nativeStartupInitialized = false;
 		return 0;
 	}
 
@@ -382,16 +383,16 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static void OnUnloadEvent(object sender, EventArgs args)
 	{
-		// Proceeds only when coo is nonzero, and the exchange lets just one caller through until
-		// ResetUnloadFlag clears coi. That caller lowers con and calls the app-exit callback; dem
-		// runs only at zero, so two loads followed by one unload leave con at 1 and skip dem.
-		if (coo != 0 && Interlocked.Exchange(ref coi, 1) == 0)
+		// Proceeds only when unloadHandlerActive is nonzero, and the exchange lets just one caller through until
+		// ResetUnloadFlag clears unloadStarted. That caller lowers loadCount and calls the app-exit callback; UninitializeModule
+		// runs only at zero, so two loads followed by one unload leave loadCount at 1 and skip UninitializeModule.
+		if (unloadHandlerActive != 0 && Interlocked.Exchange(ref unloadStarted, 1) == 0)
 		{
-			bool lastUnload = Interlocked.Decrement(ref con) == 0;
+			bool lastUnload = Interlocked.Decrement(ref loadCount) == 0;
 			InvokeAppExitCallback();
 			if (lastUnload)
 			{
-				dem();
+				UninitializeModule();
 			}
 		}
 	}
@@ -404,12 +405,12 @@ internal partial class Module1
 		try
 		{
 			// Undoes the increment made in LoadModuleSafely with the same decrement-then-callback
-			// sequence as OnUnloadEvent, so a failed load leaves con where it started.
-			bool lastUnload = Interlocked.Decrement(ref con) == 0;
+			// sequence as OnUnloadEvent, so a failed load leaves loadCount where it started.
+			bool lastUnload = Interlocked.Decrement(ref loadCount) == 0;
 			InvokeAppExitCallback();
 			if (lastUnload)
 			{
-				dem();
+				UninitializeModule();
 			}
 		}
 		catch (Exception nestedException)
@@ -444,22 +445,22 @@ internal partial class Module1
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			// The generic message is set first, so the handle holds text even if dej fails at
+			// The generic message is set first, so the handle holds text even if InitializeModule fails at
 			// once.
 			SetErrorMessage((gcroot*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			// The increment runs inside the finally of a constrained region, which a thread abort
-			// cannot interrupt. As a result con and counted change together, and the catch rolls
+			// cannot interrupt. As a result loadCount and counted change together, and the catch rolls
 			// back only an increment that really happened.
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref con);
+				Interlocked.Increment(ref loadCount);
 				counted = true;
 			}
-			dej(support);
+			InitializeModule(support);
 		}
 		catch (Exception loadException)
 		{
@@ -549,10 +550,10 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe ValueType GetStoredValue()
 	{
-		// Returns the stored pointer as a boxed GCHandle, or null when cpf is null.
-		if (cpf != null)
+		// Returns the stored pointer as a boxed GCHandle, or null when lockObjectHandle is null.
+		if (lockObjectHandle != null)
 		{
-			return GCHandle.FromIntPtr(new IntPtr(cpf));
+			return GCHandle.FromIntPtr(new IntPtr(lockObjectHandle));
 		}
 		return null;
 	}
@@ -561,9 +562,9 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe void StoreValue(object value)
 	{
-		// cpf is cleared first, so the earlier value is dropped before dez receives the new one.
-		cpf = null;
-		dez(value);
+		// lockObjectHandle is cleared first, so the earlier value is dropped before SetLockObject receives the new one.
+		lockObjectHandle = null;
+		SetLockObject(value);
 	}
 
 	[DebuggerStepThrough]
@@ -571,7 +572,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasLockObject()
 	{
-		return dfa() != null;
+		return GetLockObject() != null;
 	}
 
 	[SecurityCritical]
@@ -579,24 +580,24 @@ internal partial class Module1
 	internal static void IncrementLockDepth()
 	{
 		// The first raise creates the lock object and resets the depth to 0, so the depth ends at
-		// 1; each later raise adds one. DecrementLockDepth calls dfb when the depth returns to 0,
-		// so raise, raise, lower, lower calls dfb once.
+		// 1; each later raise adds one. DecrementLockDepth calls FreeLockObject when the depth returns to 0,
+		// so raise, raise, lower, lower calls FreeLockObject once.
 		if (!HasLockObject())
 		{
 			StoreValue(new object());
-			cpg = 0;
+			lockDepth = 0;
 		}
-		cpg = cpg + 1;
+		lockDepth = lockDepth + 1;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal static void DecrementLockDepth()
 	{
-		cpg = cpg - 1;
-		if (cpg == 0)
+		lockDepth = lockDepth - 1;
+		if (lockDepth == 0)
 		{
-			dfb();
+			FreeLockObject();
 		}
 	}
 
@@ -604,14 +605,14 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static void EnterLock()
 	{
-		Monitor.Enter(dfa());
+		Monitor.Enter(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal static void ExitLock()
 	{
-		Monitor.Exit(dfa());
+		Monitor.Exit(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
@@ -751,9 +752,9 @@ internal partial class Module1
 		if (EnsureLockInitialized())
 		{
 			IntPtr block = Marshal.AllocHGlobal(128);
-			cpd = (delegate*<void>*)EncodePointer(block.ToPointer());
-			cph = cpd;
-			cpe = 32u;
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32u;
 			result = 1;
 		}
 		return result;

@@ -92,12 +92,12 @@ internal partial class Module1
 
 	internal unsafe static void RegisterAudioEndpointVolumeCallbackExitHandler()
 	{
-		Module1._atexit_m((delegate*<void>)(&Module1.cql));
+		Module1._atexit_m((delegate*<void>)(&Module1.AudioEndpointVolumeCallbackExitHandler));
 	}
 
 	internal unsafe static void RegisterAudioEndpointVolumeCallbackExitHandler2()
 	{
-		Module1._atexit_m((delegate*<void>)(&Module1.cqn));
+		Module1._atexit_m((delegate*<void>)(&Module1.AudioEndpointVolumeCallbackExitHandler2));
 	}
 
 	internal unsafe static void APAudioCaptureMethodNoOp(_APAudioCaptureMethod* self)
@@ -154,7 +154,7 @@ internal partial class Module1
 
 	internal unsafe static sbyte* strstr(sbyte* _String, sbyte* _SubString)
 	{
-		return Module1.dhe(_String, _SubString);
+		return Module1.FindSubstring(_String, _SubString);
 	}
 
 	internal static float ceilf(float _X)

@@ -19,7 +19,7 @@ internal partial class Module1 {
     internal static unsafe void* AllocateManuallyVectorAligned(uint _Bytes) {
         uint blockSize = _Bytes + 35u;
         if (blockSize <= _Bytes) {
-            cux();
+            ThrowBadArrayNewLength();
         }
         void* allocation = @new(blockSize);
         if (allocation != null) {

@@ -77,7 +77,7 @@ internal partial class Module1
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
         {
-            csr(controlBlock);
+            SharedControlBlockRelease(controlBlock);
         }
     }
 
@@ -93,7 +93,7 @@ internal partial class Module1
 
     internal static unsafe void DisplayVectorDestroy(std.DisplayVector* self)
     {
-        ctm(self);
+        DisplayVectorTidy(self);
     }
 
     internal static unsafe void ApplicationPtrDestroy(std.ApplicationPtr* self)
@@ -101,7 +101,7 @@ internal partial class Module1
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
         {
-            csr(controlBlock);
+            SharedControlBlockRelease(controlBlock);
         }
     }
 
@@ -127,7 +127,7 @@ internal partial class Module1
 
     internal static unsafe void ApplicationVectorDestroy(std.ApplicationVector* self)
     {
-        cto(self);
+        ApplicationVectorTidy(self);
     }
 
     internal static unsafe sbyte* CharBufferRelease(msclr.interop.details.char_buffer* self)
@@ -144,12 +144,12 @@ internal partial class Module1
 
     internal static unsafe void CharBufferDestroy(msclr.interop.details.char_buffer* self)
     {
-        dfn((void*)(*(int*)self));
+        DeleteArray((void*)(*(int*)self));
     }
 
     internal static unsafe msclr.interop.details.char_buffer* CharBufferCreate(msclr.interop.details.char_buffer* self, uint _size)
     {
-        *(int*)self = (int)dfo(_size);
+        *(int*)self = (int)NewArray(_size);
         return self;
     }
 
@@ -172,7 +172,7 @@ internal partial class Module1
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
         {
-            csr(controlBlock);
+            SharedControlBlockRelease(controlBlock);
         }
     }
 
@@ -181,7 +181,7 @@ internal partial class Module1
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
         {
-            csr(controlBlock);
+            SharedControlBlockRelease(controlBlock);
         }
     }
 
@@ -200,7 +200,7 @@ internal partial class Module1
                 uint controlBlock = (uint)(*(int*)controlBlockSlot);
                 if (controlBlock != 0u)
                 {
-                    csr(controlBlock);
+                    SharedControlBlockRelease(controlBlock);
                 }
                 controlBlockSlot = (std.DisplayPtr*)((nint)controlBlockSlot + 8);
             }
@@ -223,7 +223,7 @@ internal partial class Module1
                 uint controlBlock = (uint)(*(int*)controlBlockSlot);
                 if (controlBlock != 0u)
                 {
-                    csr(controlBlock);
+                    SharedControlBlockRelease(controlBlock);
                 }
                 controlBlockSlot = (std.ApplicationPtr*)((nint)controlBlockSlot + 8);
             }
@@ -261,7 +261,7 @@ internal partial class Module1
                 uint controlBlock = (uint)(*(int*)controlBlockSlot);
                 if (controlBlock != 0u)
                 {
-                    csr(controlBlock);
+                    SharedControlBlockRelease(controlBlock);
                 }
                 controlBlockSlot = (std.DisplayPtr*)((nint)controlBlockSlot + 8);
             }
@@ -279,7 +279,7 @@ internal partial class Module1
                 uint controlBlock = (uint)(*(int*)controlBlockSlot);
                 if (controlBlock != 0u)
                 {
-                    csr(controlBlock);
+                    SharedControlBlockRelease(controlBlock);
                 }
                 controlBlockSlot = (std.ApplicationPtr*)((nint)controlBlockSlot + 8);
             }
@@ -307,7 +307,7 @@ internal partial class Module1
         uint controlBlock = (uint)(*(int*)((nint)_Ptr + 4));
         if (controlBlock != 0u)
         {
-            csr(controlBlock);
+            SharedControlBlockRelease(controlBlock);
         }
     }
 
@@ -321,7 +321,7 @@ internal partial class Module1
         uint controlBlock = (uint)(*(int*)((nint)_Ptr + 4));
         if (controlBlock != 0u)
         {
-            csr(controlBlock);
+            SharedControlBlockRelease(controlBlock);
         }
     }
 
@@ -330,7 +330,7 @@ internal partial class Module1
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
         {
-            csr(controlBlock);
+            SharedControlBlockRelease(controlBlock);
         }
         if ((flags & 1u) != 0u)
         {
@@ -344,7 +344,7 @@ internal partial class Module1
         uint controlBlock = (uint)(*(int*)((nint)self + 4));
         if (controlBlock != 0u)
         {
-            csr(controlBlock);
+            SharedControlBlockRelease(controlBlock);
         }
         if ((flags & 1u) != 0u)
         {
@@ -429,7 +429,7 @@ internal partial class Module1
         uint current = (uint)(*(int*)self);
         if ((nint)current == (nint)default_value)
         {
-            cvz(self, value);
+            ArenaStringCreateInstance(self, value);
         }
         else
         {
@@ -452,7 +452,7 @@ internal partial class Module1
     {
         if ((nint)self != (nint)from)
         {
-            dgj(self, from);
+            CastMessageMergeFrom(self, from);
         }
         return self;
     }
@@ -679,7 +679,7 @@ internal partial class Module1
         {
             chars = (sbyte*)(*(int*)self);
         }
-        return cyr(chars, (uint)(*(int*)((nint)self + 16)), _Ptr, (uint)length);
+        return TraitsCompare(chars, (uint)(*(int*)((nint)self + 16)), _Ptr, (uint)length);
     }
 
     internal static unsafe int StringCompare(std.basic_string* self, std.basic_string* _Right)
@@ -694,7 +694,7 @@ internal partial class Module1
         {
             chars = (sbyte*)(*(int*)self);
         }
-        return cyr(chars, (uint)(*(int*)((nint)self + 16)), rightChars, (uint)(*(int*)((nint)_Right + 16)));
+        return TraitsCompare(chars, (uint)(*(int*)((nint)self + 16)), rightChars, (uint)(*(int*)((nint)_Right + 16)));
     }
 
     internal static unsafe uint StringFind(std.basic_string* self, sbyte* _Ptr, uint _Off)
@@ -752,7 +752,7 @@ internal partial class Module1
             end += 1;
         }
         int length = (int)((nint)end - (nint)_Ptr);
-        return cxh(self, _Off, _Nx, _Ptr, (uint)length);
+        return StringReplaceChars(self, _Off, _Nx, _Ptr, (uint)length);
     }
 
     internal static unsafe std.basic_string* StringAssign(std.basic_string* self, sbyte* _Ptr)
@@ -763,7 +763,7 @@ internal partial class Module1
             end += 1;
         }
         int length = (int)((nint)end - (nint)_Ptr);
-        return cxi(self, _Ptr, (uint)length);
+        return StringAssignChars(self, _Ptr, (uint)length);
     }
 
     internal static unsafe std.basic_string* StringCopyAssign(std.basic_string* self, std.basic_string* _Right)
@@ -775,7 +775,7 @@ internal partial class Module1
             {
                 rightChars = (sbyte*)(*(int*)_Right);
             }
-            cxi(self, rightChars, (uint)(*(int*)((nint)_Right + 16)));
+            StringAssignChars(self, rightChars, (uint)(*(int*)((nint)_Right + 16)));
         }
         return self;
     }
@@ -784,8 +784,8 @@ internal partial class Module1
     {
         if ((nint)self != (nint)_Right)
         {
-            cxq(self);
-            cxv(self, _Right);
+            StringTidyDeallocate(self);
+            StringTakeContents(self, _Right);
         }
         return self;
     }
@@ -822,13 +822,13 @@ internal partial class Module1
         {
             rightChars = (sbyte*)(*(int*)_Right);
         }
-        cxi(self, rightChars, (uint)(*(int*)((nint)_Right + 16)));
+        StringAssignChars(self, rightChars, (uint)(*(int*)((nint)_Right + 16)));
     }
 
     internal static unsafe void StringMoveConstruct(std.basic_string* self, std.basic_string* _Right, std._Equal_allocators tag)
     {
-        cxq(self);
-        cxv(self, _Right);
+        StringTidyDeallocate(self);
+        StringTakeContents(self, _Right);
     }
 
     internal static unsafe void StringBufferDestroy(std._String_val._Bxty* self)
@@ -839,7 +839,7 @@ internal partial class Module1
     {
         if ((uint)(*(int*)((nint)self + 16)) < _Off)
         {
-            cyk();
+            ThrowStringOutOfRange();
         }
     }
 
@@ -917,7 +917,7 @@ internal partial class Module1
         void* buffer;
         if (_Count >= 4096u)
         {
-            buffer = czu(_Count);
+            buffer = AllocateManuallyVectorAligned(_Count);
         }
         else if (_Count != 0u)
         {
@@ -1056,7 +1056,7 @@ internal partial class Module1
     {
         if (_Bytes >= 4096u)
         {
-            return czu(_Bytes);
+            return AllocateManuallyVectorAligned(_Bytes);
         }
         if (_Bytes != 0u)
         {

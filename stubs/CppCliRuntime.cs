@@ -60,42 +60,42 @@ internal partial class Module1
 {
 	internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
-	internal static bool com, cot, cok, cor, coq;
-	internal static int coo, coi, con, cpg;
-	internal static CrtImplementationDetails.Progress cos, cop, cog, coj;
-	internal static unsafe void* cpf;
-	internal static unsafe delegate*<void>* cpd, cph, __onexitbegin_app_domain, __onexitend_app_domain;
-	internal static uint cpe, __exit_list_size_app_domain;
+	internal static bool defaultDomainInitialized, nativeStartupInitialized, nativeInitialized, unloadHandlerRegistered, nativeExitPending;
+	internal static int unloadHandlerActive, unloadStarted, loadCount, lockDepth;
+	internal static CrtImplementationDetails.Progress loadProgress, initProgress, registerProgress, exitProgress;
+	internal static unsafe void* lockObjectHandle;
+	internal static unsafe delegate*<void>* __onexitbegin_m, __onexitend_m, __onexitbegin_app_domain, __onexitend_app_domain;
+	internal static uint __exit_list_size, __exit_list_size_app_domain;
 
 	// In the default application domain.
-	internal static bool ddr()
+	internal static bool IsDefaultDomain()
 	{
 		return AppDomain.CurrentDomain.IsDefaultAppDomain();
 	}
 
 	// Whether the module has a native part to start: this one has none.
-	internal static bool dds()
+	internal static bool HasNative()
 	{
 		return false;
 	}
 
-	internal static void ddv()
+	internal static void InitializeDefaultDomain()
 	{
-		com = true;
+		defaultDomainInitialized = true;
 	}
 
 	// Module start: the exit lists, then the unload handler.
-	internal static unsafe void dej(CrtImplementationDetails.LanguageSupport* support)
+	internal static unsafe void InitializeModule(CrtImplementationDetails.LanguageSupport* support)
 	{
 		_initatexit_m();
 		_initatexit_app_domain();
-		ddv();
-		cok = true;
-		coo = 1;
+		InitializeDefaultDomain();
+		nativeInitialized = true;
+		unloadHandlerActive = 1;
 		FailUnloadRegistration(support);
 	}
 
-	internal static unsafe void dem()
+	internal static unsafe void UninitializeModule()
 	{
 		RunExitCallbacks(null);
 	}
@@ -107,7 +107,7 @@ internal partial class Module1
 
 	internal static unsafe void _exit_callback()
 	{
-		RunExitList(ref cpd, ref cph);
+		RunExitList(ref __onexitbegin_m, ref __onexitend_m);
 	}
 
 	private static unsafe void RunExitList(ref delegate*<void>* encodedBegin, ref delegate*<void>* encodedEnd)
@@ -140,39 +140,39 @@ internal partial class Module1
 
 	internal static unsafe int _atexit_m(delegate*<void> func)
 	{
-		fixed (delegate*<void>** end = &cph, begin = &cpd)
-		fixed (uint* size = &cpe)
+		fixed (delegate*<void>** end = &__onexitend_m, begin = &__onexitbegin_m)
+		fixed (uint* size = &__exit_list_size)
 		{
 			return _atexit_helper(func, size, end, begin);
 		}
 	}
 
 	// Exit handlers of the static audio-endpoint callbacks, which own nothing here.
-	internal static void cql()
+	internal static void AudioEndpointVolumeCallbackExitHandler()
 	{
 	}
 
-	internal static void cqn()
+	internal static void AudioEndpointVolumeCallbackExitHandler2()
 	{
 	}
 
 	// The stored lock object.
-	internal static unsafe void dez(object value)
+	internal static unsafe void SetLockObject(object value)
 	{
-		cpf = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(value));
+		lockObjectHandle = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(value));
 	}
 
-	internal static unsafe object dfa()
+	internal static unsafe object GetLockObject()
 	{
-		return cpf == null ? null : GCHandle.FromIntPtr((IntPtr)cpf).Target;
+		return lockObjectHandle == null ? null : GCHandle.FromIntPtr((IntPtr)lockObjectHandle).Target;
 	}
 
-	internal static unsafe void dfb()
+	internal static unsafe void FreeLockObject()
 	{
-		if (cpf != null)
+		if (lockObjectHandle != null)
 		{
-			GCHandle.FromIntPtr((IntPtr)cpf).Free();
-			cpf = null;
+			GCHandle.FromIntPtr((IntPtr)lockObjectHandle).Free();
+			lockObjectHandle = null;
 		}
 	}
 

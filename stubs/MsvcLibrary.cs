@@ -91,7 +91,7 @@ internal partial class Module1
 		return destination;
 	}
 
-	internal static unsafe sbyte* dhe(sbyte* haystack, sbyte* needle)
+	internal static unsafe sbyte* FindSubstring(sbyte* haystack, sbyte* needle)
 	{
 		uint index = TraitsFind(haystack, CharLength(haystack), 0, needle, CharLength(needle));
 		return index == uint.MaxValue ? null : haystack + index;
@@ -107,18 +107,13 @@ internal partial class Module1
 		return now;
 	}
 
-	// operator new for a large aligned block, and its delete.
-	internal static unsafe void* czu(uint count)
-	{
-		return AllocateManuallyVectorAligned(count);
-	}
-
+	// The delete of a large block, which AllocateManuallyVectorAligned aligned.
 	private static unsafe void CharDeallocate(sbyte* buffer, uint count)
 	{
 		free(count >= 4096u ? *(void**)((byte*)buffer - 4) : buffer);
 	}
 
-	internal static void cux()
+	internal static void ThrowBadArrayNewLength()
 	{
 		throw new OverflowException("bad array new length");
 	}
@@ -128,13 +123,13 @@ internal partial class Module1
 		throw new ArgumentException("invalid parameter");
 	}
 
-	internal static void cyk()
+	internal static void ThrowStringOutOfRange()
 	{
 		throw new ArgumentOutOfRangeException("invalid string position");
 	}
 
 	// std::string
-	internal static unsafe int cyr(sbyte* left, uint leftSize, sbyte* right, uint rightSize)
+	internal static unsafe int TraitsCompare(sbyte* left, uint leftSize, sbyte* right, uint rightSize)
 	{
 		int result = CharCompare(left, right, Math.Min(leftSize, rightSize));
 		if (result != 0)
@@ -144,7 +139,7 @@ internal partial class Module1
 		return leftSize < rightSize ? -1 : (leftSize > rightSize ? 1 : 0);
 	}
 
-	internal static unsafe std.basic_string* cxi(std.basic_string* self, sbyte* chars, uint count)
+	internal static unsafe std.basic_string* StringAssignChars(std.basic_string* self, sbyte* chars, uint count)
 	{
 		uint capacity = *(uint*)((byte*)self + 20);
 		if (count > capacity)
@@ -168,7 +163,7 @@ internal partial class Module1
 		return self;
 	}
 
-	internal static unsafe std.basic_string* cxh(std.basic_string* self, uint offset, uint removed, sbyte* chars, uint count)
+	internal static unsafe std.basic_string* StringReplaceChars(std.basic_string* self, uint offset, uint removed, sbyte* chars, uint count)
 	{
 		uint size = StringSize(self);
 		StringCheckOffset((std._String_val*)self, offset);
@@ -179,11 +174,11 @@ internal partial class Module1
 		Marshal.Copy((IntPtr)(StringGetPointer(self) + offset + removed), result, (int)(offset + count), (int)(size - offset - removed));
 		fixed (byte* bytes = result)
 		{
-			return cxi(self, (sbyte*)bytes, (uint)result.Length);
+			return StringAssignChars(self, (sbyte*)bytes, (uint)result.Length);
 		}
 	}
 
-	internal static unsafe void cxq(std.basic_string* self)
+	internal static unsafe void StringTidyDeallocate(std.basic_string* self)
 	{
 		uint capacity = *(uint*)((byte*)self + 20);
 		if (capacity >= 16u)
@@ -193,7 +188,7 @@ internal partial class Module1
 		StringTidyInit(self);
 	}
 
-	internal static unsafe void cxv(std.basic_string* self, std.basic_string* right)
+	internal static unsafe void StringTakeContents(std.basic_string* self, std.basic_string* right)
 	{
 		memmove(self, right, 24);
 		StringTidyInit(right);
@@ -211,7 +206,7 @@ internal partial class Module1
 		return block;
 	}
 
-	internal static unsafe void csr(uint controlBlock)
+	internal static unsafe void SharedControlBlockRelease(uint controlBlock)
 	{
 		int* block = (int*)controlBlock;
 		if (System.Threading.Interlocked.Decrement(ref block[1]) != 0)
@@ -233,7 +228,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void ctm(std.DisplayVector* self)
+	internal static unsafe void DisplayVectorTidy(std.DisplayVector* self)
 	{
 		DisplayVectorDestroyRange(self, DisplayVectorBegin(self), DisplayVectorEnd(self));
 		free(*(void**)self);
@@ -241,7 +236,7 @@ internal partial class Module1
 		*(int*)((byte*)self + 8) = 0;
 	}
 
-	internal static unsafe void cto(std.ApplicationVector* self)
+	internal static unsafe void ApplicationVectorTidy(std.ApplicationVector* self)
 	{
 		ApplicationVectorDestroyRange(self, ApplicationVectorBegin(self), ApplicationVectorEnd(self));
 		free(*(void**)self);
@@ -250,12 +245,12 @@ internal partial class Module1
 	}
 
 	// msclr char buffers
-	internal static unsafe sbyte* dfo(uint size)
+	internal static unsafe sbyte* NewArray(uint size)
 	{
 		return (sbyte*)malloc(size);
 	}
 
-	internal static unsafe void dfn(void* buffer)
+	internal static unsafe void DeleteArray(void* buffer)
 	{
 		free(buffer);
 	}
@@ -276,7 +271,7 @@ internal partial class Module1
 	{
 		if (pointer != null && ((int*)pointer)[1] != 0)
 		{
-			csr((uint)((int*)pointer)[1]);
+			SharedControlBlockRelease((uint)((int*)pointer)[1]);
 		}
 		if (pointer != null)
 		{

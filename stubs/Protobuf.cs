@@ -32,7 +32,7 @@ namespace extensions.core_api.cast_channel
 internal partial class Module1
 {
 	// Points the field at a new string holding a copy of the value.
-	internal static unsafe void cvz(google.protobuf.@internal.ArenaStringPtr* self, std.basic_string* value)
+	internal static unsafe void ArenaStringCreateInstance(google.protobuf.@internal.ArenaStringPtr* self, std.basic_string* value)
 	{
 		std.basic_string* copy = (std.basic_string*)malloc(24);
 		StringTidyInit(copy);
@@ -41,7 +41,7 @@ internal partial class Module1
 	}
 
 	// MergeFrom: the fields that the source has.
-	internal static unsafe void dgj(extensions.core_api.cast_channel.CastMessage* self, extensions.core_api.cast_channel.CastMessage* from)
+	internal static unsafe void CastMessageMergeFrom(extensions.core_api.cast_channel.CastMessage* self, extensions.core_api.cast_channel.CastMessage* from)
 	{
 		int hasBits = *(int*)((byte*)from + 8);
 		for (int field = 0; field < 5; field++)
@@ -52,7 +52,7 @@ internal partial class Module1
 				std.basic_string* source = *(std.basic_string**)((byte*)from + 16 + 4 * field);
 				if (*(void**)target == null)
 				{
-					cvz(target, source);
+					ArenaStringCreateInstance(target, source);
 				}
 				else
 				{

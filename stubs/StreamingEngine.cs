@@ -2,6 +2,7 @@
 // protocols): plain members that keep the state they are handed and free what they own.
 using System;
 using System.Runtime.InteropServices;
+using Zaltefen;
 
 internal unsafe struct _SQAirPlayClientSessionState
 {
@@ -204,7 +205,7 @@ internal partial class Module1
 
 	internal static unsafe _SQString* APOAirplayMediaConnectionGenerateSessionID()
 	{
-		return dbv(Guid.NewGuid().ToString().ToUpperInvariant());
+		return CLRConverters.CLRStringToSQString(Guid.NewGuid().ToString().ToUpperInvariant());
 	}
 
 	internal static unsafe void _APOAirPlayMediaConnectionDisplayPhoto(_APOAirPlayMediaConnection* self)
@@ -213,7 +214,7 @@ internal partial class Module1
 
 	internal static unsafe _SQString* APOMediaConnectionResolveServerAddress(_SQString* serverAddress)
 	{
-		return serverAddress == null ? null : SQMDNSResolveHostAddress(dbt(serverAddress));
+		return serverAddress == null ? null : SQMDNSResolveHostAddress(CLRConverters.SQStringToCLRString(serverAddress));
 	}
 
 	internal static unsafe void APOMediaConnectionProcessPinPairSetup(_APOAirPlayMediaConnection* self, int step, _SQSocketSet* socketSet, int tag)

@@ -1,3 +1,5 @@
+using Zaltefen;
+
 namespace AirParrotNative
 {
     // A paired remote-control app, read from the dictionary the controller keeps it in.
@@ -5,8 +7,8 @@ namespace AirParrotNative
     {
         internal unsafe APRemoteDevice(_SQDictionary* remote)
         {
-            Name = Module1.dbt((_SQString*)Module1.SQDictionaryObjectForKey(remote, Module1.dbv("name")));
-            int.TryParse(Module1.dbt((_SQString*)Module1.SQDictionaryObjectForKey(remote, Module1.dbv("id"))), out int id);
+            Name = CLRConverters.SQStringToCLRString((_SQString*)Module1.SQDictionaryObjectForKey(remote, CLRConverters.CLRStringToSQString("name")));
+            int.TryParse(CLRConverters.SQStringToCLRString((_SQString*)Module1.SQDictionaryObjectForKey(remote, CLRConverters.CLRStringToSQString("id"))), out int id);
             Id = id;
         }
 

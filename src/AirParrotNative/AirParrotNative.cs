@@ -460,8 +460,8 @@ namespace AirParrotNative
 
         unsafe public string GetValueFromSQKVStore(string key, [MarshalAs(UnmanagedType.U1)] bool useSecure)
         {
-            _SQString* str = Module1.dbv(key);
-            string ret = Module1.dbt(Module1.APConnectionControllerGetValueFromKVStoreAsString(this.controller, str, useSecure));
+            _SQString* str = CLRConverters.CLRStringToSQString(key);
+            string ret = CLRConverters.SQStringToCLRString(Module1.APConnectionControllerGetValueFromKVStoreAsString(this.controller, str, useSecure));
             GC.KeepAlive(this);
             return ret;
         }
@@ -475,7 +475,7 @@ namespace AirParrotNative
 
         unsafe public void IgnoreAd(string imageURL)
         {
-            Module1.SQInAppAdControllerIgnoreAd(this.adController, Module1.dbv(imageURL));
+            Module1.SQInAppAdControllerIgnoreAd(this.adController, CLRConverters.CLRStringToSQString(imageURL));
             GC.KeepAlive(this);
         }
 
@@ -845,8 +845,8 @@ namespace AirParrotNative
 
         unsafe public void SetValueInKVStore(string key, string value, [MarshalAs(UnmanagedType.U1)] bool useSecure, [MarshalAs(UnmanagedType.U1)] bool deferPersist)
         {
-            _SQString* str = Module1.dbv(key);
-            _SQString* str2 = Module1.dbv(value);
+            _SQString* str = CLRConverters.CLRStringToSQString(key);
+            _SQString* str2 = CLRConverters.CLRStringToSQString(value);
             Module1.APConnectionControllerStoreValueInKVStore(this.controller, str, str2, useSecure, deferPersist);
             GC.KeepAlive(this);
         }
@@ -940,7 +940,7 @@ namespace AirParrotNative
                 return null;
             }
 
-            string str = Module1.dbt(zaltefenVADDeviceId);
+            string str = CLRConverters.SQStringToCLRString(zaltefenVADDeviceId);
             Module1.SQObjectRelease(zaltefenVADDeviceId);
             GC.KeepAlive(this);
             return str;
@@ -955,7 +955,7 @@ namespace AirParrotNative
                 return null;
             }
 
-            string str = Module1.dbt(defaultDeviceId);
+            string str = CLRConverters.SQStringToCLRString(defaultDeviceId);
             Module1.SQObjectRelease(defaultDeviceId);
             GC.KeepAlive(this);
             return str;

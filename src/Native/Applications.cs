@@ -6,13 +6,13 @@ internal partial class Module1
 	private static unsafe void APApplicationDestroy(void* o)
 	{
 		Zaltefen.Native.APApplication* application = (Zaltefen.Native.APApplication*)o;
-		cxq(&application->name);
-		cxq(&application->windowName);
+		StringTidyDeallocate(&application->name);
+		StringTidyDeallocate(&application->windowName);
 		if (application->icon != null)
 		{
 			DestroyIcon(application->icon);
 		}
-		cto(&application->children);
+		ApplicationVectorTidy(&application->children);
 		free(application);
 	}
 

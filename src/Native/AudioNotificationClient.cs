@@ -1,6 +1,7 @@
 // The audio notification client: watches the audio endpoints for the project's own virtual
 // audio device and reports when it is added or removed.
 using System.Runtime.InteropServices;
+using Zaltefen;
 
 [StructLayout(LayoutKind.Sequential)]
 internal unsafe struct _SQWindowsAudioNotificationClient
@@ -31,14 +32,14 @@ internal partial class Module1
 	private static unsafe _SQString* SQWindowsAudioNotificationClientFindVADDeviceId()
 	{
 		AudioEndpoint endpoint = AudioEndpointsEnumerate().Find(e => e.Flow == (int)SQWindowsAudioDeviceType.SQWindowsAudioDeviceTypeRender && e.Name.Contains(SQWindowsAudioVADName));
-		return endpoint == null ? null : dbv(endpoint.Id);
+		return endpoint == null ? null : CLRConverters.CLRStringToSQString(endpoint.Id);
 	}
 
 	private static unsafe void SQWindowsAudioNotificationClientOnDeviceAdded(void* self, char* deviceId)
 	{
 		_SQWindowsAudioNotificationClient* client = (_SQWindowsAudioNotificationClient*)self;
 		_SQString* vadDeviceId = SQWindowsAudioNotificationClientFindVADDeviceId();
-		if (vadDeviceId == null || dbt(vadDeviceId) != new string(deviceId))
+		if (vadDeviceId == null || CLRConverters.SQStringToCLRString(vadDeviceId) != new string(deviceId))
 		{
 			SQObjectRelease(vadDeviceId);
 			return;
@@ -51,7 +52,7 @@ internal partial class Module1
 	private static unsafe void SQWindowsAudioNotificationClientOnDeviceRemoved(void* self, char* deviceId)
 	{
 		_SQWindowsAudioNotificationClient* client = (_SQWindowsAudioNotificationClient*)self;
-		if (client->vadDeviceId == null || dbt(client->vadDeviceId) != new string(deviceId))
+		if (client->vadDeviceId == null || CLRConverters.SQStringToCLRString(client->vadDeviceId) != new string(deviceId))
 		{
 			return;
 		}
@@ -67,6 +68,6 @@ internal partial class Module1
 
 	internal static unsafe _SQString* SQWindowsAudioNotificationClientGetDefaultDeviceId(_SQWindowsAudioNotificationClient* client, SQWindowsAudioDeviceType type)
 	{
-		return dbv(AudioEndpointsGetDefault((int)type));
+		return CLRConverters.CLRStringToSQString(AudioEndpointsGetDefault((int)type));
 	}
 }

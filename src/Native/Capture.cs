@@ -2,6 +2,7 @@
 // options, and the session that captures the source for a connected device, reporting its stats
 // every second and the loss of a selected application's window.
 using System;
+using Zaltefen;
 
 internal sealed partial class ConnectionControllerState
 {
@@ -258,7 +259,7 @@ internal partial class Module1
 				lost = lost && !state.LostContentReported;
 				state.LostContentReported |= lost;
 			}
-			stats = video + ", device: " + (device->name == null ? "" : dbt(device->name));
+			stats = video + ", device: " + (device->name == null ? "" : CLRConverters.SQStringToCLRString(device->name));
 		}
 		if (lost && controller->callbacks.lostContent != null)
 		{
@@ -268,7 +269,7 @@ internal partial class Module1
 		}
 		if (controller->callbacks.hasStats != null)
 		{
-			_SQString* text = dbv(stats);
+			_SQString* text = CLRConverters.CLRStringToSQString(stats);
 			((delegate*<__APConnectionController*, _SQString*, void*, void>)controller->callbacks.hasStats)(controller, text, controller->context);
 			SQObjectRelease(text);
 		}

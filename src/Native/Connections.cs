@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Zaltefen;
 
 internal sealed partial class ConnectionControllerState
 {
@@ -80,12 +81,12 @@ internal partial class Module1
 		client = new TcpClient();
 		try
 		{
-			if (!client.ConnectAsync(dbt(device->ipAddress), port).Wait(APConnectionTimeout))
+			if (!client.ConnectAsync(CLRConverters.SQStringToCLRString(device->ipAddress), port).Wait(APConnectionTimeout))
 			{
 				throw new SocketException((int)SocketError.TimedOut);
 			}
 			StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
-			writer.WriteLine("CONNECT " + mode + " " + (device->savedPassword != null ? dbt(device->savedPassword) : "-"));
+			writer.WriteLine("CONNECT " + mode + " " + (device->savedPassword != null ? CLRConverters.SQStringToCLRString(device->savedPassword) : "-"));
 			client.ReceiveTimeout = APConnectionTimeout;
 			string answer = new StreamReader(client.GetStream()).ReadLine();
 			client.ReceiveTimeout = 0;
@@ -158,7 +159,7 @@ internal partial class Module1
 
 	private static unsafe _SQString* APDevicePasswordKey(__APDevice* device)
 	{
-		return dbv("password." + dbt(APDeviceGetIdentifier(device)));
+		return CLRConverters.CLRStringToSQString("password." + CLRConverters.SQStringToCLRString(APDeviceGetIdentifier(device)));
 	}
 
 	private static void APConnectionControllerSendVolume(ConnectionControllerState.Connection connection, float level)
@@ -222,19 +223,19 @@ internal partial class Module1
 
 	internal static unsafe _SQString* APConnectionControllerErrorMessageForDevice(__APDevice* device, APConnectionControllerErrorType type)
 	{
-		string name = dbt(device->friendlyName != null ? device->friendlyName : device->name) ?? dbt(device->id) ?? dbt(device->ipAddress);
+		string name = CLRConverters.SQStringToCLRString(device->friendlyName != null ? device->friendlyName : device->name) ?? CLRConverters.SQStringToCLRString(device->id) ?? CLRConverters.SQStringToCLRString(device->ipAddress);
 		switch (type)
 		{
 			case APConnectionControllerErrorType.APConnectionControllerErrorDeviceInUse:
-				return dbv(name + " is in use by another device.");
+				return CLRConverters.CLRStringToSQString(name + " is in use by another device.");
 			case APConnectionControllerErrorType.APConnectionControllerErrorConnectionFailed:
-				return dbv("Could not connect to " + name + ".");
+				return CLRConverters.CLRStringToSQString("Could not connect to " + name + ".");
 			case APConnectionControllerErrorType.APConnectionControllerErrorQuickConnectError:
-				return dbv(name + " is not a valid quick-connect code.");
+				return CLRConverters.CLRStringToSQString(name + " is not a valid quick-connect code.");
 			case APConnectionControllerErrorType.APConnectionControllerErrorRequiresAudio:
-				return dbv("Could not connect audio to " + name + ".");
+				return CLRConverters.CLRStringToSQString("Could not connect audio to " + name + ".");
 			case APConnectionControllerErrorType.APConnectionControllerErrorUnknown:
-				return dbv("An unknown error occurred with " + name + ".");
+				return CLRConverters.CLRStringToSQString("An unknown error occurred with " + name + ".");
 		}
 		return null;
 	}

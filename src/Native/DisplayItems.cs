@@ -48,7 +48,7 @@ internal partial class Module1
 	private static unsafe void APDisplayDestroy(void* o)
 	{
 		Zaltefen.Native.APDisplay* display = (Zaltefen.Native.APDisplay*)o;
-		cxq(&display->name);
+		StringTidyDeallocate(&display->name);
 		free(display);
 	}
 
@@ -58,7 +58,7 @@ internal partial class Module1
 		List<IntPtr> monitors = APDisplayItemsMonitors();
 		lock (displayItemsMonitors)
 		{
-			ctm(displayItems);
+			DisplayVectorTidy(displayItems);
 			int* items = (int*)malloc((uint)(monitors.Count * 8));
 			for (int i = 0; i < monitors.Count; i++)
 			{

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using Zaltefen;
 
 [StructLayout(LayoutKind.Sequential)]
 internal unsafe struct _SQInAppAdController
@@ -34,9 +35,9 @@ internal partial class Module1
 			{
 				continue;
 			}
-			_SQString* imageURL = dbv(ad.ImageURL);
-			_SQString* actionURL = dbv(ad.ActionURL);
-			_SQString* title = dbv(ad.Title);
+			_SQString* imageURL = CLRConverters.CLRStringToSQString(ad.ImageURL);
+			_SQString* actionURL = CLRConverters.CLRStringToSQString(ad.ActionURL);
+			_SQString* title = CLRConverters.CLRStringToSQString(ad.Title);
 			displayAd(controller, imageURL, ad.Height, ad.Width, actionURL, title, controller->context);
 			SQObjectRelease(imageURL);
 			SQObjectRelease(actionURL);
@@ -47,7 +48,7 @@ internal partial class Module1
 	internal static unsafe void SQInAppAdControllerIgnoreAd(_SQInAppAdController* controller, _SQString* imageURL)
 	{
 		List<string> ignored = SQKVStoreGetLines(SQInAppAdIgnoredAdsKey);
-		string url = dbt(imageURL);
+		string url = CLRConverters.SQStringToCLRString(imageURL);
 		if (!ignored.Contains(url))
 		{
 			ignored.Add(url);

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using Zaltefen;
 
 internal partial class Module1
 {
@@ -54,8 +55,8 @@ internal partial class Module1
 			foreach (string line in Encoding.UTF8.GetString(bytes).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				string[] pair = line.Split(' ');
-				_SQString* key = dbv(Encoding.UTF8.GetString(Convert.FromBase64String(pair[0])));
-				_SQString* value = dbv(Encoding.UTF8.GetString(Convert.FromBase64String(pair[1])));
+				_SQString* key = CLRConverters.CLRStringToSQString(Encoding.UTF8.GetString(Convert.FromBase64String(pair[0])));
+				_SQString* value = CLRConverters.CLRStringToSQString(Encoding.UTF8.GetString(Convert.FromBase64String(pair[1])));
 				SQDictionarySetObjectForKey(dictionary, value, key);
 				SQObjectRelease(key);
 				SQObjectRelease(value);
@@ -72,8 +73,8 @@ internal partial class Module1
 		for (uint i = 0; i < SQDictionaryCount(dictionary); i++)
 		{
 			void* key = SQDictionaryKeyAtIndex(dictionary, i);
-			text.Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(dbt((_SQString*)key)))).Append(' ');
-			text.Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(dbt((_SQString*)SQDictionaryObjectForKey(dictionary, key))))).Append('\n');
+			text.Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(CLRConverters.SQStringToCLRString((_SQString*)key)))).Append(' ');
+			text.Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(CLRConverters.SQStringToCLRString((_SQString*)SQDictionaryObjectForKey(dictionary, key))))).Append('\n');
 		}
 		byte[] bytes = Encoding.UTF8.GetBytes(text.ToString());
 		if (secure)
@@ -117,15 +118,15 @@ internal partial class Module1
 	// A list kept under a key, an entry a line; an empty list removes the key.
 	internal static unsafe List<string> SQKVStoreGetLines(string key)
 	{
-		_SQString* storeKey = dbv(key);
-		string value = dbt(SQKVStoreGetValue(storeKey, false));
+		_SQString* storeKey = CLRConverters.CLRStringToSQString(key);
+		string value = CLRConverters.SQStringToCLRString(SQKVStoreGetValue(storeKey, false));
 		SQObjectRelease(storeKey);
 		return new List<string>(value == null ? new string[0] : value.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
 	}
 
 	internal static unsafe void SQKVStoreSetLines(string key, List<string> lines)
 	{
-		_SQString* storeKey = dbv(key), value = lines.Count == 0 ? null : dbv(string.Join("\n", lines));
+		_SQString* storeKey = CLRConverters.CLRStringToSQString(key), value = lines.Count == 0 ? null : CLRConverters.CLRStringToSQString(string.Join("\n", lines));
 		SQKVStoreSetValue(storeKey, value, false, false);
 		SQObjectRelease(storeKey);
 		SQObjectRelease(value);

@@ -3,6 +3,7 @@
 // changed since it was last reported.
 using System;
 using System.Text;
+using Zaltefen;
 
 internal partial class Module1
 {
@@ -176,7 +177,7 @@ internal partial class Module1
 			{
 				if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
 				{
-					return dbv(address.ToString());
+					return CLRConverters.CLRStringToSQString(address.ToString());
 				}
 			}
 		}
@@ -211,7 +212,7 @@ internal partial class Module1
 			{
 				case "deviceid":
 					SQObjectRelease(device->id);
-					device->id = dbv(value);
+					device->id = CLRConverters.CLRStringToSQString(value);
 					break;
 				case "pw":
 					device->hasPassword = value == "1" || value == "true" ? (byte)1 : (byte)0;

@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using Zaltefen;
 
 internal sealed partial class ConnectionControllerState
 {
@@ -88,7 +89,7 @@ internal partial class Module1
 			{
 				APMediaCaptureDestroy((_APMediaCapture*)state.MediaCapture);
 			}
-			state.MediaCapture = (IntPtr)APMediaCaptureCreate(location, APMediaProbeDuration(dbt(location)));
+			state.MediaCapture = (IntPtr)APMediaCaptureCreate(location, APMediaProbeDuration(CLRConverters.SQStringToCLRString(location)));
 			APMediaCaptureSetPRD((_APMediaCapture*)state.MediaCapture, state.PRD);
 			if (state.ResourcePath != null)
 			{
@@ -100,7 +101,7 @@ internal partial class Module1
 			state.MediaPlaying = false;
 			state.MediaClock.Reset();
 			state.MediaState = _APOMediaPlayState.Stopped;
-			if (File.Exists(dbt(location)))
+			if (File.Exists(CLRConverters.SQStringToCLRString(location)))
 			{
 				_SQArray* recents = APConnectionControllerGetRecentMediaSources(controller);
 				int index = SQArrayIndexOfObject(recents, location);
@@ -130,7 +131,7 @@ internal partial class Module1
 				_SQArray* recents = SQArrayCreate();
 				foreach (string line in SQKVStoreGetLines("RecentMediaSources"))
 				{
-					_SQString* location = dbv(line);
+					_SQString* location = CLRConverters.CLRStringToSQString(line);
 					SQArrayAppendObject(recents, location);
 					SQObjectRelease(location);
 				}
@@ -145,7 +146,7 @@ internal partial class Module1
 		List<string> lines = new List<string>();
 		for (uint i = 0; i < SQArrayCount(recents); i++)
 		{
-			lines.Add(dbt((_SQString*)SQArrayObjectAtIndex(recents, i)));
+			lines.Add(CLRConverters.SQStringToCLRString((_SQString*)SQArrayObjectAtIndex(recents, i)));
 		}
 		SQKVStoreSetLines("RecentMediaSources", lines);
 	}
@@ -191,7 +192,7 @@ internal partial class Module1
 			}
 		}
 		_APMediaCapture* capture = (_APMediaCapture*)state.MediaCapture;
-		string path = dbt(capture->fileURL);
+		string path = CLRConverters.SQStringToCLRString(capture->fileURL);
 		if (device == null || !File.Exists(path))
 		{
 			return;
@@ -229,7 +230,7 @@ internal partial class Module1
 	private static unsafe void APConnectionControllerSendSubtitles(ConnectionControllerState state)
 	{
 		_APHLSServer* server = ((_APMediaCapture*)state.MediaCapture)->server;
-		APConnectionControllerSendMedia(state, "SUBTITLES " + (int)APHLSServerGetSubtitleMode(server) + " " + (dbt(server->subtitleLanguage) ?? "-"));
+		APConnectionControllerSendMedia(state, "SUBTITLES " + (int)APHLSServerGetSubtitleMode(server) + " " + (CLRConverters.SQStringToCLRString(server->subtitleLanguage) ?? "-"));
 	}
 
 	internal static unsafe void APConnectionControllerStopMediaSession(__APConnectionController* controller)

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using Zaltefen;
 
 internal partial class Module1
 {
@@ -72,7 +73,7 @@ internal partial class Module1
 		string setting = Environment.GetEnvironmentVariable("ZALTEFEN_IP_ADDRESS");
 		if (!string.IsNullOrEmpty(setting))
 		{
-			return dbv(setting);
+			return CLRConverters.CLRStringToSQString(setting);
 		}
 		foreach (NetworkInterface networkInterface in NetworkInterface.GetAllNetworkInterfaces())
 		{
@@ -84,7 +85,7 @@ internal partial class Module1
 			{
 				if (unicast.Address.AddressFamily == AddressFamily.InterNetwork)
 				{
-					return dbv(unicast.Address.ToString());
+					return CLRConverters.CLRStringToSQString(unicast.Address.ToString());
 				}
 			}
 		}

@@ -9,6 +9,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Zaltefen;
 
 internal sealed partial class ConnectionControllerState
 {
@@ -55,7 +56,7 @@ internal partial class Module1
 		{
 			int.TryParse(Environment.GetEnvironmentVariable("ZALTEFEN_REMOTE_PORT"), out int port);
 			_SQString* address = GetIPAddress();
-			state.RemoteListener = new TcpListener(address != null ? IPAddress.Parse(dbt(address)) : IPAddress.Loopback, port);
+			state.RemoteListener = new TcpListener(address != null ? IPAddress.Parse(CLRConverters.SQStringToCLRString(address)) : IPAddress.Loopback, port);
 			SQObjectRelease(address);
 			state.RemoteListener.Start();
 			IntPtr controllerPointer = (IntPtr)controller;
@@ -135,7 +136,7 @@ internal partial class Module1
 			_SQDictionary* paired = APConnectionControllerGetPairedRemotes(controller);
 			for (uint i = 0; i < SQDictionaryCount(paired); i++)
 			{
-				remote.Id = Math.Max(remote.Id, int.Parse(dbt((_SQString*)SQDictionaryKeyAtIndex(paired, i))) + 1);
+				remote.Id = Math.Max(remote.Id, int.Parse(CLRConverters.SQStringToCLRString((_SQString*)SQDictionaryKeyAtIndex(paired, i))) + 1);
 			}
 			foreach (int id in state.ConnectedRemotes.Keys)
 			{
@@ -144,7 +145,7 @@ internal partial class Module1
 			state.PendingRemote?.Client.Close();
 			state.PendingRemote = remote;
 		}
-		_SQString* name = dbv(remote.Name);
+		_SQString* name = CLRConverters.CLRStringToSQString(remote.Name);
 		((delegate*<__APConnectionController*, _SQString*, int, void*, void>)controller->callbacks.remoteAuthorization)(controller, name, remote.Id, controller->context);
 		SQObjectRelease(name);
 	}
@@ -161,7 +162,7 @@ internal partial class Module1
 		string answer;
 		try
 		{
-			remote.Writer.WriteLine("VERIFY " + dbt(code));
+			remote.Writer.WriteLine("VERIFY " + CLRConverters.SQStringToCLRString(code));
 			answer = remote.Reader.ReadLine();
 		}
 		catch (IOException)
@@ -179,7 +180,7 @@ internal partial class Module1
 			APConnectionControllerAddPairedRemote(APConnectionControllerGetPairedRemotes(controller), remote.Id.ToString(), remote.Name);
 			APConnectionControllerSavePairedRemotes(controller);
 		}
-		_SQString* remoteName = dbv(remote.Name);
+		_SQString* remoteName = CLRConverters.CLRStringToSQString(remote.Name);
 		((delegate*<__APConnectionController*, _SQString*, int, void*, void>)controller->callbacks.remoteDidConnect)(controller, remoteName, remote.Id, controller->context);
 		SQObjectRelease(remoteName);
 	}
@@ -230,7 +231,7 @@ internal partial class Module1
 	private static unsafe void APConnectionControllerAddPairedRemote(_SQDictionary* paired, string remoteId, string remoteName)
 	{
 		_SQDictionary* entry = SQDictionaryCreate();
-		_SQString* nameKey = dbv("name"), idKey = dbv("id"), name = dbv(remoteName), id = dbv(remoteId);
+		_SQString* nameKey = CLRConverters.CLRStringToSQString("name"), idKey = CLRConverters.CLRStringToSQString("id"), name = CLRConverters.CLRStringToSQString(remoteName), id = CLRConverters.CLRStringToSQString(remoteId);
 		SQDictionarySetObjectForKey(entry, name, nameKey);
 		SQDictionarySetObjectForKey(entry, id, idKey);
 		SQDictionarySetObjectForKey(paired, entry, id);
@@ -246,11 +247,11 @@ internal partial class Module1
 	{
 		_SQDictionary* paired = APConnectionControllerGetPairedRemotes(controller);
 		List<string> lines = new List<string>();
-		_SQString* nameKey = dbv("name");
+		_SQString* nameKey = CLRConverters.CLRStringToSQString("name");
 		for (uint i = 0; i < SQDictionaryCount(paired); i++)
 		{
 			void* id = SQDictionaryKeyAtIndex(paired, i);
-			lines.Add(dbt((_SQString*)id) + " " + dbt((_SQString*)SQDictionaryObjectForKey((_SQDictionary*)SQDictionaryObjectForKey(paired, id), nameKey)));
+			lines.Add(CLRConverters.SQStringToCLRString((_SQString*)id) + " " + CLRConverters.SQStringToCLRString((_SQString*)SQDictionaryObjectForKey((_SQDictionary*)SQDictionaryObjectForKey(paired, id), nameKey)));
 		}
 		SQObjectRelease(nameKey);
 		SQKVStoreSetLines("PairedRemotes", lines);
@@ -276,7 +277,7 @@ internal partial class Module1
 		ConnectionControllerState.Remote remote;
 		lock (state)
 		{
-			_SQString* id = dbv(remoteId.ToString());
+			_SQString* id = CLRConverters.CLRStringToSQString(remoteId.ToString());
 			SQDictionaryRemoveObjectForKey(APConnectionControllerGetPairedRemotes(controller), id);
 			SQObjectRelease(id);
 			APConnectionControllerSavePairedRemotes(controller);

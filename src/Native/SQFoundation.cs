@@ -266,16 +266,6 @@ internal partial class Module1
 		return *a == *b ? 1 : 0;
 	}
 
-	internal static unsafe _SQString* dbv(string value)
-	{
-		return Zaltefen.CLRConverters.CLRStringToSQString(value);
-	}
-
-	internal static unsafe string dbt(_SQString* value)
-	{
-		return Zaltefen.CLRConverters.SQStringToCLRString(value);
-	}
-
 	// Values: a pointer and the callback that destroys it with the last release.
 	internal static unsafe _SQValue* SQValueWithValueAndDestroyCallback(void* pointer, delegate*<void*, void> destroy)
 	{

@@ -216,7 +216,7 @@ namespace Zaltefen
 			set
 			{
 				Module1.SQObjectRelease(*(_SQString**)DeviceField(IdOffset));
-				*(_SQString**)DeviceField(IdOffset) = Module1.dbv(value);
+				*(_SQString**)DeviceField(IdOffset) = CLRConverters.CLRStringToSQString(value);
 				GC.KeepAlive(this);
 			}
 		}

@@ -90,7 +90,7 @@ public class DiscoveryTests : IsolatedTest
         Assert.True(Parse(device, "features=0x2", "pw=1"));
         Assert.True(device->id == null && device->supportedProtocols == 2 && device->hasPassword == 1);
         Assert.False(Parse(device, "deviceid=AA", "novalue"));
-        Assert.Equal("AA", Module1.dbt(device->id));
+        Assert.Equal("AA", CLRConverters.SQStringToCLRString(device->id));
         Assert.False(Parse(device, "=x"));
         Assert.False(Parse(device, "features=mirror"));
         byte[] overrun = { 9, (byte)'p', (byte)'w', (byte)'=', (byte)'1' };

@@ -45,12 +45,12 @@ public class FoundationTests : IsolatedTest
     public unsafe void DictionaryFindsValuesByEqualKeyAndReplaces()
     {
         _SQDictionary* dictionary = Module1.SQDictionaryCreate();
-        _SQString* value = Module1.dbv("first"), replacement = Module1.dbv("second"), key = Module1.dbv("name");
+        _SQString* value = CLRConverters.CLRStringToSQString("first"), replacement = CLRConverters.CLRStringToSQString("second"), key = CLRConverters.CLRStringToSQString("name");
         Module1.SQDictionarySetObjectForKey(dictionary, value, key);
-        Module1.SQDictionarySetObjectForKey(dictionary, replacement, Module1.dbv("name"));
+        Module1.SQDictionarySetObjectForKey(dictionary, replacement, CLRConverters.CLRStringToSQString("name"));
         Assert.Equal(1u, Module1.SQDictionaryCount(dictionary));
-        Assert.Equal("second", Module1.dbt((_SQString*)Module1.SQDictionaryObjectForKey(dictionary, Module1.dbv("name"))));
-        Assert.True(Module1.SQDictionaryObjectForKey(dictionary, Module1.dbv("other")) == null);
+        Assert.Equal("second", CLRConverters.SQStringToCLRString((_SQString*)Module1.SQDictionaryObjectForKey(dictionary, CLRConverters.CLRStringToSQString("name"))));
+        Assert.True(Module1.SQDictionaryObjectForKey(dictionary, CLRConverters.CLRStringToSQString("other")) == null);
         Module1.SQObjectRelease(dictionary);
     }
 
@@ -59,7 +59,7 @@ public class FoundationTests : IsolatedTest
     {
         fixed (byte* path = System.Text.Encoding.UTF8.GetBytes("C:\\Videos/holiday.mp4\0"))
         {
-            Assert.Equal("holiday.mp4", Module1.dbt(Module1.SQStringLastPathComponent((sbyte*)path)));
+            Assert.Equal("holiday.mp4", CLRConverters.SQStringToCLRString(Module1.SQStringLastPathComponent((sbyte*)path)));
         }
     }
 

@@ -1,7 +1,7 @@
 /*
  * Holds disposable wrappers for unmanaged memory used in string marshalling. MarshalledString
  * copies a managed string into a UTF-16 HGlobal buffer and writes its address to the caller's
- * pointer. NativeBuffer releases its buffer through Module1.dfn, and marshal_context disposes
+ * pointer. NativeBuffer releases its buffer through Module1.DeleteArray, and marshal_context disposes
  * every IDisposable entry in its clean-up list. Each wrapper frees its memory on Dispose or,
  * failing that, in its finalizer, and Dispose suppresses finalization so the release happens once.
  */
@@ -35,8 +35,8 @@ namespace msclr.interop
 
 		unsafe void FreeBuffer()
 		{
-			Module1.dfn((void*)_ptr);
-			// Keeps this object reachable until dfn returns, so the finalizer cannot run while the
+			Module1.DeleteArray((void*)_ptr);
+			// Keeps this object reachable until DeleteArray returns, so the finalizer cannot run while the
 			// buffer is being released.
 			GC.KeepAlive(this);
 		}
@@ -44,11 +44,11 @@ namespace msclr.interop
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// Both branches release _ptr through dfn; the disposing flag only decides which path
+			// Both branches release _ptr through DeleteArray; the disposing flag only decides which path
 			// makes the call.
 			if (disposing)
 			{
-				Module1.dfn((void*)_ptr);
+				Module1.DeleteArray((void*)_ptr);
 				GC.KeepAlive(this);
 			}
 			else
