@@ -29,30 +29,30 @@ internal partial class Module1
 		return Module1.IsEqualGUID(guidOne, guidOther) != 0;
 	}
 
-	internal unsafe static void ExceptionPtrDestroy(std.exception_ptr* a)
+	internal unsafe static void ExceptionPtrDestroy(std.exception_ptr* self)
 	{
-		Module1.__ExceptionPtrDestroy((void*)a);
+		Module1.__ExceptionPtrDestroy(self);
 	}
 
 	[SpecialName]
-	internal unsafe static std.exception_ptr* ExceptionPtrAssign(std.exception_ptr* a, std.exception_ptr* _Rhs)
+	internal unsafe static std.exception_ptr* ExceptionPtrAssign(std.exception_ptr* self, std.exception_ptr* _Rhs)
 	{
-		Module1.__ExceptionPtrCopy((void*)a, (void*)_Rhs);
-		return a;
+		Module1.__ExceptionPtrCopy(self, _Rhs);
+		return self;
 	}
 
 	[SpecialName]
-	internal unsafe static std._Iterator_base12* IteratorBaseCopy(std._Iterator_base12* a, std._Iterator_base12* _Right)
+	internal unsafe static std._Iterator_base12* IteratorBaseCopy(std._Iterator_base12* self, std._Iterator_base12* _Right)
 	{
-		*(int*)((byte*)a + 4) = 0;
-		*(int*)a = *(int*)_Right;
-		return a;
+		*(int*)((byte*)self + 4) = 0;
+		*(int*)self = *(int*)_Right;
+		return self;
 	}
 
-	internal unsafe static std._Iterator_base12* IteratorBaseAssign(std._Iterator_base12* a, std._Iterator_base12* _Right)
+	internal unsafe static std._Iterator_base12* IteratorBaseAssign(std._Iterator_base12* self, std._Iterator_base12* _Right)
 	{
-		*(int*)a = *(int*)_Right;
-		return a;
+		*(int*)self = *(int*)_Right;
+		return self;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -61,12 +61,12 @@ internal partial class Module1
 		return Module1.IsWindowsVersionOrGreater(6, 1, 0);
 	}
 
-	internal unsafe static void AudioEndpointVolumeCallbackInit(APAudioEndpointVolumeCallback* a, _APAudioWinCapture* _systemAudio)
+	internal unsafe static void AudioEndpointVolumeCallbackInit(APAudioEndpointVolumeCallback* self, _APAudioWinCapture* _systemAudio)
 	{
-		a->systemAudio = _systemAudio;
+		self->systemAudio = _systemAudio;
 	}
 
-	internal unsafe static int AudioEndpointVolumeCallbackOnNotify(APAudioEndpointVolumeCallback* a, AUDIO_VOLUME_NOTIFICATION_DATA* pNotify)
+	internal unsafe static int AudioEndpointVolumeCallbackOnNotify(APAudioEndpointVolumeCallback* self, AUDIO_VOLUME_NOTIFICATION_DATA* pNotify)
 	{
 		int result;
 		if (pNotify != null)
@@ -80,14 +80,14 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static IAudioEndpointVolumeCallback* AsAudioEndpointVolumeCallback(IAudioEndpointVolumeCallback* a)
+	internal unsafe static IAudioEndpointVolumeCallback* AsAudioEndpointVolumeCallback(IAudioEndpointVolumeCallback* self)
 	{
-		return a;
+		return self;
 	}
 
-	internal unsafe static IUnknown* AsUnknown(IUnknown* a)
+	internal unsafe static IUnknown* AsUnknown(IUnknown* self)
 	{
-		return a;
+		return self;
 	}
 
 	internal unsafe static void RegisterAudioEndpointVolumeCallbackExitHandler()
@@ -112,31 +112,31 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static sbyte* StringGetPointer(std.basic_string* a)
+	internal unsafe static sbyte* StringGetPointer(std.basic_string* self)
 	{
-		sbyte* result = (sbyte*)a;
-		if (*(uint*)((byte*)a + 20) >= 16u)
+		sbyte* result = (sbyte*)self;
+		if (*(uint*)((byte*)self + 20) >= 16u)
 		{
-			result = *(sbyte**)a;
+			result = *(sbyte**)self;
 		}
 		return result;
 	}
 
-	internal unsafe static sbyte* StringBufferGetPointer(std._String_val* a)
+	internal unsafe static sbyte* StringBufferGetPointer(std._String_val* self)
 	{
-		sbyte* result = (sbyte*)a;
-		if (*(uint*)((byte*)a + 20) >= 16u)
+		sbyte* result = (sbyte*)self;
+		if (*(uint*)((byte*)self + 20) >= 16u)
 		{
-			result = *(sbyte**)a;
+			result = *(sbyte**)self;
 		}
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool StringBufferIsLarge(std._String_val* a)
+	internal unsafe static bool StringBufferIsLarge(std._String_val* self)
 	{
 		bool result;
-		if (*(uint*)((byte*)a + 20) >= 16u)
+		if (*(uint*)((byte*)self + 20) >= 16u)
 		{
 			result = true;
 		}
@@ -159,7 +159,7 @@ internal partial class Module1
 
 	internal static float ceilf(float _X)
 	{
-		return (float)Math.Ceiling((double)_X);
+		return (float)Math.Ceiling(_X);
 	}
 
 	internal unsafe static void APHLSMediaFileRetain(_APHLSMediaFile* self)
@@ -291,8 +291,7 @@ internal partial class Module1
 			segment->m3u8WritePending = true;
 			Module1.av_free(segment->m3u8Data);
 			segment->m3u8Data = 0;
-			int num2 = self->m3u8BufferLength - segment->m3u8BufferLength;
-			self->m3u8BufferLength = num2;
+			self->m3u8BufferLength -= segment->m3u8BufferLength;
 			segment->m3u8BufferLength = 0;
 		}
 		int* ptr = (int*)((byte*)segment + 148);
@@ -524,17 +523,17 @@ internal partial class Module1
 			self->clientQueue = ptr4;
 		}
 		Module1.LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)self + 20));
-		_APHLSMediaFile** num = (_APHLSMediaFile**)((byte*)self + 212);
-		if (*num != null)
+		_APHLSMediaFile** currentMediaFile = (_APHLSMediaFile**)((byte*)self + 212);
+		if (*currentMediaFile != null)
 		{
-			Module1.APHLSMediaFileRelease(*num);
-			*num = null;
+			Module1.APHLSMediaFileRelease(*currentMediaFile);
+			*currentMediaFile = null;
 		}
-		_SQSocketSet** num2 = (_SQSocketSet**)((byte*)self + 4);
-		if (*num2 != null)
+		_SQSocketSet** socketSet = (_SQSocketSet**)((byte*)self + 4);
+		if (*socketSet != null)
 		{
-			Module1.SocketSetClose(*num2);
-			*num2 = null;
+			Module1.SocketSetClose(*socketSet);
+			*socketSet = null;
 			return true;
 		}
 		return false;
