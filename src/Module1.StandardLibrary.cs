@@ -192,7 +192,7 @@ internal partial class Module1
 
     internal static unsafe void DisplayVectorDestroyRange(std.DisplayVector* self, std.DisplayPtr* _First, std.DisplayPtr* _Last)
     {
-        if ((nint)_First != (nint)_Last)
+        if (_First != _Last)
         {
             std.DisplayPtr* controlBlockSlot = (std.DisplayPtr*)((nint)_First + 4);
             do
@@ -215,7 +215,7 @@ internal partial class Module1
 
     internal static unsafe void ApplicationVectorDestroyRange(std.ApplicationVector* self, std.ApplicationPtr* _First, std.ApplicationPtr* _Last)
     {
-        if ((nint)_First != (nint)_Last)
+        if (_First != _Last)
         {
             std.ApplicationPtr* controlBlockSlot = (std.ApplicationPtr*)((nint)_First + 4);
             do
@@ -253,7 +253,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyDisplayRange(std.DisplayPtr* _First, std.DisplayPtr* _Last, std.DisplayAllocator* _Al)
     {
-        if ((nint)_First != (nint)_Last)
+        if (_First != _Last)
         {
             std.DisplayPtr* controlBlockSlot = (std.DisplayPtr*)((nint)_First + 4);
             do
@@ -271,7 +271,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyApplicationRange(std.ApplicationPtr* _First, std.ApplicationPtr* _Last, std.ApplicationAllocator* _Al)
     {
-        if ((nint)_First != (nint)_Last)
+        if (_First != _Last)
         {
             std.ApplicationPtr* controlBlockSlot = (std.ApplicationPtr*)((nint)_First + 4);
             do
@@ -334,9 +334,9 @@ internal partial class Module1
         }
         if ((flags & 1u) != 0u)
         {
-            delete((void*)self, 8u);
+            delete(self, 8u);
         }
-        return (void*)self;
+        return self;
     }
 
     internal static unsafe void* ApplicationPtrDeletingDestructor(std.ApplicationPtr* self, uint flags)
@@ -348,16 +348,16 @@ internal partial class Module1
         }
         if ((flags & 1u) != 0u)
         {
-            delete((void*)self, 8u);
+            delete(self, 8u);
         }
-        return (void*)self;
+        return self;
     }
 
     internal static unsafe void APWindowsInputCaptureDestroy(_APWindowsInputCapture* self)
     {
         if (self != null)
         {
-            free((void*)self);
+            free(self);
         }
     }
 
@@ -450,7 +450,7 @@ internal partial class Module1
 
     internal static unsafe extensions.core_api.cast_channel.CastMessage* CastMessageCopyFrom(extensions.core_api.cast_channel.CastMessage* self, extensions.core_api.cast_channel.CastMessage* from)
     {
-        if ((nint)self != (nint)from)
+        if (self != from)
         {
             CastMessageMergeFrom(self, from);
         }
@@ -566,7 +566,7 @@ internal partial class Module1
             {
                 if (lockValue != null)
                 {
-                    SQObjectRelease((void*)lockValue);
+                    SQObjectRelease(lockValue);
                 }
                 return null;
             }
@@ -580,13 +580,13 @@ internal partial class Module1
         {
             if (lockValue != null)
             {
-                SQObjectRelease((void*)lockValue);
+                SQObjectRelease(lockValue);
             }
             return null;
         }
         if (lockValue != null)
         {
-            SQObjectRelease((void*)lockValue);
+            SQObjectRelease(lockValue);
         }
         return castChannelContext;
     }
@@ -602,7 +602,7 @@ internal partial class Module1
 
     internal static unsafe void CastProcessMessage(CastChannelContext* castChannelContext, _SQData* message)
     {
-        CastSocketReceiveCallback(null, -1, SQDataGetBytes(message), SQDataGetLength(message), (void*)castChannelContext);
+        CastSocketReceiveCallback(null, -1, SQDataGetBytes(message), SQDataGetLength(message), castChannelContext);
     }
 
     internal static unsafe void _CastSocketSendCallback(_SQSocketSet* socketSet, int tag, int sendTag, uint bytesSent, void* context)
@@ -646,7 +646,7 @@ internal partial class Module1
     {
         if (castChannelContext == null)
         {
-            return (CastChannelStatus)0;
+            return CastChannelStatus.Closed;
         }
         return (CastChannelStatus)(*(int*)((nint)castChannelContext + 65816));
     }
@@ -768,7 +768,7 @@ internal partial class Module1
 
     internal static unsafe std.basic_string* StringCopyAssign(std.basic_string* self, std.basic_string* _Right)
     {
-        if ((nint)self != (nint)_Right)
+        if (self != _Right)
         {
             sbyte* rightChars = (sbyte*)_Right;
             if (16u <= (uint)(*(int*)((nint)_Right + 20)))
@@ -782,7 +782,7 @@ internal partial class Module1
 
     internal static unsafe std.basic_string* StringMoveAssign(std.basic_string* self, std.basic_string* _Right)
     {
-        if ((nint)self != (nint)_Right)
+        if (self != _Right)
         {
             StringTidyDeallocate(self);
             StringTakeContents(self, _Right);
@@ -875,14 +875,14 @@ internal partial class Module1
 
     internal static unsafe sbyte* CharMove(sbyte* _First1, sbyte* _First2, uint _Count)
     {
-        memmove((void*)_First1, (void*)_First2, _Count);
+        memmove(_First1, _First2, _Count);
         return _First1;
     }
 
     internal static unsafe uint* MaxOf(uint* _Left, uint* _Right)
     {
         uint* larger;
-        if ((uint)(*(int*)_Left) >= (uint)(*(int*)_Right))
+        if (*_Left >= *_Right)
         {
             larger = _Left;
         }
@@ -948,7 +948,7 @@ internal partial class Module1
     internal static unsafe uint* MinOf(uint* _Left, uint* _Right)
     {
         uint* smaller;
-        if ((uint)(*(int*)_Right) >= (uint)(*(int*)_Left))
+        if (*_Right >= *_Left)
         {
             smaller = _Left;
         }
