@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using System.Runtime.InteropServices;
 
 internal partial class Module1 {
     internal static unsafe std.allocator* UnfancyNode(std.allocator* _Arg) {
@@ -54,7 +55,7 @@ internal partial class Module1 {
         }
         return *(_SQSocketSet**)((nint)self + 32);
     }
-    internal static unsafe _APNCMediaV2State APOAirPlayMediaconnectionGetStateForTag(_APOAirPlayMediaConnection* self, int tag) {
+    internal static unsafe _APNCMediaV2State APOAirPlayMediaConnectionGetStateForTag(_APOAirPlayMediaConnection* self, int tag) {
         if (tag == 26) {
             return (_APNCMediaV2State)(*(int*)((nint)self + 172));
         }
@@ -64,41 +65,41 @@ internal partial class Module1 {
         _SQString* resolvedAddress;
         _SQString* currentAddress = *(_SQString**)self;
         if (currentAddress != null) {
-            SQObjectRelease((void*)currentAddress);
+            SQObjectRelease(currentAddress);
             *(_SQString**)self = null;
         }
         _SQString* currentResolved = *(_SQString**)((nint)self + 4);
         if (currentResolved != null) {
-            SQObjectRelease((void*)currentResolved);
+            SQObjectRelease(currentResolved);
             *(_SQString**)((nint)self + 4) = null;
         }
         if (serverAddress != null) {
-            SQObjectRetain((void*)serverAddress);
+            SQObjectRetain(serverAddress);
         }
         *(_SQString**)self = serverAddress;
         *(ushort*)((nint)self + 8) = port;
         resolvedAddress = APOMediaConnectionResolveServerAddress(serverAddress);
         if (resolvedAddress != null) {
-            *(void**)((nint)self + 4) = SQObjectRetain((void*)resolvedAddress);
-            SQObjectRelease((void*)resolvedAddress);
+            *(void**)((nint)self + 4) = SQObjectRetain(resolvedAddress);
+            SQObjectRelease(resolvedAddress);
         }
     }
-    internal static unsafe void APOAirPlayMediaConnectionSetDoPairSetup(_APOAirPlayMediaConnection* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool doPairSetup) {
+    internal static unsafe void APOAirPlayMediaConnectionSetDoPairSetup(_APOAirPlayMediaConnection* self, [MarshalAs(UnmanagedType.U1)] bool doPairSetup) {
         *(bool*)((nint)self + 185) = doPairSetup;
         if (!doPairSetup) {
             *(sbyte*)((nint)self + 184) = 0;
             *(sbyte*)((nint)self + 186) = 0;
         }
     }
-    internal static unsafe void APOAirPlayMediaConnectionSetHasPin(_APOAirPlayMediaConnection* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool hasPin) {
+    internal static unsafe void APOAirPlayMediaConnectionSetHasPin(_APOAirPlayMediaConnection* self, [MarshalAs(UnmanagedType.U1)] bool hasPin) {
         *(bool*)((nint)self + 244) = hasPin;
     }
     internal static unsafe void APOAirPlayMediaConnectionSetError(_APOAirPlayMediaConnection* self) {
         int state = *(int*)((nint)self + 160);
         switch (state) {
-        case 0:
+        case (int)_APNCMediaState.Idle:
             break;
-        case 192:
+        case (int)_APNCMediaState.Error:
             break;
         default:
             *(int*)((nint)self + 156) = 3;
@@ -137,8 +138,8 @@ internal partial class Module1 {
                     SQAirPlayClientSessionDeregisterHandler(session, handler);
                     *(void**)((nint)self + 196) = null;
                 }
-                SQAirPlayClientSessionClearResponseObserverForContext(session, (void*)self);
-                SQAirPlayClientSessionClearCallbacksForContext(session, (void*)self);
+                SQAirPlayClientSessionClearResponseObserverForContext(session, self);
+                SQAirPlayClientSessionClearCallbacksForContext(session, self);
                 SQAirPlayClientSessionRelease(session);
             }
             void* sessionId = *(void**)((nint)self + 24);
@@ -225,7 +226,7 @@ internal partial class Module1 {
             free((void*)self);
         }
     }
-    internal static unsafe void APOAirPlayMediaConnectionSetLoops(_APOAirPlayMediaConnection* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool loops) {
+    internal static unsafe void APOAirPlayMediaConnectionSetLoops(_APOAirPlayMediaConnection* self, [MarshalAs(UnmanagedType.U1)] bool loops) {
         if (*(byte*)((nint)self + 280) != (loops ? 1 : 0)) {
             *(bool*)((nint)self + 280) = loops;
         }
@@ -236,11 +237,11 @@ internal partial class Module1 {
         _SQAirPlayClientSession* session;
         _SQString* previousPassword = *(_SQString**)((nint)self + 16);
         if (previousPassword != null) {
-            SQObjectRelease((void*)previousPassword);
+            SQObjectRelease(previousPassword);
             *(_SQString**)((nint)self + 16) = null;
         }
         if (password != null) {
-            SQObjectRetain((void*)password);
+            SQObjectRetain(password);
             *(_SQString**)((nint)self + 16) = password;
             if (*(byte*)((nint)self + 186) != 0) {
                 session = *(_SQAirPlayClientSession**)((nint)self + 192);
@@ -256,7 +257,7 @@ internal partial class Module1 {
                             APOMediaConnectionProcessPinPairSetup(self, 0, socketSet, 26);
                         }
                     }
-                    if (*(int*)((nint)self + 160) == 128 || *(int*)((nint)self + 164) == 128) {
+                    if (*(int*)((nint)self + 160) == (int)_APNCMediaState.NeedsPassword || *(int*)((nint)self + 164) == 128) {
                         if (*(byte*)((nint)self + 184) != 0) {
                             APOAirPlayMediaConnectionSetConnectionV2State(self, _APNCMediaV2State.Connecting, 26);
                         } else {
@@ -286,8 +287,8 @@ internal partial class Module1 {
             SQObjectRelease(previousMimeType);
             *(void**)((nint)self + 288) = null;
         }
-        *(void**)((nint)self + 284) = SQObjectRetain((void*)photoData);
-        *(void**)((nint)self + 288) = SQObjectRetain((void*)mimeType);
+        *(void**)((nint)self + 284) = SQObjectRetain(photoData);
+        *(void**)((nint)self + 288) = SQObjectRetain(mimeType);
         if (*(void**)((nint)self + 24) == null) {
             *(_SQString**)((nint)self + 24) = APOAirplayMediaConnectionGenerateSessionID();
         }
@@ -305,14 +306,14 @@ internal partial class Module1 {
     internal static unsafe _SQString* APOAirPlayMediaConnectionGetResolvedAddress(_APOAirPlayMediaConnection* self) {
         return *(_SQString**)((nint)self + 4);
     }
-    internal static unsafe void APOAirPlayMediaConnectionSetEnableReConnect(_APOAirPlayMediaConnection* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool enable) {
+    internal static unsafe void APOAirPlayMediaConnectionSetEnableReConnect(_APOAirPlayMediaConnection* self, [MarshalAs(UnmanagedType.U1)] bool enable) {
         *(bool*)((nint)self + 329) = enable;
     }
-    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool APOAirPlayMediaConnectionIsReflectorEndpoint(_APOAirPlayMediaConnection* self) {
         return *(byte*)((nint)self + 256) != 0;
     }
-    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool APOAirPlayMediaConnectionHasAirPlayPlaybackError(_APOAirPlayMediaConnection* self) {
         return *(byte*)((nint)self + 257) != 0;
     }
@@ -351,11 +352,11 @@ internal partial class Module1 {
     internal static unsafe void APOCastMediaConnectionSetAddressAndPort(_APOCastMediaConnection* self, _SQString* serverAddress, ushort port) {
         _SQString* currentAddress = *(_SQString**)self;
         if (currentAddress != null) {
-            SQObjectRelease((void*)currentAddress);
+            SQObjectRelease(currentAddress);
             *(_SQString**)self = null;
         }
         if (serverAddress != null) {
-            SQObjectRetain((void*)serverAddress);
+            SQObjectRetain(serverAddress);
         }
         *(_SQString**)self = serverAddress;
         *(ushort*)((nint)self + 4) = port;
@@ -393,7 +394,7 @@ internal partial class Module1 {
         _SQString* previousLanguage = *(_SQString**)((nint)self + 116);
         *(_SQString**)((nint)self + 116) = SQStringWithCString(lang, 0u);
         if (previousLanguage != null) {
-            SQObjectRelease((void*)previousLanguage);
+            SQObjectRelease(previousLanguage);
         }
     }
     internal static unsafe void APOCastMediaConnectionSetMediaType(_APOCastMediaConnection* self, _APOMediaType type) {
@@ -404,7 +405,7 @@ internal partial class Module1 {
     internal static unsafe void APOCastMediaConnectionSetMediaMimeType(_APOCastMediaConnection* self, _SQString* mimeType) {
         void* currentMimeType = *(void**)((nint)self + 20);
         if (mimeType != null) {
-            if (currentMimeType != null && SQObjectEquals(currentMimeType, (void*)mimeType) != 0) {
+            if (currentMimeType != null && SQObjectEquals(currentMimeType, mimeType) != 0) {
                 return;
             }
         }
@@ -413,7 +414,7 @@ internal partial class Module1 {
             *(void**)((nint)self + 20) = null;
         }
         if (mimeType != null) {
-            *(void**)((nint)self + 20) = SQObjectRetain((void*)mimeType);
+            *(void**)((nint)self + 20) = SQObjectRetain(mimeType);
         }
     }
     internal static unsafe _APNCMediaState APOCastMediaConnectionGetState(_APOCastMediaConnection* self) {
@@ -436,7 +437,7 @@ internal partial class Module1 {
             APOCastMediaConnectionLoadMedia(self, 1, *(double*)((nint)self + 56));
         }
     }
-    internal static unsafe void APOCastMediaConnectionSetLoops(_APOCastMediaConnection* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool loops) {
+    internal static unsafe void APOCastMediaConnectionSetLoops(_APOCastMediaConnection* self, [MarshalAs(UnmanagedType.U1)] bool loops) {
         if (*(byte*)((nint)self + 108) != (loops ? 1 : 0)) {
             *(bool*)((nint)self + 108) = loops;
         }
@@ -456,9 +457,9 @@ internal partial class Module1 {
     internal static unsafe void APOCastMirroringConnectionSetError(_APOCastMirroringConnection* self) {
         int state = *(int*)((nint)self + 300);
         switch (state) {
-        case 0:
+        case (int)APNCCastMirroringState.Idle:
             break;
-        case 192:
+        case (int)APNCCastMirroringState.Error:
             break;
         default:
             *(int*)((nint)self + 296) = 3;
@@ -479,7 +480,7 @@ internal partial class Module1 {
             }
             serverAddress = *(_SQString**)self;
             if (serverAddress != null) {
-                SQObjectRelease((void*)serverAddress);
+                SQObjectRelease(serverAddress);
                 *(_SQString**)self = null;
             }
             headerSettings = *(void**)((nint)self + 24);
@@ -519,10 +520,10 @@ internal partial class Module1 {
     internal static unsafe int APOCastMirroringConnectionGetVideoEnabled(_APOCastMirroringConnection* self) {
         return *(int*)((nint)self + 16);
     }
-    internal static unsafe void APOCastMirroringConnectionSetIsAudioOnly(_APOCastMirroringConnection* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool isAudioOnly) {
+    internal static unsafe void APOCastMirroringConnectionSetIsAudioOnly(_APOCastMirroringConnection* self, [MarshalAs(UnmanagedType.U1)] bool isAudioOnly) {
         *(bool*)((nint)self + 20) = isAudioOnly;
     }
-    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool APOCastMirroringConnectionGetIsAudioOnly(_APOCastMirroringConnection* self) {
         return *(byte*)((nint)self + 20) != 0;
     }
@@ -556,11 +557,11 @@ internal partial class Module1 {
     internal static unsafe void ConnectionTimeoutTimerFired(_SQTimer* timer, void* context) {
         int state = *(int*)((nint)context + 300);
         switch (state) {
-        case 96:
+        case (int)APNCCastMirroringState.APNCCastMirroringStateConnected:
             break;
-        case 0:
+        case (int)APNCCastMirroringState.Idle:
             break;
-        case 192:
+        case (int)APNCCastMirroringState.Error:
             break;
         default:
             *(int*)((nint)context + 296) = 1;
