@@ -47,7 +47,7 @@ internal partial class Module1
 		LeaveCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
 	}
 
-	internal unsafe static void SQMDNSEnumerateSetIsListVisible(_SQMDNSEnumerate* self, [global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool isVisible)
+	internal unsafe static void SQMDNSEnumerateSetIsListVisible(_SQMDNSEnumerate* self, [MarshalAs(UnmanagedType.U1)] bool isVisible)
 	{
 		if (*(byte*)((long)self + 8) != (isVisible ? 1 : 0))
 		{
@@ -62,7 +62,7 @@ internal partial class Module1
 		}
 	}
 
-	[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool SQMDNSEnumerateIsRunning(_SQMDNSEnumerate* self)
 	{
 		sbyte result;
@@ -77,18 +77,18 @@ internal partial class Module1
 		return result != 0;
 	}
 
-	[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool SQMDNSEnumerateGetIsMdnsResponderServiceRunning(_SQMDNSEnumerate* self)
 	{
 		return *(byte*)((long)self + 6) != 0;
 	}
 
-	internal unsafe static void SQMDNSEnumerateSetSaveMDNSRecordInAPDevice(_SQMDNSEnumerate* self, [global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool save)
+	internal unsafe static void SQMDNSEnumerateSetSaveMDNSRecordInAPDevice(_SQMDNSEnumerate* self, [MarshalAs(UnmanagedType.U1)] bool save)
 	{
 		*(bool*)((long)self + 164) = save;
 	}
 
-	internal unsafe static void SQMDNSEnumerateSetResolveIPAddressInBrowse(_SQMDNSEnumerate* self, [global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)] bool resolveIp)
+	internal unsafe static void SQMDNSEnumerateSetResolveIPAddressInBrowse(_SQMDNSEnumerate* self, [MarshalAs(UnmanagedType.U1)] bool resolveIp)
 	{
 		*(bool*)((long)self + 165) = resolveIp;
 	}
@@ -115,7 +115,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static void SQMDNSEnumerateDisableDeviceIDNormalization(_SQMDNSEnumerate* self, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disable)
+	internal unsafe static void SQMDNSEnumerateDisableDeviceIDNormalization(_SQMDNSEnumerate* self, [MarshalAs(UnmanagedType.U1)] bool disable)
 	{
 		*(bool*)((long)self + 166) = disable;
 	}
@@ -125,7 +125,7 @@ internal partial class Module1
 		SQMDNSEnumerateStopInternal(self, 1);
 	}
 
-	[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool SQMDNSParseMirroringMDNSRecordData(__APDevice* device, _SQData* txt)
 	{
 		if (txt != null && device != null)
@@ -144,74 +144,74 @@ internal partial class Module1
 
 	internal unsafe static void _SQMDNSEnumerateRemoveAllServices(_SQMDNSEnumerate* self)
 	{
-		_SQMDNSEnumerate* ptr = (_SQMDNSEnumerate*)((long)self + 60);
-		EnterCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
-		_SQList* ptr2 = (_SQList*)(*(int*)((long)self + 140));
-		if (ptr2 != null)
+		_RTL_CRITICAL_SECTION* listLock = (_RTL_CRITICAL_SECTION*)((long)self + 60);
+		EnterCriticalSection(listLock);
+		_SQList* airPlayDevices = (_SQList*)(*(int*)((long)self + 140));
+		if (airPlayDevices != null)
 		{
 			do
 			{
-				__APDevice* o = (__APDevice*)(*(int*)ptr2);
-				_SQList* ptr3 = SQListRemove(ptr2, o);
+				__APDevice* device = (__APDevice*)(*(int*)airPlayDevices);
+				_SQList* ptr3 = SQListRemove(airPlayDevices, device);
 				*(int*)((long)self + 140) = (int)ptr3;
-				ptr2 = ptr3;
-				APDeviceRelease(o);
+				airPlayDevices = ptr3;
+				APDeviceRelease(device);
 			}
-			while (ptr2 != null);
+			while (airPlayDevices != null);
 		}
-		_SQList* ptr4 = (_SQList*)(*(int*)((long)self + 148));
-		if (ptr4 != null)
+		_SQList* reflectorDevices = (_SQList*)(*(int*)((long)self + 148));
+		if (reflectorDevices != null)
 		{
 			do
 			{
-				__APDevice* o2 = (__APDevice*)(*(int*)ptr4);
-				_SQList* ptr5 = SQListRemove(ptr4, o2);
+				__APDevice* device = (__APDevice*)(*(int*)reflectorDevices);
+				_SQList* ptr5 = SQListRemove(reflectorDevices, device);
 				*(int*)((long)self + 148) = (int)ptr5;
-				ptr4 = ptr5;
-				APDeviceRelease(o2);
+				reflectorDevices = ptr5;
+				APDeviceRelease(device);
 			}
-			while (ptr4 != null);
+			while (reflectorDevices != null);
 		}
-		_SQList* ptr6 = (_SQList*)(*(int*)((long)self + 152));
-		if (ptr6 != null)
+		_SQList* lostDevices = (_SQList*)(*(int*)((long)self + 152));
+		if (lostDevices != null)
 		{
 			do
 			{
-				__APDevice* o3 = (__APDevice*)(*(int*)ptr6);
-				_SQList* ptr7 = SQListRemove(ptr6, o3);
+				__APDevice* device = (__APDevice*)(*(int*)lostDevices);
+				_SQList* ptr7 = SQListRemove(lostDevices, device);
 				*(int*)((long)self + 152) = (int)ptr7;
-				ptr6 = ptr7;
-				APDeviceRelease(o3);
+				lostDevices = ptr7;
+				APDeviceRelease(device);
 			}
-			while (ptr6 != null);
+			while (lostDevices != null);
 		}
-		_SQList* ptr8 = (_SQList*)(*(int*)((long)self + 144));
-		if (ptr8 != null)
+		_SQList* castDevices = (_SQList*)(*(int*)((long)self + 144));
+		if (castDevices != null)
 		{
 			do
 			{
-				__APDevice* o4 = (__APDevice*)(*(int*)ptr8);
-				_SQList* ptr9 = SQListRemove(ptr8, o4);
+				__APDevice* device = (__APDevice*)(*(int*)castDevices);
+				_SQList* ptr9 = SQListRemove(castDevices, device);
 				*(int*)((long)self + 144) = (int)ptr9;
-				ptr8 = ptr9;
-				APDeviceRelease(o4);
+				castDevices = ptr9;
+				APDeviceRelease(device);
 			}
-			while (ptr8 != null);
+			while (castDevices != null);
 		}
-		_SQList* ptr10 = (_SQList*)(*(int*)((long)self + 136));
-		if (ptr10 != null)
+		_SQList* devices = (_SQList*)(*(int*)((long)self + 136));
+		if (devices != null)
 		{
 			do
 			{
-				__APDevice* o5 = (__APDevice*)(*(int*)ptr10);
-				_SQList* ptr11 = SQListRemove(ptr10, o5);
+				__APDevice* device = (__APDevice*)(*(int*)devices);
+				_SQList* ptr11 = SQListRemove(devices, device);
 				*(int*)((long)self + 136) = (int)ptr11;
-				ptr10 = ptr11;
-				APDeviceRelease(o5);
+				devices = ptr11;
+				APDeviceRelease(device);
 			}
-			while (ptr10 != null);
+			while (devices != null);
 		}
-		LeaveCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
+		LeaveCriticalSection(listLock);
 	}
 
 	internal unsafe static void HashBytes(ulong* hash, void* bytes, uint length)
