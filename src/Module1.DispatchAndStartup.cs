@@ -33,10 +33,10 @@ internal partial class Module1
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(context));
 		AirParrotNative.AirParrotNative owner = (AirParrotNative.AirParrotNative)handle.Target;
 		AirParrotNative.IAirParrotNativeCallback callback = owner.GetNativeCallback();
-		Zaltefen.SQMDNSService service = owner.GetDeviceWithNativeDevice(device);
+		SQMDNSService service = owner.GetDeviceWithNativeDevice(device);
 		if (service == null)
 		{
-			service = new Zaltefen.SQMDNSService(device);
+			service = new SQMDNSService(device);
 		}
 		else
 		{
@@ -54,10 +54,10 @@ internal partial class Module1
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(context));
 		AirParrotNative.AirParrotNative owner = (AirParrotNative.AirParrotNative)handle.Target;
 		AirParrotNative.IAirParrotNativeCallback callback = owner.GetNativeCallback();
-		Zaltefen.SQMDNSService service = owner.GetDeviceWithNativeDevice(device);
+		SQMDNSService service = owner.GetDeviceWithNativeDevice(device);
 		if (service == null)
 		{
-			service = new Zaltefen.SQMDNSService(device);
+			service = new SQMDNSService(device);
 		}
 		else
 		{
@@ -76,18 +76,18 @@ internal partial class Module1
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(context));
 		AirParrotNative.AirParrotNative owner = (AirParrotNative.AirParrotNative)handle.Target;
 		AirParrotNative.IAirParrotNativeCallback callback = owner.GetNativeCallback();
-		List<Zaltefen.SQMDNSService> devices = new List<Zaltefen.SQMDNSService>();
+		List<SQMDNSService> devices = new List<SQMDNSService>();
 		for (_SQList* node = recents; node != null; node = ((_SQList**)node)[2])
 		{
 			__APDevice* device = *(__APDevice**)node;
-			Zaltefen.SQMDNSService service = owner.GetDeviceWithNativeDevice(device);
+			SQMDNSService service = owner.GetDeviceWithNativeDevice(device);
 			if (service != null)
 			{
 				service.nativeDevice = device;
 			}
 			else
 			{
-				service = new Zaltefen.SQMDNSService(device);
+				service = new SQMDNSService(device);
 			}
 			devices.Add(service);
 		}
@@ -103,10 +103,10 @@ internal partial class Module1
 		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(context));
 		AirParrotNative.AirParrotNative owner = (AirParrotNative.AirParrotNative)handle.Target;
 		AirParrotNative.IAirParrotNativeCallback callback = owner.GetNativeCallback();
-		Zaltefen.SQMDNSService service = owner.GetDeviceWithNativeDevice(device);
+		SQMDNSService service = owner.GetDeviceWithNativeDevice(device);
 		if (service == null)
 		{
-			service = new Zaltefen.SQMDNSService(device);
+			service = new SQMDNSService(device);
 		}
 		else
 		{
@@ -157,7 +157,7 @@ internal partial class Module1
 		char* buffer = (char*)malloc(2048 << 2);
 		SQStringToWChar(remoteName, buffer, 2048);
 		string name = new string(buffer);
-		free((void*)buffer);
+		free(buffer);
 		callback.APNativeRemoteAuthorization(name, remoteId);
 	}
 
@@ -169,7 +169,7 @@ internal partial class Module1
 		char* buffer = (char*)malloc(2048 << 2);
 		SQStringToWChar(remoteName, buffer, 2048);
 		string name = new string(buffer);
-		free((void*)buffer);
+		free(buffer);
 		callback.APNativeRemoteDidConnect(name, remoteId);
 	}
 
@@ -261,8 +261,7 @@ internal partial class Module1
 	internal static bool __scrt_is_safe_for_managed_code()
 	{
 		// Reason values 0 and 1 give false, and every other value gives true.
-		uint reason = __scrt_native_dllmain_reason;
-		switch (reason)
+		switch (__scrt_native_dllmain_reason)
 		{
 			case 0u:
 			case 1u:
@@ -512,8 +511,7 @@ internal partial class Module1
 	{
 		// The new handle has a null target, so GetErrorMessage returns null until SetErrorMessage
 		// runs.
-		IntPtr handle = (IntPtr)GCHandle.Alloc(null);
-		*(IntPtr*)errorHandle = handle;
+		*(IntPtr*)errorHandle = (IntPtr)GCHandle.Alloc(null);
 		return errorHandle;
 	}
 
@@ -532,8 +530,7 @@ internal partial class Module1
 			return 0;
 		}
 		*__current_exception() = record;
-		void* contextRecord = ((void**)pExPtrs)[1];
-		*__current_exception_context() = contextRecord;
+		*__current_exception_context() = ((void**)pExPtrs)[1];
 		terminate();
 		return 0;
 	}
@@ -699,7 +696,7 @@ internal partial class Module1
 							// entries. end is rebuilt from usedBytes because ReAllocHGlobal may
 							// move the block.
 							uint growthBytes = currentBytes < 2048u ? currentBytes : 2048u;
-							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(currentBytes + growthBytes)));
+							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(currentBytes + growthBytes)));
 							end = (delegate*<void>*)((byte*)grown.ToPointer() + usedBytes);
 							begin = (delegate*<void>*)grown.ToPointer();
 							uint currentSize = *__pexit_list_size;
@@ -711,7 +708,7 @@ internal partial class Module1
 							// When the larger request runs out of memory, a small fixed extension
 							// is tried instead. If that also fails, the outer catch leaves
 							// registered null.
-							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
+							IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
 							end = (delegate*<void>*)((byte*)grown.ToPointer() + usedBytes);
 							begin = (delegate*<void>*)grown.ToPointer();
 							*__pexit_list_size = *__pexit_list_size + 2;
@@ -751,8 +748,7 @@ internal partial class Module1
 		// the list starts empty. Returns 1 on success and 0 when no lock object exists.
 		if (EnsureLockInitialized())
 		{
-			IntPtr block = Marshal.AllocHGlobal(128);
-			__onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(128).ToPointer());
 			__onexitend_m = __onexitbegin_m;
 			__exit_list_size = 32u;
 			result = 1;
@@ -768,8 +764,7 @@ internal partial class Module1
 		// nothing was allocated.
 		if (EnsureLockInitialized())
 		{
-			IntPtr block = Marshal.AllocHGlobal(128);
-			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(block.ToPointer());
+			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(128).ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32u;
 		}
@@ -793,7 +788,6 @@ internal partial class Module1
 		// entry point is returned. A value that is not a method token here makes
 		// ResolveMethodHandle throw.
 		RuntimeMethodHandle method = module.ResolveMethodHandle((int)methodToken);
-		IntPtr pointer = method.GetFunctionPointer();
-		return (delegate*<void*>)pointer.ToPointer();
+		return (delegate*<void*>)method.GetFunctionPointer().ToPointer();
 	}
 }
