@@ -151,8 +151,7 @@ namespace AirParrotNative
             IntPtr ptr = Marshal.StringToHGlobalAnsi(quickConnectCode);
             sbyte* address = (sbyte*)ptr.ToPointer();
             string str = new string(Module1.APRFBase30DecodeIP(address));
-            IntPtr ptr2 = new IntPtr((void*)address);
-            Marshal.FreeHGlobal(ptr2);
+            Marshal.FreeHGlobal(new IntPtr(address));
             GC.KeepAlive(this);
             return str;
         }
@@ -347,18 +346,18 @@ namespace AirParrotNative
             _SQDictionary* pairedRemotes = Module1.APConnectionControllerGetPairedRemotes(this.controller);
             if (pairedRemotes != null)
             {
-                int num2 = (int)Module1.SQDictionaryCount(pairedRemotes);
-                int num3 = 0;
-                if (0 < num2)
+                int count = (int)Module1.SQDictionaryCount(pairedRemotes);
+                int index = 0;
+                if (0 < count)
                 {
                     do
                     {
-                        void* key = Module1.SQDictionaryKeyAtIndex(pairedRemotes, (uint)num3);
+                        void* key = Module1.SQDictionaryKeyAtIndex(pairedRemotes, (uint)index);
                         APRemoteDevice item = new APRemoteDevice((_SQDictionary*)Module1.SQDictionaryObjectForKey(pairedRemotes, key));
                         list.Add(item);
-                        num3++;
+                        index++;
                     }
-                    while (num3 < num2);
+                    while (index < count);
                 }
             }
             GC.KeepAlive(this);
@@ -455,7 +454,7 @@ namespace AirParrotNative
 
         unsafe public double GetUnderscan(SQMDNSService device)
         {
-            return (double)device.nativeDevice->underscan;
+            return device.nativeDevice->underscan;
         }
 
         unsafe public string GetValueFromSQKVStore(string key, [MarshalAs(UnmanagedType.U1)] bool useSecure)
@@ -514,8 +513,7 @@ namespace AirParrotNative
             IntPtr ptr = Marshal.StringToHGlobalAnsi(code);
             sbyte* id = (sbyte*)ptr.ToPointer();
             __APDevice * device = Module1.APConnectionControllerConnectToDeviceWithCode(this.controller, id);
-            IntPtr ptr2 = new IntPtr((void*)id);
-            Marshal.FreeHGlobal(ptr2);
+            Marshal.FreeHGlobal(new IntPtr(id));
             if (device != null)
             {
                 SQMDNSService service = new SQMDNSService(device);
@@ -544,7 +542,7 @@ namespace AirParrotNative
 
         unsafe public void RemoveMirroringRect()
         {
-            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc(0x24);
+            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc((uint)sizeof(_APVideoWindowsCaptureInfo));
             HWND__* lastSelectedApplication = this.lastSelectedApplication;
             SQCaptureType type = ((lastSelectedApplication == null) ? SQCaptureType.SQCaptureDisplay : SQCaptureType.SQCaptureApp);
             *(((int*)infoPtr)) = (int)type;
@@ -589,24 +587,24 @@ namespace AirParrotNative
 
         unsafe public void SetAudioOnly([MarshalAs(UnmanagedType.U1)] bool isAudioOnly)
         {
-            sbyte controller = isAudioOnly ? ((sbyte)1) : ((sbyte)0);
-            Module1.APConnectionControllerSetAudioOnly(this.controller, (byte)controller);
+            sbyte audioOnly = isAudioOnly ? ((sbyte)1) : ((sbyte)0);
+            Module1.APConnectionControllerSetAudioOnly(this.controller, (byte)audioOnly);
             GC.KeepAlive(this);
         }
 
         unsafe public void SetExtendedDisplay([MarshalAs(UnmanagedType.U1)] bool shouldRenderCursor)
         {
-            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc(0x24);
-            sbyte num = shouldRenderCursor ? ((sbyte)1) : ((sbyte)0);
-            *((int*)infoPtr) = 1;
+            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc((uint)sizeof(_APVideoWindowsCaptureInfo));
+            sbyte showCursor = shouldRenderCursor ? ((sbyte)1) : ((sbyte)0);
+            *((int*)infoPtr) = (int)SQCaptureType.SQCaptureExtendedDisplay;
             ((int*)infoPtr)[1] = Zaltefen.APDisplayItems.GetDisplays().Count + 1;
             ((int*)infoPtr)[2] = 0;
-            ((int*)infoPtr)[3] = num;
+            ((int*)infoPtr)[3] = showCursor;
             *((sbyte*)infoPtr + 32) = this.lastUseClassicDesktopCapture ? ((sbyte)1) : ((sbyte)0);
             this.lastCaptureType = SQCaptureType.SQCaptureExtendedDisplay;
             this.lastSelectedDisplayIndex = ((int*)infoPtr)[1];
             this.lastSelectedApplication = (HWND__*)0;
-            this.lastShouldRenderCursor = num != 0;
+            this.lastShouldRenderCursor = showCursor != 0;
             this.lastActiveRect.SetZeroRect();
             Module1.APConnectionControllerSetCaptureType(this.controller, (SQCaptureType)(*((int*)infoPtr)));
             Module1.APConnectionControllerSetMirrorCaptureInfo(this.controller, infoPtr);
@@ -644,8 +642,8 @@ namespace AirParrotNative
 
         unsafe public void SetMedia([MarshalAs(UnmanagedType.U1)] bool isMedia)
         {
-            sbyte controller = isMedia ? ((sbyte)1) : ((sbyte)0);
-            Module1.APConnectionControllerSetMediaOnly(this.controller, (byte)controller);
+            sbyte mediaOnly = isMedia ? ((sbyte)1) : ((sbyte)0);
+            Module1.APConnectionControllerSetMediaOnly(this.controller, (byte)mediaOnly);
             GC.KeepAlive(this);
         }
 
@@ -668,8 +666,8 @@ namespace AirParrotNative
 
         unsafe public void SetMirroringRect(int left, int top, int right, int bottom)
         {
-            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc(0x24);
-            *((int*)infoPtr) = 2;
+            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc((uint)sizeof(_APVideoWindowsCaptureInfo));
+            *((int*)infoPtr) = (int)SQCaptureType.SQCaptureRect;
             ((int*)infoPtr)[3] = this.lastShouldRenderCursor ? 1 : 0;
             ((int*)infoPtr)[1] = this.lastSelectedDisplayIndex;
             ((int*)infoPtr)[2] = (int)this.lastSelectedApplication;
@@ -700,8 +698,7 @@ namespace AirParrotNative
             sbyte* chars = (sbyte*)ptr.ToPointer();
             _SQString* passwd = Module1.SQStringWithCString(chars, 0);
             Module1.APConnectionControllerSetSavedPasswordForDevice(this.controller, passwd, device.nativeDevice, savePassword);
-            IntPtr ptr2 = new IntPtr((void*)chars);
-            Marshal.FreeHGlobal(ptr2);
+            Marshal.FreeHGlobal(new IntPtr(chars));
             Module1.SQObjectRelease(passwd);
             GC.KeepAlive(this);
         }
@@ -754,24 +751,23 @@ namespace AirParrotNative
             {
                 Module1.APConnectionControllerSetResourcePath(this.controller, path);
             }
-            IntPtr ptr2 = new IntPtr((void*)path);
-            Marshal.FreeHGlobal(ptr2);
+            Marshal.FreeHGlobal(new IntPtr(path));
             GC.KeepAlive(this);
         }
 
         unsafe public void SetSelectedApplication(int hwnd, [MarshalAs(UnmanagedType.U1)] bool shouldRenderCursor)
         {
-            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc(0x24);
-            *((int*)infoPtr) = 4;
+            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc((uint)sizeof(_APVideoWindowsCaptureInfo));
+            *((int*)infoPtr) = (int)SQCaptureType.SQCaptureApp;
             ((int*)infoPtr)[1] = 0;
             ((int*)infoPtr)[2] = hwnd;
-            sbyte num = shouldRenderCursor ? ((sbyte)1) : ((sbyte)0);
-            ((int*)infoPtr)[3] = num;
+            sbyte showCursor = shouldRenderCursor ? ((sbyte)1) : ((sbyte)0);
+            ((int*)infoPtr)[3] = showCursor;
             *((sbyte*)infoPtr + 32) = this.lastUseClassicDesktopCapture ? ((sbyte)1) : ((sbyte)0);
             this.lastCaptureType = SQCaptureType.SQCaptureApp;
             this.lastSelectedDisplayIndex = 0;
             this.lastSelectedApplication = (HWND__*)hwnd;
-            this.lastShouldRenderCursor = num != 0;
+            this.lastShouldRenderCursor = showCursor != 0;
             this.lastActiveRect.SetZeroRect();
             Module1.APConnectionControllerSetCaptureType(this.controller, (SQCaptureType)(*((int*)infoPtr)));
             Module1.APConnectionControllerSetMirrorCaptureInfo(this.controller, infoPtr);
@@ -781,22 +777,22 @@ namespace AirParrotNative
 
         unsafe public void SetSelectedDisplay(int displayIndex, [MarshalAs(UnmanagedType.U1)] bool shouldRenderCursor)
         {
-            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc(0x24);
-            *((int*)infoPtr) = 0;
+            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc((uint)sizeof(_APVideoWindowsCaptureInfo));
+            *((int*)infoPtr) = (int)SQCaptureType.SQCaptureDisplay;
             List<APDisplay> displays = Zaltefen.APDisplayItems.GetDisplays();
             if ((displays.Count > displayIndex) && displays[displayIndex].IsExtendedDisplay)
             {
-                *((int*)infoPtr) = 1;
+                *((int*)infoPtr) = (int)SQCaptureType.SQCaptureExtendedDisplay;
             }
             ((int*)infoPtr)[1] = displayIndex;
             ((int*)infoPtr)[2] = 0;
-            sbyte num = shouldRenderCursor ? ((sbyte)1) : ((sbyte)0);
-            ((int*)infoPtr)[3] = num;
+            sbyte showCursor = shouldRenderCursor ? ((sbyte)1) : ((sbyte)0);
+            ((int*)infoPtr)[3] = showCursor;
             *((sbyte*)infoPtr + 32) = this.lastUseClassicDesktopCapture ? ((sbyte)1) : ((sbyte)0);
             this.lastCaptureType = (SQCaptureType)(*((int*)infoPtr));
             this.lastSelectedDisplayIndex = displayIndex;
             this.lastSelectedApplication = (HWND__*)0;
-            this.lastShouldRenderCursor = num != 0;
+            this.lastShouldRenderCursor = showCursor != 0;
             this.lastActiveRect.SetZeroRect();
             Module1.APConnectionControllerSetCaptureType(this.controller, (SQCaptureType)(*((int*)infoPtr)));
             Module1.APConnectionControllerSetMirrorCaptureInfo(this.controller, infoPtr);
@@ -806,7 +802,7 @@ namespace AirParrotNative
 
         unsafe public void SetShowMouseCursor([MarshalAs(UnmanagedType.U1)] bool showCursor)
         {
-            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc(0x24);
+            _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc((uint)sizeof(_APVideoWindowsCaptureInfo));
             *((int*)infoPtr) = (int)this.lastCaptureType;
             ((int*)infoPtr)[1] = this.lastSelectedDisplayIndex;
             ((int*)infoPtr)[2] = (int)this.lastSelectedApplication;
