@@ -22,7 +22,7 @@ namespace Zaltefen {
             GC.SuppressFinalize(this);
         }
 
-        public unsafe APApplication(Zaltefen.Native.APApplication* application) : this(application, (APApplication)null) {}
+        public unsafe APApplication(Zaltefen.Native.APApplication* application) : this(application, null) {}
 
         private void DestroyApplication() {
             IEnumerator<APApplication> enumerator = children.GetEnumerator();

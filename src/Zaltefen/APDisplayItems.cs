@@ -1,12 +1,14 @@
+using System.Collections.Generic;
+
 using Zaltefen.Native;
 
 namespace Zaltefen
 {
     public static class APDisplayItems
     {
-        public static System.Collections.Generic.List<APDisplay> GetDisplays()
+        public static List<APDisplay> GetDisplays()
         {
-            System.Collections.Generic.List<APDisplay> displays = new System.Collections.Generic.List<APDisplay>();
+            List<APDisplay> displays = new List<APDisplay>();
             unsafe
             {
                 std.DisplayVector* items = Module1.APDisplayItemsGetDisplays();
@@ -103,9 +105,7 @@ namespace Zaltefen
         {
             unsafe
             {
-                var hideHostProcess_byte = hideHostProcess != 0 ? 1 : 0;
-
-                Module1.APDisplayItemsGetExcludeList(winCount, winList, selectedApp, hideHostProcess_byte != 0);
+                Module1.APDisplayItemsGetExcludeList(winCount, winList, selectedApp, hideHostProcess != 0);
             }
         }
     }

@@ -28,7 +28,7 @@ namespace Zaltefen
             ptr = (char*)Module1.malloc(length);
             Module1.SQStringToWChar(instring, ptr, (int)length);
             string result = new string(ptr);
-            Module1.free((void*)ptr);
+            Module1.free(ptr);
             return result;
         }
 

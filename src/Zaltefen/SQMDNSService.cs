@@ -129,8 +129,7 @@ namespace Zaltefen
 		{
 			get
 			{
-				var _sspQueryFailed = 0 != *DeviceField(SspQueryFailedOffset);
-				return _sspQueryFailed;
+				return 0 != *DeviceField(SspQueryFailedOffset);
 			}
 		}
 
@@ -138,8 +137,7 @@ namespace Zaltefen
 		{
 			get
 			{
-				var specificConnect = 0 != *DeviceField(SpecificConnectOffset);
-				return specificConnect;
+				return 0 != *DeviceField(SpecificConnectOffset);
 			}
 			set
 			{
@@ -149,7 +147,7 @@ namespace Zaltefen
 
 		public unsafe int errorType => *DeviceField(GeneralErrorOffset);
 
-		public unsafe bool hasError { get { var result = *DeviceField(GeneralErrorOffset) != 0; return result; } }
+		public unsafe bool hasError { get { return *DeviceField(GeneralErrorOffset) != 0; } }
 
 		public unsafe bool HasPassword
 		{
@@ -180,8 +178,8 @@ namespace Zaltefen
 
 		}
 
-		public unsafe bool IsReflector { get { var result = 0 != *DeviceField(IsConnectableOffset); return result; } }
-		public unsafe bool IsAirPlayMirroring { get { bool result = ((*(uint*)DeviceField(SupportedProtocolsOffset) >> 1) & 1) != 0; return result; } }
+		public unsafe bool IsReflector { get { return 0 != *DeviceField(IsConnectableOffset); } }
+		public unsafe bool IsAirPlayMirroring { get { return ((*(uint*)DeviceField(SupportedProtocolsOffset) >> 1) & 1) != 0; } }
 
 		public unsafe string MacAddress
 		{
@@ -491,7 +489,7 @@ namespace Zaltefen
 			{
 				string result = this.Name;
 				result += " " + this.IPAddress;
-				result += " " + ((SQMDNSServiceDeviceType)this.DeviceType).ToString();
+				result += " " + this.DeviceType.ToString();
 
 				if (Id != null)
 				{

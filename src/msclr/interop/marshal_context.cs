@@ -35,7 +35,7 @@ namespace msclr.interop
 
 		unsafe void FreeBuffer()
 		{
-			Module1.DeleteArray((void*)_ptr);
+			Module1.DeleteArray(_ptr);
 			// Keeps this object reachable until DeleteArray returns, so the finalizer cannot run while the
 			// buffer is being released.
 			GC.KeepAlive(this);
@@ -48,7 +48,7 @@ namespace msclr.interop
 			// makes the call.
 			if (disposing)
 			{
-				Module1.DeleteArray((void*)_ptr);
+				Module1.DeleteArray(_ptr);
 				GC.KeepAlive(this);
 			}
 			else
@@ -81,15 +81,14 @@ namespace msclr.interop
 			// StringToHGlobalUni copies the text plus a terminating zero char and returns
 			// IntPtr.Zero for a null string. The pointer written to _to_object is valid only until
 			// this object is disposed.
-			IntPtr intPtr = Marshal.StringToHGlobalUni(_from_object);
-			this._ip = intPtr;
+			this._ip = Marshal.StringToHGlobalUni(_from_object);
 			*_to_object = (char*)this._ip.ToPointer();
 		}
 
 		void FreeString()
 		{
 			// A null source string leaves _ip at zero, so nothing is freed for it.
-			if (this._ip != System.IntPtr.Zero)
+			if (this._ip != IntPtr.Zero)
 			{
 				Marshal.FreeHGlobal(this._ip);
 			}
@@ -124,7 +123,7 @@ namespace msclr.interop
 {
 	internal class marshal_context : IDisposable
 	{
-		internal readonly LinkedList<object> _clean_up_list = new System.Collections.Generic.LinkedList<object>();
+		internal readonly LinkedList<object> _clean_up_list = new LinkedList<object>();
 
 		public marshal_context()
 		{

@@ -42,26 +42,26 @@ namespace std
 	/// Size = 8 fixes the managed size at 8 bytes even though no fields are declared, so code
 	/// reaches the value only through its address.
 	/// </summary>
-	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 8)]
-	[System.Runtime.CompilerServices.NativeCppClass]
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	[NativeCppClass]
 	internal struct exception_ptr
 	{
-		[System.Runtime.CompilerServices.SpecialName]
+		[SpecialName]
 		public static unsafe void CopyFrom(exception_ptr* _Where, exception_ptr* _Right)
 		{
 			// A null destination skips the copy, while the source pointer is passed on without a
 			// check.
 			if (_Where != null)
 			{
-				Module1.__ExceptionPtrCopy((void*)_Where, (void*)_Right);
+				Module1.__ExceptionPtrCopy(_Where, _Right);
 			}
 		}
 
-		[System.Runtime.CompilerServices.SpecialName]
+		[SpecialName]
 		public static unsafe void Destroy(exception_ptr* _Where)
 		{
 			// Forwards unconditionally, including a null pointer.
-			Module1.__ExceptionPtrDestroy((void*)_Where);
+			Module1.__ExceptionPtrDestroy(_Where);
 		}
 	}
 }
