@@ -183,7 +183,7 @@ namespace AirParrotNative
         unsafe public List<SQMDNSService> GetAirPlayDeviceList()
         {
             _SQList* list = Module1.APConnectionControllerGetDevices(this.controller);
-            List<SQMDNSService> list2 = new List<SQMDNSService>();
+            List<SQMDNSService> devices = new List<SQMDNSService>();
             if (list != null)
             {
                 do
@@ -198,43 +198,43 @@ namespace AirParrotNative
                     {
                         deviceWithNativeDevice = new SQMDNSService(device);
                     }
-                    list2.Add(deviceWithNativeDevice);
+                    devices.Add(deviceWithNativeDevice);
                     list = list->next;
                 }
                 while (list != null);
             }
-            this.currentDevices = list2;
+            this.currentDevices = devices;
             GC.KeepAlive(this);
-            return list2;
+            return devices;
         }
 
         unsafe public SQWCaptureType GetCaptureType()
         {
-            SQWCaptureType sQWCaptureDisplay = SQWCaptureType.SQWCaptureDisplay;
+            SQWCaptureType captureType = SQWCaptureType.SQWCaptureDisplay;
             switch (Module1.APConnectionControllerGetCaptureType(this.controller))
             {
                 case SQCaptureType.SQCaptureDisplay:
-                    sQWCaptureDisplay = SQWCaptureType.SQWCaptureDisplay;
+                    captureType = SQWCaptureType.SQWCaptureDisplay;
                     break;
 
                 case SQCaptureType.SQCaptureExtendedDisplay:
-                    sQWCaptureDisplay = SQWCaptureType.SQWCaptureExtDisplay;
+                    captureType = SQWCaptureType.SQWCaptureExtDisplay;
                     break;
 
                 case SQCaptureType.SQCaptureRect:
-                    sQWCaptureDisplay = SQWCaptureType.SQWCaptureRect;
+                    captureType = SQWCaptureType.SQWCaptureRect;
                     break;
 
                 case SQCaptureType.SQCaptureWindow:
-                    sQWCaptureDisplay = SQWCaptureType.SQWCaptureWindow;
+                    captureType = SQWCaptureType.SQWCaptureWindow;
                     break;
 
                 case SQCaptureType.SQCaptureApp:
-                    sQWCaptureDisplay = SQWCaptureType.SQWCaptureApp;
+                    captureType = SQWCaptureType.SQWCaptureApp;
                     break;
             }
             GC.KeepAlive(this);
-            return sQWCaptureDisplay;
+            return captureType;
         }
 
         unsafe public SQMDNSService GetDeviceWithNativeDevice(__APDevice* device)
@@ -265,10 +265,10 @@ namespace AirParrotNative
             byte errorType = service.nativeDevice->errorType;
             if (errorType != 0)
             {
-                _SQString* sQString = Module1.APConnectionControllerErrorMessageForDevice(service.nativeDevice, (APConnectionControllerErrorType)errorType);
-                if (sQString != null)
+                _SQString* message = Module1.APConnectionControllerErrorMessageForDevice(service.nativeDevice, (APConnectionControllerErrorType)errorType);
+                if (message != null)
                 {
-                    string str = new string(Module1.SQStringCString(sQString));
+                    string str = new string(Module1.SQStringCString(message));
                     GC.KeepAlive(this);
                     return str;
                 }
@@ -314,7 +314,7 @@ namespace AirParrotNative
             if (mediaLocation != null)
             {
                 _SQString* lastComponent = Module1.SQStringLastPathComponent(Module1.SQStringCString(mediaLocation));
-                string str = Zaltefen.CLRConverters.SQStringToCLRString(lastComponent);
+                string str = CLRConverters.SQStringToCLRString(lastComponent);
                 Module1.SQObjectRelease(lastComponent);
                 GC.KeepAlive(this);
                 return str;
@@ -412,7 +412,7 @@ namespace AirParrotNative
             {
                 do
                 {
-                    string str = Zaltefen.CLRConverters.SQStringToCLRString((_SQString*)Module1.SQArrayObjectAtIndex(recentMediaSources, (uint)index));
+                    string str = CLRConverters.SQStringToCLRString((_SQString*)Module1.SQArrayObjectAtIndex(recentMediaSources, (uint)index));
                     if (str != null)
                     {
                         FileInfo item = new FileInfo(str);
@@ -597,7 +597,7 @@ namespace AirParrotNative
             _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc((uint)sizeof(_APVideoWindowsCaptureInfo));
             sbyte showCursor = shouldRenderCursor ? ((sbyte)1) : ((sbyte)0);
             *((int*)infoPtr) = (int)SQCaptureType.SQCaptureExtendedDisplay;
-            ((int*)infoPtr)[1] = Zaltefen.APDisplayItems.GetDisplays().Count + 1;
+            ((int*)infoPtr)[1] = APDisplayItems.GetDisplays().Count + 1;
             ((int*)infoPtr)[2] = 0;
             ((int*)infoPtr)[3] = showCursor;
             *((sbyte*)infoPtr + 32) = this.lastUseClassicDesktopCapture ? ((sbyte)1) : ((sbyte)0);
@@ -649,7 +649,7 @@ namespace AirParrotNative
 
         unsafe public void SetMediaLocation(string mediaUrl)
         {
-            _SQString* str = Zaltefen.CLRConverters.CLRStringToSQString(mediaUrl);
+            _SQString* str = CLRConverters.CLRStringToSQString(mediaUrl);
             if (str != null)
             {
                 Module1.APConnectionControllerSetMediaOnlyLocation(this.controller, str);
@@ -779,7 +779,7 @@ namespace AirParrotNative
         {
             _APVideoWindowsCaptureInfo* infoPtr = (_APVideoWindowsCaptureInfo*)Module1.malloc((uint)sizeof(_APVideoWindowsCaptureInfo));
             *((int*)infoPtr) = (int)SQCaptureType.SQCaptureDisplay;
-            List<APDisplay> displays = Zaltefen.APDisplayItems.GetDisplays();
+            List<APDisplay> displays = APDisplayItems.GetDisplays();
             if ((displays.Count > displayIndex) && displays[displayIndex].IsExtendedDisplay)
             {
                 *((int*)infoPtr) = (int)SQCaptureType.SQCaptureExtendedDisplay;
@@ -841,9 +841,9 @@ namespace AirParrotNative
 
         unsafe public void SetValueInKVStore(string key, string value, [MarshalAs(UnmanagedType.U1)] bool useSecure, [MarshalAs(UnmanagedType.U1)] bool deferPersist)
         {
-            _SQString* str = CLRConverters.CLRStringToSQString(key);
-            _SQString* str2 = CLRConverters.CLRStringToSQString(value);
-            Module1.APConnectionControllerStoreValueInKVStore(this.controller, str, str2, useSecure, deferPersist);
+            _SQString* keyString = CLRConverters.CLRStringToSQString(key);
+            _SQString* valueString = CLRConverters.CLRStringToSQString(value);
+            Module1.APConnectionControllerStoreValueInKVStore(this.controller, keyString, valueString, useSecure, deferPersist);
             GC.KeepAlive(this);
         }
 
