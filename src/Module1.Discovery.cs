@@ -41,10 +41,10 @@ internal partial class Module1
 
 	internal unsafe static void SQMDNSEnumerateResetListFlag(_SQMDNSEnumerate* self)
 	{
-		_SQMDNSEnumerate* ptr = (_SQMDNSEnumerate*)((long)self + 60);
-		EnterCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
+		_RTL_CRITICAL_SECTION* listLock = (_RTL_CRITICAL_SECTION*)((long)self + 60);
+		EnterCriticalSection(listLock);
 		*(sbyte*)((long)self + 24) = 0;
-		LeaveCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
+		LeaveCriticalSection(listLock);
 	}
 
 	internal unsafe static void SQMDNSEnumerateSetIsListVisible(_SQMDNSEnumerate* self, [MarshalAs(UnmanagedType.U1)] bool isVisible)
@@ -54,10 +54,10 @@ internal partial class Module1
 			*(bool*)((long)self + 8) = isVisible;
 			if (isVisible)
 			{
-				_SQMDNSEnumerate* ptr = (_SQMDNSEnumerate*)((long)self + 60);
-				EnterCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
+				_RTL_CRITICAL_SECTION* listLock = (_RTL_CRITICAL_SECTION*)((long)self + 60);
+				EnterCriticalSection(listLock);
 				*(sbyte*)((long)self + 24) = 0;
-				LeaveCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
+				LeaveCriticalSection(listLock);
 			}
 		}
 	}
@@ -104,14 +104,14 @@ internal partial class Module1
 	internal unsafe static double SQMDNSEnumerateGetBrowseProgressDuration(_SQMDNSEnumerate* self)
 	{
 		double result = -1.0;
-		_SQMDNSEnumerate* ptr = (_SQMDNSEnumerate*)((long)self + 84);
-		EnterCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
-		uint num = (uint)(*(int*)((long)self + 128));
-		if (num != 0u)
+		_RTL_CRITICAL_SECTION* timerLock = (_RTL_CRITICAL_SECTION*)((long)self + 84);
+		EnterCriticalSection(timerLock);
+		uint timer = (uint)(*(int*)((long)self + 128));
+		if (timer != 0u)
 		{
-			result = SQTimerGetDurationSinceStart((_SQTimer*)num);
+			result = SQTimerGetDurationSinceStart((_SQTimer*)timer);
 		}
-		LeaveCriticalSection((_RTL_CRITICAL_SECTION*)ptr);
+		LeaveCriticalSection(timerLock);
 		return result;
 	}
 
@@ -152,9 +152,9 @@ internal partial class Module1
 			do
 			{
 				__APDevice* device = (__APDevice*)(*(int*)airPlayDevices);
-				_SQList* ptr3 = SQListRemove(airPlayDevices, device);
-				*(int*)((long)self + 140) = (int)ptr3;
-				airPlayDevices = ptr3;
+				_SQList* remaining = SQListRemove(airPlayDevices, device);
+				*(int*)((long)self + 140) = (int)remaining;
+				airPlayDevices = remaining;
 				APDeviceRelease(device);
 			}
 			while (airPlayDevices != null);
@@ -165,9 +165,9 @@ internal partial class Module1
 			do
 			{
 				__APDevice* device = (__APDevice*)(*(int*)reflectorDevices);
-				_SQList* ptr5 = SQListRemove(reflectorDevices, device);
-				*(int*)((long)self + 148) = (int)ptr5;
-				reflectorDevices = ptr5;
+				_SQList* remaining = SQListRemove(reflectorDevices, device);
+				*(int*)((long)self + 148) = (int)remaining;
+				reflectorDevices = remaining;
 				APDeviceRelease(device);
 			}
 			while (reflectorDevices != null);
@@ -178,9 +178,9 @@ internal partial class Module1
 			do
 			{
 				__APDevice* device = (__APDevice*)(*(int*)lostDevices);
-				_SQList* ptr7 = SQListRemove(lostDevices, device);
-				*(int*)((long)self + 152) = (int)ptr7;
-				lostDevices = ptr7;
+				_SQList* remaining = SQListRemove(lostDevices, device);
+				*(int*)((long)self + 152) = (int)remaining;
+				lostDevices = remaining;
 				APDeviceRelease(device);
 			}
 			while (lostDevices != null);
@@ -191,9 +191,9 @@ internal partial class Module1
 			do
 			{
 				__APDevice* device = (__APDevice*)(*(int*)castDevices);
-				_SQList* ptr9 = SQListRemove(castDevices, device);
-				*(int*)((long)self + 144) = (int)ptr9;
-				castDevices = ptr9;
+				_SQList* remaining = SQListRemove(castDevices, device);
+				*(int*)((long)self + 144) = (int)remaining;
+				castDevices = remaining;
 				APDeviceRelease(device);
 			}
 			while (castDevices != null);
@@ -204,9 +204,9 @@ internal partial class Module1
 			do
 			{
 				__APDevice* device = (__APDevice*)(*(int*)devices);
-				_SQList* ptr11 = SQListRemove(devices, device);
-				*(int*)((long)self + 136) = (int)ptr11;
-				devices = ptr11;
+				_SQList* remaining = SQListRemove(devices, device);
+				*(int*)((long)self + 136) = (int)remaining;
+				devices = remaining;
 				APDeviceRelease(device);
 			}
 			while (devices != null);
@@ -216,34 +216,34 @@ internal partial class Module1
 
 	internal unsafe static void HashBytes(ulong* hash, void* bytes, uint length)
 	{
-		for (uint num = 0u; num < length; num += 1u)
+		for (uint i = 0u; i < length; i += 1u)
 		{
-			*hash = *hash ^ *((byte*)bytes + num);
+			*hash = *hash ^ *((byte*)bytes + i);
 			*hash *= 1099511628211uL;
 		}
 	}
 
 	internal unsafe static void HashString(ulong* hash, _SQString* @string)
 	{
-		sbyte* ptr = null;
+		sbyte* chars = null;
 		if (@string != null)
 		{
-			ptr = SQStringCString(@string);
+			chars = SQStringCString(@string);
 		}
-		if (ptr == null)
+		if (chars == null)
 		{
 			*hash *= 1099511628211uL;
 			return;
 		}
-		sbyte* end = ptr;
+		sbyte* end = chars;
 		while (*end != 0)
 		{
 			end++;
 		}
-		uint length = (uint)(end - ptr + 1);
-		for (uint num3 = 0u; num3 < length; num3 += 1u)
+		uint length = (uint)(end - chars + 1);
+		for (uint i = 0u; i < length; i += 1u)
 		{
-			*hash = *hash ^ *((byte*)ptr + num3);
+			*hash = *hash ^ *((byte*)chars + i);
 			*hash *= 1099511628211uL;
 		}
 	}
