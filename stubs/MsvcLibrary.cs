@@ -190,7 +190,7 @@ internal partial class Module1
 
 	internal static unsafe void StringTakeContents(std.basic_string* self, std.basic_string* right)
 	{
-		memmove(self, right, 24);
+		memmove(self, right, (uint)sizeof(std.basic_string));
 		StringTidyInit(right);
 	}
 

@@ -34,7 +34,7 @@ internal partial class Module1
 	// Points the field at a new string holding a copy of the value.
 	internal static unsafe void ArenaStringCreateInstance(google.protobuf.@internal.ArenaStringPtr* self, std.basic_string* value)
 	{
-		std.basic_string* copy = (std.basic_string*)malloc(24);
+		std.basic_string* copy = (std.basic_string*)malloc((uint)sizeof(std.basic_string));
 		StringTidyInit(copy);
 		StringCopyAssign(copy, value);
 		*(std.basic_string**)self = copy;

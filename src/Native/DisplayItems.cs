@@ -12,7 +12,7 @@ internal partial class Module1
 
 	private static unsafe std.DisplayVector* APDisplayItemsVectorCreate()
 	{
-		std.DisplayVector* vector = (std.DisplayVector*)malloc(12);
+		std.DisplayVector* vector = (std.DisplayVector*)malloc((uint)sizeof(std.DisplayVector));
 		*(long*)vector = 0;
 		*(int*)((byte*)vector + 8) = 0;
 		return vector;
